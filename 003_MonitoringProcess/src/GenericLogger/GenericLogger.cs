@@ -33,15 +33,13 @@ namespace GenericLogger
             String strFilename = "";
             try
             {
-                // The folder is checked as "Log" but the file path uses "LOG"; the two only name
-                // the same folder on a case-insensitive file system such as NTFS.
                 bool exists = System.IO.Directory.Exists(strworkingDirectory + "\\Log");
                 if (!exists)
                     System.IO.Directory.CreateDirectory(strworkingDirectory + "\\Log");
 
                 // One file per project per day, e.g. project "ProcessDML" on a day stamped
                 // 20240105 writes ProcessDML_20240105.txt.
-                strFilename = strworkingDirectory + "\\LOG\\" + strProjectName + "_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                strFilename = strworkingDirectory + "\\Log\\" + strProjectName + "_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
                 if (!File.Exists(strFilename))
                 {
                     // The create handle is disposed at once so the following append can open the
