@@ -53,7 +53,7 @@ namespace FileInspectionLibrary
         /// Appends one row to AppName_yyyyMMdd.txt; a file is chosen by the local date at call
         /// time, so a run crossing midnight writes to two files.
         /// </summary>
-        public void GenericError(string strdatastatus,string strstate,string Futionname, Exception exceptiondata)
+        public void GenericError(string strdatastatus,string strstate,string Futionname, Exception exceptiondata = null)
         {
             string LoggerStreamFilename = "";
             try

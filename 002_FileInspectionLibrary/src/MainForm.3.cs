@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Odbc;
 using System.IO;
 using System.Security.Cryptography;
-using CRegistry;
 
 namespace FileInspectionLibrary
 {

@@ -11,17 +11,15 @@ using System.Security.Cryptography;
 using System.Text;
 
 
-using IFIExternalDLL;
 using System.Net.Mail;
 using Ionic.Zip;
-using MonitoringProcessLibrary;
 using System.Linq.Expressions;
 using System.Runtime.InteropServices;
 
 using CallaTo;
 namespace FileInspectionLibrary
 {
-    public class MainForm
+    public partial class MainForm
     {
 
         string validName = "";
@@ -771,15 +769,6 @@ namespace FileInspectionLibrary
         {
         }
 
-        /// <summary>
-        /// Yields each date from "from" through "thru", both included, with times dropped. It
-        /// yields nothing when thru is earlier than from.
-        /// </summary>
-        IEnumerable<DateTime> EachDay(DateTime from, DateTime thru)
-        {
-            for (var day = from.Date; day.Date <= thru.Date; day = day.AddDays(1))
-                yield return day;
-        }
         List<string> list;
 
 
