@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting.Contexts;
 using System.Security.Cryptography;
@@ -557,22 +558,22 @@ namespace FileInspectionLibrary
                 Process currentProcess = Process.GetCurrentProcess();
                 Process[] allProcesses = Process.GetProcessesByName(currentProcess.ProcessName);
                 string strRunningClientFolder = string.Empty;
-                string strCurrentProcess = currentProcess.MainModule.FileName;
-                // The first three characters, such as "C:\", are removed, so the text up to the
-                // next backslash is the client folder. "C:\ClientA\bin\x.exe" gives "ClientA". An
-                // executable placed directly at the drive root has no further backslash, so
-                // IndexOf returns -1 and Substring throws.
-                string strCurrentFolderMain = strCurrentProcess.Substring(3, strCurrentProcess.Length - 3);
-                string strCurrentClientFolder = strCurrentFolderMain.Substring(0, strCurrentFolderMain.IndexOf("\\"));
+                string strCurrentProcess = ProgramFile(currentProcess);
+                // The root, such as "C:\" or "/", is removed, so the text up to the next separator
+                // is the client folder. "C:\ClientA\bin\x.exe" gives "ClientA". An executable
+                // placed directly at the root has no further separator, so IndexOf returns -1 and
+                // Substring throws.
+                string strCurrentFolderMain = strCurrentProcess.Substring(Path.GetPathRoot(strCurrentProcess).Length);
+                string strCurrentClientFolder = strCurrentFolderMain.Substring(0, strCurrentFolderMain.IndexOf(Path.DirectorySeparatorChar));
                 foreach (Process process in allProcesses)
                 {
                     // The current process is skipped, so it never reports itself.
                     if (process.Id != currentProcess.Id)
                     {
                         // MainModule can throw for processes the caller is not allowed to inspect.
-                        strRunningClientFolder = process.MainModule.FileName;
-                        string strRunningFolderMain = strRunningClientFolder.Substring(3, strRunningClientFolder.Length - 3);
-                        string strRunningProcess = strRunningFolderMain.Substring(0, strRunningFolderMain.IndexOf("\\"));
+                        strRunningClientFolder = ProgramFile(process);
+                        string strRunningFolderMain = strRunningClientFolder.Substring(Path.GetPathRoot(strRunningClientFolder).Length);
+                        string strRunningProcess = strRunningFolderMain.Substring(0, strRunningFolderMain.IndexOf(Path.DirectorySeparatorChar));
                         txtToDt.WriteToLogFile("strRunningClientFolder ", strRunningProcess, logFilePath, logFileName);
                         txtToDt.WriteToLogFile("strCurrentClientFolder ", strCurrentClientFolder, logFilePath, logFileName);
                         // The comparison ignores case, as Windows paths do. The same executable
@@ -597,6 +598,16 @@ namespace FileInspectionLibrary
             return null;
         }
 
+        /// <summary>
+        /// The program file a process runs: its main module, or under Mono, where the main module
+        /// is the runtime itself, the .exe named on its command line.
+        /// </summary>
+        static string ProgramFile(Process process)
+        {
+            if (Type.GetType("Mono.Runtime") == null) return process.MainModule.FileName;
+            string exe = File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0').FirstOrDefault(a => a.EndsWith(".exe", StringComparison.OrdinalIgnoreCase));
+            return exe == null ? process.MainModule.FileName : Path.GetFullPath(exe);
+        }
     }
 
 }
