@@ -604,7 +604,7 @@ namespace CallaTo
                 }
                 //seting up enviromentalnt of excel object
 
-                Type type = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
+                Type type = Type.GetType("Mono.Runtime") == null ? Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")) : typeof(Excel.Application);
                 Excel.Application app = (Excel.Application)Activator.CreateInstance(type);
                 if (strIsErrorLoggingEnabled.ToUpper().Equals("TRUE"))
                 {
