@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Odbc;
 using System.IO;
 using System.Text;
-using System.Web;
+using System.Net;
 using Ionic.Zip;
 
 namespace CallaTo
@@ -147,7 +147,7 @@ namespace CallaTo
             StringBuilder sb = new StringBuilder("<table>");
             foreach (String heading in headings)
             {
-                if (!String.IsNullOrEmpty(heading)) sb.Append("<tr><td><FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + HttpUtility.HtmlEncode(heading) + "</FONT></td></tr>");
+                if (!String.IsNullOrEmpty(heading)) sb.Append("<tr><td><FONT face=\"Verdana, Arial, Helvetica, sans-serif\" color=\"Navy\" size=\"2\">" + WebUtility.HtmlEncode(heading) + "</FONT></td></tr>");
             }
             sb.Append("</table>");
             foreach (DataTable dt in oDS.Tables)
@@ -156,13 +156,13 @@ namespace CallaTo
                 if (isColumnHeader)
                 {
                     sb.Append("<tr style=" + excelHeader + ">" + (isSrno ? "<td>Sr. No.</td>" : ""));
-                    foreach (DataColumn dc in dt.Columns) sb.Append("<td>" + HttpUtility.HtmlEncode(dc.ColumnName) + "</td>");
+                    foreach (DataColumn dc in dt.Columns) sb.Append("<td>" + WebUtility.HtmlEncode(dc.ColumnName) + "</td>");
                     sb.Append("</tr>");
                 }
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     sb.Append("<tr>" + (isSrno ? "<td>" + (i + 1) + "</td>" : ""));
-                    foreach (object value in dt.Rows[i].ItemArray) sb.Append("<td>" + HttpUtility.HtmlEncode(value.ToString()) + "</td>");
+                    foreach (object value in dt.Rows[i].ItemArray) sb.Append("<td>" + WebUtility.HtmlEncode(value.ToString()) + "</td>");
                     sb.Append("</tr>");
                 }
                 sb.Append("</table><br>");

@@ -485,15 +485,15 @@ CREATE TABLE COMPETITIONOTHERTRANSACTION_EXCEPTION_IFI_Deleted (
 -- position: 3 and 6-9 as String, 4 as Boolean, 5 as DateTime.
 CREATE TABLE POSTFAVOURITEREPORTMASTER (
     Id              int           NOT NULL PRIMARY KEY,
+    ControlId       numeric(18,3) NULL,
     MailTo          nvarchar(500) NULL,
-    OutputFileName  nvarchar(200) NULL,
-    Script          nvarchar(max) NULL,
+    OutputFileName  nvarchar(200) NOT NULL,
     Executed        bit           NOT NULL DEFAULT 0,
     ExecutedOn      datetime      NOT NULL DEFAULT '1900-01-01',
-    SendMailAs      nvarchar(50)  NULL,
-    Format          nvarchar(10)  NULL,
-    CopyFileTo      nvarchar(500) NULL,
-    ControlId       nvarchar(20)  NULL
+    SendMailAs      nvarchar(50)  NOT NULL DEFAULT '',
+    Format          nvarchar(10)  NOT NULL DEFAULT '',
+    Script          nvarchar(max) NOT NULL,
+    CopyFileTo      nvarchar(500) NOT NULL DEFAULT ''
 );
 GO
 
