@@ -1713,10 +1713,10 @@ namespace FileInspectionLibrary
                                         // leftover files are moved, so it is never reported.
                                         System.IO.File.Delete(ReceivePath + "\\schema.ini");
                                         list.Remove(ReceivePath + "\\schema.ini");
-                                        // Anything still in the list was not claimed by any rule
-                                        // above. It is moved to MovedOtherFiles and named in the
-                                        // mail.
-                                        if (list.Count > 0)
+                                        // Anything still in the list and on disk was not claimed by
+                                        // any rule above. It is moved to MovedOtherFiles and named
+                                        // in the mail.
+                                        if (list.Exists(File.Exists))
                                         {
                                             MailErrorBody = MailErrorBody + "Following File Moved to MovedOtherFiles folder <br/> ";
                                             txtToDt.WriteToLogFile("MainForm_Load ", "Following File Moved to MovedOtherFiles folder " + System.Environment.NewLine, strLogPath, strLogFileName);
@@ -1725,7 +1725,7 @@ namespace FileInspectionLibrary
                                         {
                                             if (System.IO.File.Exists(strFile))
                                             {
-                                                string sFileName = strFile.Substring(strFile.LastIndexOf("\\") + 1);
+                                                string sFileName = Path.GetFileName(strFile);
 
                                                 System.IO.File.Copy(strFile, MovedOtherFiles + "\\" + sFileName, true);
                                                 System.IO.File.Delete(strFile);
