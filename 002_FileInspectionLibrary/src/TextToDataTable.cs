@@ -1113,6 +1113,7 @@ namespace FileInspectionLibrary
                 // reports the dates of the previous file.
                 strFileFromDate = "";
                 strFileToDate = "";
+                strDateRangeFromDate = ""; strDateRangeToDate = ""; isDateRange = false;
 
                 string Fulltext = string.Empty;
                 DateTime dt = new DateTime(1900, 1, 1);
