@@ -27,7 +27,7 @@ static class Program
         }
         bool inspectFlag = args.Length > 1 && bool.Parse(args[1]);
         string logPath = args.Length > 2 ? args[2] : "";
-        // The inspection log is <IFIToolEXEPath>/ZylemConnect/Log + this name, so it starts with a
+        // The inspection log is a Log folder under IFIToolEXEPath + this name, so it starts with a
         // separator; the log folder argument is handed on as given.
         string logFileName = "\\InspectionLog_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
         new FileInspectionLibrary.MainForm().startProcess(args[0], inspectFlag, logPath, logFileName);

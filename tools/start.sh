@@ -40,6 +40,6 @@ done
 
 echo "Run folder: $run"
 (cd "$run" && find . -path ./bin -prune -o -type f ! -name '*.db' ! -name '*.sql' ! -name standin.log -print | sort)
-echo "Inspection log: $run/tool/ZylemConnect/Log/InspectionLog_$(date +%Y%m%d).txt"
+echo "Inspection log: $(find "$run/tool" -name "InspectionLog_*.txt")"
 echo "Application and consolidated logs: $run/bin/Log"
 echo "Database (SQLite file of the stand-in): $run/ifi.db"
