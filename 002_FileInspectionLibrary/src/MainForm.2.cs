@@ -99,7 +99,8 @@ namespace FileInspectionLibrary
                 while (dataReader.Read())
                 {
                     FILETYPE = dataReader["FileType"].ToString().ToUpper();
-                    FILEEXTENSION = dataReader["FileExtension"].ToString().ToUpper();
+                    // Kept as stored, like the inspection's: file names match case-sensitively off Windows.
+                    FILEEXTENSION = dataReader["FileExtension"].ToString();
                     DISTDATEFORMAT = dataReader["DateFormat"].ToString();
                     DirectoryInfo diVerifiedDir = new DirectoryInfo(VERIFIEDFOLDERPATH);
                     DIST_ID = dataReader["DistributorId"].ToString();
