@@ -76,7 +76,7 @@ namespace FileInspectionLibrary
                     if (exceptiondata == null)
                         File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
                     else
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + exceptiondata.StackTrace.Substring(exceptiondata.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + LineOf(exceptiondata) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
                     intcounter++;
                     intcount++;
                 }
@@ -86,7 +86,7 @@ namespace FileInspectionLibrary
                     if (exceptiondata == null)
                         File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
                     else
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + exceptiondata.StackTrace.Substring(exceptiondata.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + LineOf(exceptiondata) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
                 }
             }
             catch (FileNotFoundException exce)
@@ -100,6 +100,13 @@ namespace FileInspectionLibrary
             { }
            
             
+        }
+
+        // The text after the trace's last ":line"; none for an exception built but never thrown
+        // (the status exceptions of MainForm.3.cs), which has no stack trace.
+        static string LineOf(Exception e)
+        {
+            return e.StackTrace == null ? "" : e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line") + 6);
         }
         #endregion
         #region DEBUG LOG
