@@ -264,6 +264,8 @@ namespace FileInspectionLibrary
             // This method can only decrypt documents
             // that present the specified key name.
             exml.AddKeyNameMapping(KeyName, Alg);
+            // Mono's CryptoConfig does not map the AES-256 method URI that Encrypt records.
+            CryptoConfig.AddAlgorithm(typeof(RijndaelManaged), EncryptedXml.XmlEncAES256Url);
 
             // Decrypt the element.
             exml.DecryptDocument();
