@@ -1100,8 +1100,9 @@ namespace FileInspectionLibrary
                                                                             MailErrorBody = MailErrorBody + filesToDownload[k] + ": " + dates[k];
                                                                         }
 
-                                                                        // function to copy and delte in rejected path
+                                                                        // function to copy and delte in rejected path; a portal check moves nothing
 
+                                                                        if (!IsFileCheckFromPortal)
                                                                         foreach (FileInfo fiad in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
                                                                         {
                                                                             // The timestamp uses "hh", a 12-hour hour. For
@@ -1121,12 +1122,12 @@ namespace FileInspectionLibrary
                                                                             File.Delete(FOLDERPATH + "\\" + fiad.Name);
                                                                             list.Remove(FOLDERPATH + "\\" + fiad.Name);
                                                                         }
-                                                                        txtToDt.WriteToLogFile("MainForm_Load ", "Files Moved To Rejected Folder", strLogPath, strLogFileName);
+                                                                        if (!IsFileCheckFromPortal) txtToDt.WriteToLogFile("MainForm_Load ", "Files Moved To Rejected Folder", strLogPath, strLogFileName);
                                                                     }
                                                                 }
                                                                 else
                                                                 {
-                                                                    if (IsCreateZipForMailData) 
+                                                                    if (IsCreateZipForMailData && !IsFileCheckFromPortal)
                                                                         Zip(FOLDERPATH, MailUploadedData, DIST_ERPCODE);
                                                                     importFiles(FOLDERPATH);
                                                                 }
@@ -1166,7 +1167,7 @@ namespace FileInspectionLibrary
                                                                         }
                                                                         else
                                                                         {
-                                                                            if (System.IO.File.Exists(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                            if (!IsFileCheckFromPortal && System.IO.File.Exists(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                             strArrFileSequenceDist[i] + "." + FILEEXTENSION))
                                                                             {
                                                                                 System.IO.File.Copy(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
@@ -1219,7 +1220,7 @@ namespace FileInspectionLibrary
                                                                         }
                                                                         else
                                                                         {
-                                                                            if (System.IO.File.Exists(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                            if (!IsFileCheckFromPortal && System.IO.File.Exists(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                             strArrFileSequence[i] + "." + FILEEXTENSION))
                                                                             {
                                                                                 System.IO.File.Copy(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
@@ -1244,7 +1245,8 @@ namespace FileInspectionLibrary
                                                                 // With too many files, every file of this
                                                                 // distributor is moved to
                                                                 // MovedReceiveIncompleteSets, so the set must be
-                                                                // resent.
+                                                                // resent. A portal check moves nothing.
+                                                                if (!IsFileCheckFromPortal)
                                                                 foreach (FileInfo fiad in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
                                                                 {
                                                                     System.IO.File.Copy(ReceivePath + "\\" + fiad.Name, MovedReceiveIncompleteSets + "\\" +
@@ -1275,8 +1277,8 @@ namespace FileInspectionLibrary
                                             // When inactive distributors are excluded from
                                             // inspection, their files are moved to
                                             // InactiveDistributorPath instead of being left in the
-                                            // receive folder.
-                                            if (!InactiveDistributors)
+                                            // receive folder. A portal check moves nothing.
+                                            if (!InactiveDistributors && !IsFileCheckFromPortal)
                                             {   
                                                 if (conn.State == System.Data.ConnectionState.Closed)
                                                 {
