@@ -10,8 +10,9 @@ using Xunit;
 namespace FileInspection.Tests
 {
     /// <summary>
-    /// A fresh SQL Server stand-in (stubs/SqlServer) with the schema loaded, on the port the
-    /// test App.config names, and a fresh temporary folder, for each test that takes one.
+    /// A fresh SQL Server stand-in (stubs/SqlServer) with the schema and the given scripts loaded,
+    /// on the port the test App.config names, and a fresh temporary folder, for each test that
+    /// takes one.
     /// </summary>
     public sealed class StandIn : IDisposable
     {
@@ -19,15 +20,17 @@ namespace FileInspection.Tests
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "ifi" + Guid.NewGuid().ToString("N"));
         readonly Process server;
 
-        public StandIn()
+        public StandIn(params string[] scripts)
         {
             // Pooled SqlClient connections still point at the previous test's server.
             SqlConnection.ClearAllPools();
             Directory.CreateDirectory(Dir);
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            var psi = new ProcessStartInfo("mono", string.Format("\"{0}\" --port 14339 --db \"{1}\" --script \"{2}\"",
-                Path.Combine(bin, "SqlServerStandIn.exe"), Path.Combine(Dir, "ifi.db"), Path.Combine(bin, "Schema.sql")))
-            { UseShellExecute = false, RedirectStandardOutput = true };
+            string port = ConString.Split(';')[0].Split(',')[1];
+            string args = string.Format("\"{0}\" --port {1} --db \"{2}\" --script \"{3}\"",
+                Path.Combine(bin, "SqlServerStandIn.exe"), port, Path.Combine(Dir, "ifi.db"), Path.Combine(bin, "Schema.sql"));
+            foreach (string script in scripts) args += " --script \"" + script + "\"";
+            var psi = new ProcessStartInfo("mono", args) { UseShellExecute = false, RedirectStandardOutput = true };
             server = Process.Start(psi);
             string line;
             while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains("ready")) { }

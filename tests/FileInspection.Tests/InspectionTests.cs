@@ -1,0 +1,80 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Xunit;
+
+namespace FileInspection.Tests
+{
+    /// <summary>J1: one SERVER-mode pass over the receive folder, and the rules it rests on.</summary>
+    public class InspectionTests : IDisposable
+    {
+        readonly InspectionRun run = new InspectionRun();
+
+        public void Dispose() { run.Dispose(); }
+
+        string[] Files(string folder, string pattern = "*") { return Directory.GetFiles(run[folder], pattern).Select(Path.GetFileName).OrderBy(f => f).ToArray(); }
+
+        [Fact]
+        public void ValidSetIsSplitRegisteredAndMovedBadSetRejected()
+        {
+            string log = run.Start();
+
+            // The valid set: one day file per voucher day, named with the MD5 of its lines.
+            string[] days = Files("VERIFIED", "IN_1_*");
+            Assert.Equal(2, days.Length);
+            Assert.StartsWith("IN_1_20240401_", days[0]);
+            Assert.StartsWith("IN_1_20240402_", days[1]);
+            foreach (string day in days)
+            {
+                string lines = string.Concat(File.ReadAllLines(Path.Combine(run["VERIFIED"], day)));
+                string md5 = string.Concat(MD5.Create().ComputeHash(Encoding.Default.GetBytes(lines)).Select(b => b.ToString("x2")));
+                Assert.Equal(md5, day.Split('_')[3].Replace(".txt", ""));
+            }
+            Assert.Contains("\"INV002\"", File.ReadAllText(Path.Combine(run["VERIFIED"], days[1])));
+            Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, Files("WHOLEFILE", "ABC_D001_*"));
+
+            DataTable hash = run.Db.Query("select DistributorId, FileName, Approved, Rejected from FileWiseHashCode");
+            DataRow sale = hash.Select("FileName = 'ABC_D001_SALE.txt'").Single();
+            Assert.True((bool)sale["Approved"]);
+            Assert.False((bool)sale["Rejected"]);
+
+            // The set whose SALE file breaks a rule: rejected with a timestamp, logged.
+            Assert.Matches(@"^ABC_D002_SALE_\d{14}\.txt$", Files("REJECTED").Single());
+            Assert.Contains("Sale & Free is 0 at row= 1", log);
+            Assert.True((bool)hash.Select("FileName = 'ABC_D002_SALE.txt'").Single()["Rejected"]);
+
+            // The stray file and the retailer code the master lacks.
+            Assert.Equal(new[] { "stray.txt" }, Files("OTHER"));
+            string unknown = Directory.GetFiles(Path.Combine(run["IMPORT"], "UNKNOWNCODES")).Single();
+            Assert.Contains("R009", File.ReadAllText(unknown));
+            Assert.Empty(Files("RECEIVE", "ABC_*"));
+        }
+
+        [Fact]
+        public void ShortSetGoesToIncompleteSets()
+        {
+            File.Delete(Path.Combine(run["RECEIVE"], "ABC_D001_PRODUCT.txt"));
+
+            run.Start();
+
+            Assert.Equal(new[] { "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, Files("INCOMPLETE", "ABC_D001_*"));
+            Assert.Empty(Files("VERIFIED", "IN_1_*"));
+        }
+
+        [Fact]
+        public void SaleOutsideItsDateRangeIsRejected()
+        {
+            string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
+            File.WriteAllText(sale, File.ReadAllText(sale).Replace("DATERANGE,\"01/Apr/2024\",\"02/Apr/2024\"", "DATERANGE,\"01/Apr/2024\",\"01/Apr/2024\""));
+
+            string log = run.Start();
+
+            Assert.Contains("Not allowed date 02/Apr/2024", log);
+            Assert.Single(Files("REJECTED", "ABC_D001_SALE_*"));
+            Assert.Empty(Files("VERIFIED", "IN_1_*"));
+        }
+    }
+}
