@@ -650,34 +650,23 @@ namespace FileInspectionLibrary
                     dayupto = new DateTime();
                     dayupto = day.AddMonths(1).AddDays(-1);
 
-                    // The "/" in dd/MM/yyyy is culture dependent. Under a culture whose date
-                    // separator is "/", it puts path separators into the file name.
-                    if (!File.Exists(VERIFIEDFOLDERPATH + "\\" + filename + "_" + dayupto.Date.ToString("dd/MM/yyyy") +
+                    if (!File.Exists(VERIFIEDFOLDERPATH + "\\" + filename + "_" + dayupto.Date.ToString("dd-MM-yyyy") +
                                      ".txt"))
                     {
                         stream = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" +
-                                             dayupto.Date.ToString("dd/MM/yyyy") + ".txt");
+                                             dayupto.Date.ToString("dd-MM-yyyy") + ".txt");
                     }
                     else
                     {
-                        File.Delete(VERIFIEDFOLDERPATH + "\\" + filename + "_" + dayupto.Date.ToString("dd/MM/yyyy") +
+                        File.Delete(VERIFIEDFOLDERPATH + "\\" + filename + "_" + dayupto.Date.ToString("dd-MM-yyyy") +
                                     ".txt");
                         stream = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" +
-                                             dayupto.Date.ToString("dd/MM/yyyy") + ".txt");
+                                             dayupto.Date.ToString("dd-MM-yyyy") + ".txt");
                     }
 
                     streamWriter = new StreamWriter(stream);
-                    // The voucherdate bounds are compared as dd/MM/yyyy text. This gives date
-                    // order only when voucherdate holds dates of that form, and then only within a
-                    // single month and year.
-                    string strDateCondition = " voucherdate >= '" + day.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "' and " +
-
-                            " voucherdate <= '" + dayupto.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "'";
-                    DataTable dv = new DataView(dt, strDateCondition, "voucherdate", DataViewRowState.CurrentRows).
-                        ToTable();
-
-
-                    DataRow[] rows = dv.Select();
+                    DataRow[] rows = Array.FindAll(dt.Select("", "voucherdate"), row =>
+                        DateTime.TryParseExact(row["voucherdate"].ToString(), DISTDATEFORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime v) && v >= day && v <= dayupto);
                     foreach (DataRow dr in rows)
                     {
                         for (int counter = 0; counter < dtCommon.Rows.Count; counter++)
@@ -697,8 +686,8 @@ namespace FileInspectionLibrary
                     newdata2 = getMd5Hash(newdata1);
 
                     File.Move(
-                        VERIFIEDFOLDERPATH + "\\" + filename + "_" + dayupto.Date.ToString("dd/MM/yyyy") + ".txt",
-                        VERIFIEDFOLDERPATH + "\\" + filename + "_" + dayupto.Date.ToString("dd/MM/yyyy") + "_" +
+                        VERIFIEDFOLDERPATH + "\\" + filename + "_" + dayupto.Date.ToString("dd-MM-yyyy") + ".txt",
+                        VERIFIEDFOLDERPATH + "\\" + filename + "_" + dayupto.Date.ToString("dd-MM-yyyy") + "_" +
                         newdata2 + ".txt");
                     newdata1 = "";
                     newdata = "";
@@ -710,7 +699,7 @@ namespace FileInspectionLibrary
                     // recomputed from it is not used afterwards.
                     System.IO.StreamReader file1 =
                         new System.IO.StreamReader(VERIFIEDFOLDERPATH + "\\" + filename + "_" +
-                                                   dayupto.Date.ToString("dd/MM/yyyy") + "_" + newdata2 + ".txt");
+                                                   dayupto.Date.ToString("dd-MM-yyyy") + "_" + newdata2 + ".txt");
                     while ((line1 = file1.ReadLine()) != null)
                     {
                         newdata1 += line1;
