@@ -1,17 +1,24 @@
 using System;
 using System.Data;
 
-// The start: one inspection pass over a receive folder (job J1), or the favourite-report mailing.
+// The start: one inspection pass over a receive folder (job J1), the favourite-report mailing, or
+// the encryption of a plain DistSettings.xml for CLIENT mode (IMPORTAT=CLIENT).
 //   Example.exe <receiveFolder> [inspectFlag=false] [logFolder]
 //   Example.exe favourites
+//   Example.exe encrypt <IFIToolEXEPath>/DistSettings.xml
 static class Program
 {
     static int Main(string[] args)
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Example.exe <receiveFolder> [inspectFlag] [logFolder] | favourites");
+            Console.Error.WriteLine("usage: Example.exe <receiveFolder> [inspectFlag] [logFolder] | favourites | encrypt <file>");
             return 2;
+        }
+        if (args[0] == "encrypt")
+        {
+            new FileInspectionLibrary.EncryptDecryptSettings().SetEncryptSchedular(args[1]);
+            return 0;
         }
         if (args[0] == "favourites")
         {

@@ -513,14 +513,20 @@ BEGIN
 END
 GO
 
--- Called at the end of a SERVER run when CALLREJECTEDFILEMAILPROC is TRUE (MainForm-2.cs):
--- lists the files rejected today, for the rejected-files mail.
+-- Called at the end of a SERVER run when CALLREJECTEDFILEMAILPROC is TRUE (MainForm-2.cs), for the
+-- rejected-files mail: a file whose latest entry is a rejection from an earlier day gets a rejected
+-- entry for today, so today's rejected entries list every file still waiting for a good copy.
 CREATE PROCEDURE prInsertRejectedEntriesInFWHC
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT FileName, HashCode, DistributorId, FileType, LastImportDate FROM FileWiseHashCode
-     WHERE Rejected = 1 AND CONVERT(varchar(10), LastImportDate, 120) = CONVERT(varchar(10), GETDATE(), 120);
+    INSERT INTO FileWiseHashCode
+    SELECT FileName, HashCode, DistributorId, GETDATE(), FileType, FileSize, LM_DBSale, CM_DBSale, LM_FileSale, CM_FileSale,
+           MinDate, MaxDate, 'false', 'true', NULL, NULL, IsDuplicateFile, HasPostDatedData, NULL, DateRangeFromDate, DateRangeToDate, IsDateRange
+      FROM FileWiseHashCode f
+     WHERE Rejected = 1 AND CONVERT(varchar(10), LastImportDate, 120) < CONVERT(varchar(10), GETDATE(), 120)
+       AND NOT EXISTS (SELECT 1 FROM FileWiseHashCode n WHERE n.FileName = f.FileName AND n.DistributorId = f.DistributorId
+                       AND n.FileType = f.FileType AND n.LastImportDate > f.LastImportDate);
 END
 GO
 
