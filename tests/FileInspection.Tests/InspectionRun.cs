@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using FileInspectionLibrary;
 
 namespace FileInspection.Tests
@@ -32,6 +35,9 @@ namespace FileInspection.Tests
         }
 
         static string Filled(string sampleFile, string dir) { return File.ReadAllText(Path.Combine(Sample, sampleFile)).Replace("@RUN@", dir); }
+
+        /// <summary>The MD5 that names a split file: of its lines joined, in hex.</summary>
+        public static string Md5(string text) { return string.Concat(MD5.Create().ComputeHash(Encoding.Default.GetBytes(text)).Select(b => b.ToString("x2"))); }
 
         public string this[string folder] { get { return Path.Combine(Dir, folder); } }
 

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Xunit;
 
 namespace FileInspection.Tests
@@ -30,7 +28,7 @@ namespace FileInspection.Tests
             foreach (string day in days)
             {
                 string lines = string.Concat(File.ReadAllLines(Path.Combine(run["VERIFIED"], day)));
-                string md5 = string.Concat(MD5.Create().ComputeHash(Encoding.Default.GetBytes(lines)).Select(b => b.ToString("x2")));
+                string md5 = InspectionRun.Md5(lines);
                 Assert.Equal(md5, day.Split('_')[3].Replace(".txt", ""));
             }
             Assert.Contains("\"INV002\"", File.ReadAllText(Path.Combine(run["VERIFIED"], days[1])));

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using FileInspectionLibrary;
 using Xunit;
 
@@ -15,8 +13,6 @@ namespace FileInspection.Tests
         readonly InspectionRun run = new InspectionRun();
 
         public void Dispose() { run.Dispose(); }
-
-        static string Md5(string text) { return string.Concat(MD5.Create().ComputeHash(Encoding.Default.GetBytes(text)).Select(b => b.ToString("x2"))); }
 
         [Fact]
         public void SaleFileIsSplitIntoTwelveMonthFiles()
@@ -31,11 +27,11 @@ namespace FileInspection.Tests
             Assert.Equal(12, months.Length);
             string april = months.Single(f => f.StartsWith("ABC_D001_SALE_30-04-2024_"));
             string[] lines = File.ReadAllLines(Path.Combine(run["VERIFIED"], april));
-            Assert.Equal("ABC_D001_SALE_30-04-2024_" + Md5(string.Concat(lines)) + ".txt", april);
+            Assert.Equal("ABC_D001_SALE_30-04-2024_" + InspectionRun.Md5(string.Concat(lines)) + ".txt", april);
             // April's rows, each column padded to its layout WIDTH.
             Assert.Equal(new[] { "INV001", "INV001", "INV002", "INV003" }, lines.Select(l => l.Substring(0, 10).TrimEnd()).Where(v => v.StartsWith("INV")));
             Assert.Contains("INV002    02/Apr/2024R002      P001      4         0         ", lines.Select(l => l.Substring(0, 61)));
-            string march = "ABC_D001_SALE_31-03-2025_" + Md5("") + ".txt";
+            string march = "ABC_D001_SALE_31-03-2025_" + InspectionRun.Md5("") + ".txt";
             Assert.Contains(march, months);
             Assert.Equal("", File.ReadAllText(Path.Combine(run["VERIFIED"], march)));
         }

@@ -7,8 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Text;
 using System.Xml.Linq;
 using FileInspectionLibrary;
 using Ionic.Zip;
@@ -66,7 +64,7 @@ namespace FileInspection.Tests
             string[] lines = File.ReadAllLines(Path.Combine(run["VERIFIED"], first));
             Assert.Equal(new[] { "\"CV1\",\"01/Apr/2024\",\"R1\",\"CP1\",\"5.0000\",\"1.0000\",\"CH\",\"01/Apr/2024\",\"12\",\"10.50\"",
                 "\"V1\",\"01/Apr/2024\",\"R1\",\"P1\",\"5.0000\",\"1.0000\",\"CH\",\"01/Apr/2024\",\"12\",\"10.50\"" }, lines);
-            string md5 = string.Concat(MD5.Create().ComputeHash(Encoding.Default.GetBytes(string.Concat(lines))).Select(b => b.ToString("x2")));
+            string md5 = InspectionRun.Md5(string.Concat(lines));
             Assert.Equal("IN_1_20240401_" + md5 + ".txt", first);
             Assert.Contains("\"V2\"", File.ReadAllText(Directory.GetFiles(run["VERIFIED"], "IN_1_20250331_*").Single()));
             Assert.Contains("\"PV1\"", File.ReadAllText(Directory.GetFiles(run["VERIFIED"], "DN_1_20240510_*").Single()));
