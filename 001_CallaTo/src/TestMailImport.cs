@@ -642,8 +642,8 @@ namespace CallaTo
                 app.Quit();
 
                 //release com objects to fully kill excel process from running in the background
-                Marshal.ReleaseComObject(wk);
-                Marshal.ReleaseComObject(app);
+                if (Marshal.IsComObject(wk)) Marshal.ReleaseComObject(wk);
+                if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
 
                 //null our com objects
                 app = null;

@@ -1310,9 +1310,8 @@ namespace FileInspectionLibrary
                                                     dist_code = DIST_ERPCODE;
                                                     DIST_ID = int.Parse(distReader["distributorid"].ToString()).ToString();
 
-                                                    // FILEEXTENSION here holds the value from the last
-                                                    // distributor processed in the loop above.
-                                                    foreach (FileInfo fiad in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
+                                                    // Any extension matches, as in the distList loop.
+                                                    foreach (FileInfo fiad in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*.*"))
                                                     {
                                                         string tempFp = fiad.FullName;
                                                         System.IO.File.Copy(FOLDERPATH + "/" + fiad.Name, InactiveDistributorPath + "/" + fiad.Name, true);
@@ -1381,14 +1380,16 @@ namespace FileInspectionLibrary
                                                 com0.Parameters.AddWithValue("@erpcode", DIST_ERPCODE);
 
                                                 OdbcDataReader reader0 = com0.ExecuteReader();
-                                                // The last matching row wins. With no row, DIST_ID
-                                                // and distName keep the previous distributor's
-                                                // values.
+                                                // The last matching row wins. A code with no
+                                                // distributor is skipped, and its files stay.
+                                                DIST_ID = "";
                                                 while (reader0.Read())
                                                 {
                                                     DIST_ID = reader0["distributorid"].ToString();
                                                     distName = reader0["Distributor"].ToString();
                                                 }
+                                                if (DIST_ID == "")
+                                                    continue;
 
                                                 OdbcCommand quC = new OdbcCommand("select " +
                                                     " FileSequence,NamingConvension,NoOfFiles, a.controlid as FileType, b.ControlId as FileExtension,DateFormat,DiffCutOffDate,IsDifferentialImport" +

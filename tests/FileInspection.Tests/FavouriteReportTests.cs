@@ -83,12 +83,17 @@ namespace FileInspection.Tests
         {
             string xls = Path.Combine(reports, "Report.xls");
             File.WriteAllText(xls, "<table><tr><td>1</td></tr></table>");
+            db.Exec("update settings set NAME = 'true' where ID = 'IsExcelErrorDebug'");
 
             new TestMailImport().SaveAsExcel(xls);
 
             Assert.Equal("<table><tr><td>1</td></tr></table>", File.ReadAllText(xls));
             string log = File.ReadAllText(Directory.GetFiles(Path.Combine(import, "Log"), "ErrorLog_*.txt").Single());
             Assert.Contains("After Excel Saving", log);
+            Assert.DoesNotContain(xls + " ---- ", log);
+            string excelLog = File.ReadAllText(Directory.GetFiles(Path.Combine(import, "Log"), "ExcelErrorLog_*.txt").Single());
+            Assert.DoesNotContain("Excel File Exception", excelLog);
+            Assert.Contains("Method End", excelLog);
         }
 
         [Fact]

@@ -63,11 +63,15 @@ namespace FileInspection.Tests
             DiffDistributor("D002", 2, "2024-04-02", sale.Replace("02/Apr/2024\"", "03/Apr/2024\""));     // sales 01-03 Apr: split
             DiffDistributor("D003", 3, "2024-04-01", "DATERANGE,\"01/Apr/2024\",\"02/Apr/2024\"\r\n");    // no sales: blank
             DiffDistributor("D004", 4, "2024-05-01", sale);                                                 // sales before the cut-off
+            foreach (string type in new[] { "PRODUCT", "RETAILER", "SALE" })                                // no PDistributor row
+                File.Copy(Path.Combine(run["RECEIVE"], "ABC_D001_" + type + ".txt"), Path.Combine(run["NONFWHC"], "ABC_X88_" + type + ".txt"));
             foreach (string f in Directory.GetFiles(run["RECEIVE"])) File.Delete(f);
 
             run.Start();
 
             Assert.Equal(2, Files("VERIFIED", "IN_1_*").Length);
+            Assert.Equal(Files("VERIFIED", "IN_1_*"), Files("VERIFIED", "IN_*"));
+            Assert.Equal(new[] { "ABC_X88_PRODUCT.txt", "ABC_X88_RETAILER.txt", "ABC_X88_SALE.txt" }, Files("NONFWHC", "ABC_*"));
             Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, Files("WHOLEFILE", "ABC_D001_*"));
             Assert.Equal(new[] { "ABC_D002_SALE.txt" }, Files("PERIODREJECTEDDIFF"));
             Assert.Equal(new[] { "ABC_D004_SALE.txt" }, Files("PERIODREJECTEDOLD"));
@@ -105,6 +109,7 @@ namespace FileInspection.Tests
             run.Db.Exec(entry, "ABC_D009_SALE.txt", DateTime.Now.AddDays(-2), 0, 1);
             run.Db.Exec(entry, "ABC_D008_SALE.txt", DateTime.Now.AddDays(-2), 0, 1);
             run.Db.Exec(entry, "ABC_D008_SALE.txt", DateTime.Now.AddDays(-1), 1, 0);
+            foreach (string f in Directory.GetFiles(run["RECEIVE"], "ABC_D001_*")) File.Delete(f);   // no active set inspected before
 
             string log = run.Start();
 
