@@ -20,6 +20,11 @@ for d in tool RECEIVE NONFWHC IMPORT/Log INSPECTED PERIODREJECTEDDIFF PERIODREJE
     mkdir -p "$run/$d"
 done
 sed "s|@RUN@|$run|g" "$sample/ABC_Settings.xml" > "$run/tool/ABC_Settings.xml"
+# The first-time split (J5) reads <IFIToolEXEPath>/Settings.xml; monitoring (J8) writes to the
+# Processes table of monitoring.db, which the example's SQLiteConnectionString names relative to RUN.
+cp "$run/tool/ABC_Settings.xml" "$run/tool/Settings.xml"
+python3 -c 'import sqlite3, sys; sqlite3.connect(sys.argv[1]).executescript(open(sys.argv[2]).read())' \
+    "$run/monitoring.db" "$root/003_MonitoringProcess/Processes.sql"
 sed "s|@RUN@|$run|g" "$sample/SampleData.sql" > "$run/SampleData.sql"
 cp "$sample"/receive/* "$run/RECEIVE/"
 port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
