@@ -54,7 +54,7 @@ namespace FileInspection.Tests
                 DataTable rows = run.Db.Query("select Approved from FileWiseHashCode where FileName = 'ABC_D001_SALE.txt'");
                 Assert.Equal(new object[] { false, true }, rows.Rows.Cast<DataRow>().Select(r => r[0]).OrderBy(a => a));
                 Assert.Single(run.Db.Query("select * from FileWiseHashCode where FileName = 'ABC_D001_PRODUCT.txt'").Rows);
-                Assert.Equal(2, Directory.GetFiles(run["VERIFIED"], "IN_1_*").Length);
+                Assert.Equal(2, run.Files("VERIFIED", "IN_1_*").Length);
             }
         }
     }

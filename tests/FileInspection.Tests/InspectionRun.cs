@@ -43,6 +43,16 @@ namespace FileInspection.Tests
 
         public void Setting(string id, string name) { Db.Exec("update SETTINGS set NAME = ? where ID = ?", name, id); }
 
+        /// <summary>Replaces text in the run's tool/ABC_Settings.xml.</summary>
+        public void SettingsXml(string from, string to)
+        {
+            string xml = Path.Combine(this["tool"], "ABC_Settings.xml");
+            File.WriteAllText(xml, File.ReadAllText(xml).Replace(from, to));
+        }
+
+        /// <summary>The names of a run folder's files, sorted.</summary>
+        public string[] Files(string folder, string pattern = "*") { return Directory.GetFiles(this[folder], pattern).Select(Path.GetFileName).OrderBy(f => f).ToArray(); }
+
         /// <summary>One pass over a folder, as the example program starts it.</summary>
         public string Start(string folder = "RECEIVE", bool inspectFlag = false)
         {

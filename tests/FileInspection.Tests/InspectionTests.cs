@@ -13,15 +13,13 @@ namespace FileInspection.Tests
 
         public void Dispose() { run.Dispose(); }
 
-        string[] Files(string folder, string pattern = "*") { return Directory.GetFiles(run[folder], pattern).Select(Path.GetFileName).OrderBy(f => f).ToArray(); }
-
         [Fact]
         public void ValidSetIsSplitRegisteredAndMovedBadSetRejected()
         {
             string log = run.Start();
 
             // The valid set: one day file per voucher day, named with the MD5 of its lines.
-            string[] days = Files("VERIFIED", "IN_1_*");
+            string[] days = run.Files("VERIFIED", "IN_1_*");
             Assert.Equal(2, days.Length);
             Assert.StartsWith("IN_1_20240401_", days[0]);
             Assert.StartsWith("IN_1_20240402_", days[1]);
@@ -32,7 +30,7 @@ namespace FileInspection.Tests
                 Assert.Equal(md5, day.Split('_')[3].Replace(".txt", ""));
             }
             Assert.Contains("\"INV002\"", File.ReadAllText(Path.Combine(run["VERIFIED"], days[1])));
-            Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, Files("WHOLEFILE", "ABC_D001_*"));
+            Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, run.Files("WHOLEFILE", "ABC_D001_*"));
 
             DataTable hash = run.Db.Query("select DistributorId, FileName, Approved, Rejected from FileWiseHashCode");
             DataRow sale = hash.Select("FileName = 'ABC_D001_SALE.txt'").Single();
@@ -40,15 +38,15 @@ namespace FileInspection.Tests
             Assert.False((bool)sale["Rejected"]);
 
             // The set whose SALE file breaks a rule: rejected with a timestamp, logged.
-            Assert.Matches(@"^ABC_D002_SALE_\d{14}\.txt$", Files("REJECTED").Single());
+            Assert.Matches(@"^ABC_D002_SALE_\d{14}\.txt$", run.Files("REJECTED").Single());
             Assert.Contains("Sale & Free is 0 at row= 1", log);
             Assert.True((bool)hash.Select("FileName = 'ABC_D002_SALE.txt'").Single()["Rejected"]);
 
             // The stray file and the retailer code the master lacks.
-            Assert.Equal(new[] { "stray.txt" }, Files("OTHER"));
+            Assert.Equal(new[] { "stray.txt" }, run.Files("OTHER"));
             string unknown = Directory.GetFiles(Path.Combine(run["IMPORT"], "UNKNOWNCODES")).Single();
             Assert.Contains("R009", File.ReadAllText(unknown));
-            Assert.Empty(Files("RECEIVE", "ABC_*"));
+            Assert.Empty(run.Files("RECEIVE", "ABC_*"));
         }
 
         [Fact]
@@ -58,8 +56,8 @@ namespace FileInspection.Tests
 
             run.Start();
 
-            Assert.Equal(new[] { "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, Files("INCOMPLETE", "ABC_D001_*"));
-            Assert.Empty(Files("VERIFIED", "IN_1_*"));
+            Assert.Equal(new[] { "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, run.Files("INCOMPLETE", "ABC_D001_*"));
+            Assert.Empty(run.Files("VERIFIED", "IN_1_*"));
         }
 
         [Fact]
@@ -71,8 +69,8 @@ namespace FileInspection.Tests
             string log = run.Start();
 
             Assert.Contains("Not allowed date 02/Apr/2024", log);
-            Assert.Single(Files("REJECTED", "ABC_D001_SALE_*"));
-            Assert.Empty(Files("VERIFIED", "IN_1_*"));
+            Assert.Single(run.Files("REJECTED", "ABC_D001_SALE_*"));
+            Assert.Empty(run.Files("VERIFIED", "IN_1_*"));
         }
     }
 }

@@ -17,13 +17,12 @@ namespace FileInspection.Tests
         [Fact]
         public void SaleFileIsSplitIntoTwelveMonthFiles()
         {
-            string xml = Path.Combine(run["tool"], "ABC_Settings.xml");
-            File.WriteAllText(xml, File.ReadAllText(xml).Replace("<SPLITFILEPERIOD>DAY<", "<SPLITFILEPERIOD>MONTH<"));
+            run.SettingsXml("<SPLITFILEPERIOD>DAY<", "<SPLITFILEPERIOD>MONTH<");
 
             run.Start();
 
             // One file per month of the year from FINYEARMONTH, named with the month's last day and the MD5 of its lines.
-            string[] months = Directory.GetFiles(run["VERIFIED"], "ABC_D001_SALE_*").Select(Path.GetFileName).ToArray();
+            string[] months = run.Files("VERIFIED", "ABC_D001_SALE_*");
             Assert.Equal(12, months.Length);
             string april = months.Single(f => f.StartsWith("ABC_D001_SALE_30-04-2024_"));
             string[] lines = File.ReadAllLines(Path.Combine(run["VERIFIED"], april));

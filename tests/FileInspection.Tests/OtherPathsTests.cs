@@ -14,27 +14,23 @@ namespace FileInspection.Tests
 
         public void Dispose() { run.Dispose(); }
 
-        string[] Files(string folder, string pattern = "*") { return Directory.GetFiles(run[folder], pattern).Select(Path.GetFileName).OrderBy(f => f).ToArray(); }
-
         string ToolFile(string name) { return Path.Combine(run["tool"], name); }
-
-        void SettingsXml(string from, string to) { File.WriteAllText(ToolFile("ABC_Settings.xml"), File.ReadAllText(ToolFile("ABC_Settings.xml")).Replace(from, to)); }
 
         [Fact]
         public void PortalCheckInspectsThePassedFolderAndChangesNothing()
         {
             Directory.Move(run["RECEIVE"], run["PORTAL"]);
             Directory.CreateDirectory(run["RECEIVE"]);
-            string[] before = Files("PORTAL");
-            SettingsXml("<SENDMAILFLAG>NO", "<SENDMAILFLAG>YES");
+            string[] before = run.Files("PORTAL");
+            run.SettingsXml("<SENDMAILFLAG>NO", "<SENDMAILFLAG>YES");
 
             string log = run.Start("PORTAL", true);
 
             Assert.Contains("Perfect SALE file", log);
             Assert.Contains("Sale & Free is 0 at row= 1", log);
-            Assert.Equal(before, Files("PORTAL").Where(f => f != "schema.ini"));
+            Assert.Equal(before, run.Files("PORTAL").Where(f => f != "schema.ini"));
             foreach (string folder in new[] { "VERIFIED", "WHOLEFILE", "REJECTED", "OTHER", "MAILDATA", "TEMPLATE", "INACTIVE" })
-                Assert.Empty(Files(folder));
+                Assert.Empty(run.Files(folder));
             Assert.False(Directory.Exists(Path.Combine(run["IMPORT"], "UNKNOWNCODES")));
             Assert.Equal(0, run.Db.Query("select * from FileWiseHashCode").Rows.Count);
             // sendMail logs the body before it connects; SENDMAILFLAG is YES and the body is not empty.
@@ -69,20 +65,20 @@ namespace FileInspection.Tests
 
             run.Start();
 
-            Assert.Equal(2, Files("VERIFIED", "IN_1_*").Length);
-            Assert.Equal(Files("VERIFIED", "IN_1_*"), Files("VERIFIED", "IN_*"));
-            Assert.Equal(new[] { "ABC_X88_PRODUCT.txt", "ABC_X88_RETAILER.txt", "ABC_X88_SALE.txt" }, Files("NONFWHC", "ABC_*"));
-            Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, Files("WHOLEFILE", "ABC_D001_*"));
-            Assert.Equal(new[] { "ABC_D002_SALE.txt" }, Files("PERIODREJECTEDDIFF"));
-            Assert.Equal(new[] { "ABC_D004_SALE.txt" }, Files("PERIODREJECTEDOLD"));
-            Assert.Equal(new[] { "ABC_D003_SALE.txt" }, Files("BLANK"));
+            Assert.Equal(2, run.Files("VERIFIED", "IN_1_*").Length);
+            Assert.Equal(run.Files("VERIFIED", "IN_1_*"), run.Files("VERIFIED", "IN_*"));
+            Assert.Equal(new[] { "ABC_X88_PRODUCT.txt", "ABC_X88_RETAILER.txt", "ABC_X88_SALE.txt" }, run.Files("NONFWHC", "ABC_*"));
+            Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, run.Files("WHOLEFILE", "ABC_D001_*"));
+            Assert.Equal(new[] { "ABC_D002_SALE.txt" }, run.Files("PERIODREJECTEDDIFF"));
+            Assert.Equal(new[] { "ABC_D004_SALE.txt" }, run.Files("PERIODREJECTEDOLD"));
+            Assert.Equal(new[] { "ABC_D003_SALE.txt" }, run.Files("BLANK"));
             Assert.Equal(0, run.Db.Query("select * from FileWiseHashCode").Rows.Count);
         }
 
         [Fact]
         public void ClientModeInspectsTheOneDistributorOfTheEncryptedDistSettings()
         {
-            SettingsXml("<IMPORTAT>SERVER", "<IMPORTAT>CLIENT");
+            run.SettingsXml("<IMPORTAT>SERVER", "<IMPORTAT>CLIENT");
             string dist = ToolFile("DistSettings.xml");
             File.WriteAllText(dist, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample", "DistSettings.xml")).Replace("@RUN@", run.Dir));
             new EncryptDecryptSettings().SetEncryptSchedular(dist);
@@ -90,8 +86,8 @@ namespace FileInspection.Tests
             string log = run.Start();
 
             Assert.Contains("Run At  ### CLIENT", log);
-            Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, Files("WHOLEFILE"));
-            Assert.Equal(3, Files("RECEIVE", "ABC_D002_*").Length);
+            Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, run.Files("WHOLEFILE"));
+            Assert.Equal(3, run.Files("RECEIVE", "ABC_D002_*").Length);
             string xml = File.ReadAllText(dist);
             Assert.Contains("EncryptedData", xml);
             Assert.DoesNotContain("<FOLDERPATH>", xml);
@@ -113,8 +109,8 @@ namespace FileInspection.Tests
 
             string log = run.Start();
 
-            Assert.Equal(new[] { "ABC_X_TEMPLATE1.txt" }, Files("TEMPLATE"));
-            Assert.Equal(new[] { "ABC_D002_PRODUCT.txt", "ABC_D002_RETAILER.txt", "ABC_D002_SALE.txt" }, Files("INACTIVE"));
+            Assert.Equal(new[] { "ABC_X_TEMPLATE1.txt" }, run.Files("TEMPLATE"));
+            Assert.Equal(new[] { "ABC_D002_PRODUCT.txt", "ABC_D002_RETAILER.txt", "ABC_D002_SALE.txt" }, run.Files("INACTIVE"));
             Assert.DoesNotContain("D002 Inspection Started", log);
             Assert.Contains("Start Calling proc for Rejected Mail", log);
             Assert.Equal(2, run.Db.Query("select * from FileWiseHashCode where FileName = 'ABC_D009_SALE.txt' and Rejected = 1").Rows.Count);
@@ -130,7 +126,7 @@ namespace FileInspection.Tests
 
             Assert.Contains("Settings does not Exist :LOGFILEMAILID", log);
             Assert.DoesNotContain("Inspection Started", log);
-            Assert.Equal(7, Files("RECEIVE").Length);
+            Assert.Equal(7, run.Files("RECEIVE").Length);
         }
     }
 }

@@ -23,17 +23,9 @@ namespace FileInspection.Tests
 
         public void Dispose() { run.Dispose(); }
 
-        string[] Files(string folder, string pattern = "*") { return Directory.GetFiles(run[folder], pattern).Select(Path.GetFileName).OrderBy(f => f).ToArray(); }
-
         void Transaction(string table, string voucher, string date, string item = "I1", string code = "P1")
         {
             run.Db.Exec("insert into " + table + " values (?, ?, ?, 'R1', ?, ?, 5, 1, 'CH', ?, 12, 10.5)", D1, voucher, date, item, code, date);
-        }
-
-        void SettingsXml(string from, string to)
-        {
-            string xml = Path.Combine(run["tool"], "ABC_Settings.xml");
-            File.WriteAllText(xml, File.ReadAllText(xml).Replace(from, to));
         }
 
         [Fact]
@@ -59,8 +51,8 @@ namespace FileInspection.Tests
 
             // One file a day from 01/Apr/2024 to 31/Mar/2025 for sales, purchases and other
             // transactions, named with the MD5 of its lines joined.
-            foreach (string prefix in new[] { "IN", "DN", "OT" }) Assert.Equal(365, Files("VERIFIED", prefix + "_1_*").Length);
-            string first = Files("VERIFIED", "IN_1_20240401_*").Single();
+            foreach (string prefix in new[] { "IN", "DN", "OT" }) Assert.Equal(365, run.Files("VERIFIED", prefix + "_1_*").Length);
+            string first = run.Files("VERIFIED", "IN_1_20240401_*").Single();
             string[] lines = File.ReadAllLines(Path.Combine(run["VERIFIED"], first));
             Assert.Equal(new[] { "\"CV1\",\"01/Apr/2024\",\"R1\",\"CP1\",\"5.0000\",\"1.0000\",\"CH\",\"01/Apr/2024\",\"12\",\"10.50\"",
                 "\"V1\",\"01/Apr/2024\",\"R1\",\"P1\",\"5.0000\",\"1.0000\",\"CH\",\"01/Apr/2024\",\"12\",\"10.50\"" }, lines);
@@ -73,11 +65,11 @@ namespace FileInspection.Tests
             // The masters are split too; all of D001's files go to the whole-file folder, the
             // inactive D002's stay.
             string today = DateTime.Now.ToString("yyyyMMdd");
-            Assert.Single(Files("VERIFIED", "AD_1_" + today + "_*"));
+            Assert.Single(run.Files("VERIFIED", "AD_1_" + today + "_*"));
             string products = Directory.GetFiles(run["VERIFIED"], "PR_1_" + today + "_*").Single();
             Assert.Equal(File.ReadAllLines(Path.Combine(run["WHOLEFILE"], "ABC_D001_PRODUCT.txt")), File.ReadAllLines(products));
-            Assert.Equal(new[] { "ABC_D001_ADJUSTMENT.txt", "ABC_D001_PRODUCT.txt", "ABC_D001_PURCHASE.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, Files("WHOLEFILE"));
-            Assert.Equal(3, Files("RECEIVE", "ABC_D002_*").Length);
+            Assert.Equal(new[] { "ABC_D001_ADJUSTMENT.txt", "ABC_D001_PRODUCT.txt", "ABC_D001_PURCHASE.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, run.Files("WHOLEFILE"));
+            Assert.Equal(3, run.Files("RECEIVE", "ABC_D002_*").Length);
         }
 
         /// <summary>
@@ -132,7 +124,7 @@ namespace FileInspection.Tests
             DataTable split = run.Db.Query("select HASHCODE, DQCopyFileToBackupTxtPath from SPLITFILEINFO");
             Assert.Equal("h6", split.Rows.Cast<DataRow>().Single()["HASHCODE"]);
             Assert.False((bool)split.Rows[0]["DQCopyFileToBackupTxtPath"]);
-            Assert.Equal(new[] { "IN_1_20240406_h6.txt" }, Files("BACKUP"));
+            Assert.Equal(new[] { "IN_1_20240406_h6.txt" }, run.Files("BACKUP"));
             Assert.Equal("V6", run.Db.Query("select VoucherNumber from Sales").Rows.Cast<DataRow>().Single()[0]);
             Assert.Equal("V7", run.Db.Query("select VoucherNumber from Sales_IFI_Deleted").Rows.Cast<DataRow>().Single()[0]);
         }
@@ -211,8 +203,8 @@ namespace FileInspection.Tests
         {
             using (var smtp = new Smtp(run.Dir))
             {
-                SettingsXml("<SENDMAILFLAG>NO<", "<SENDMAILFLAG>YES<");
-                SettingsXml("<SMTPSERVERPORT>2525<", "<SMTPSERVERPORT>" + smtp.Port + "<");
+                run.SettingsXml("<SENDMAILFLAG>NO<", "<SENDMAILFLAG>YES<");
+                run.SettingsXml("<SMTPSERVERPORT>2525<", "<SMTPSERVERPORT>" + smtp.Port + "<");
                 run.Setting("IsCreateZipForMailData", "true");
                 var form = new MainForm();
 
@@ -235,7 +227,7 @@ namespace FileInspection.Tests
             using (var smtp = new Smtp(run.Dir))
             {
                 // The run loads the SMTP settings; with SENDMAILFLAG NO it mails nothing itself.
-                SettingsXml("<SMTPSERVERPORT>2525<", "<SMTPSERVERPORT>" + smtp.Port + "<");
+                run.SettingsXml("<SMTPSERVERPORT>2525<", "<SMTPSERVERPORT>" + smtp.Port + "<");
                 var form = new MainForm();
                 form.startProcess(run["RECEIVE"], false, "", "\\InspectionLog.txt");
 
