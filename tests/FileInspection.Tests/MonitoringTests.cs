@@ -75,6 +75,30 @@ namespace FileInspection.Tests
             Assert.Equal(15, (At(r["EstimatedEndTime"]) - At(r["StartTime"])).TotalMinutes);
         }
 
+        [Fact]
+        public void AlertEstimateReadsEarlierRowsUnderAnotherCulture()
+        {
+            Insert("01/Dec/2026 10:00 AM", "01/Dec/2026 10:30 AM", "1");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
+            try { new ProcessDML().AddEntryInMonitoringDatabase(conn, "ACME", 0, "/ifi", "/log.txt", "Alert", "", "", 15, "FileInspection_IFI", "", "ACME", "IFI"); }
+            finally { CultureInfo.CurrentCulture = culture; }
+
+            Assert.Equal(2, Rows("MessageType='Alert'").Rows.Count);
+        }
+
+        [Fact]
+        public void ErrorWithAnExceptionNeverThrownIsLogged()
+        {
+            var log = new GenericLogger.GenericLogger(37, "ACME", "MonitoringTests");
+            log.GenericError("first ", "Error", "f", new Exception("built, not thrown"));
+            log.GenericError("second ", "Error", "f", new Exception("built, not thrown"));
+
+            string text = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "MonitoringTests_" + DateTime.Now.ToString("yyyyMMdd") + ".txt"));
+            Assert.Contains("first built, not thrown", text);
+            Assert.Contains("second built, not thrown", text);
+        }
+
         void Insert(string start, string estimatedEnd, string files)
         {
             new ProcessDML().executeNonQuery(conn, new ProcessEntity

@@ -66,7 +66,7 @@ namespace GenericLogger
                     {
                         System.IO.File.AppendAllText(strFilename, "\"" + DateTime.Now + "\"" + (char)strcharacter + "\"" + strProjectName + "\""
                              + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + Futionname
-                            + "," + exceptiondata.StackTrace.Substring(exceptiondata.StackTrace.LastIndexOf(":line") + 6)
+                            + "," + LineOf(exceptiondata)
                             + "\"" + (char)strcharacter + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
                     }
                     intcounter++;
@@ -85,7 +85,7 @@ namespace GenericLogger
                     {
                         System.IO.File.AppendAllText(strFilename, "\"" + DateTime.Now + "\"" + (char)strcharacter + "\"" + strProjectName + "\""
                            + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + Futionname
-                          + "," + exceptiondata.StackTrace.Substring(exceptiondata.StackTrace.LastIndexOf(":line") + 6)
+                          + "," + LineOf(exceptiondata)
                           + "\"" + (char)strcharacter + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
                     }
                 }
@@ -100,6 +100,13 @@ namespace GenericLogger
                           + "\"" + (char)strcharacter + "\"" + strdatastatus + ex.Message + "\"" + Environment.NewLine);
                 intcount++;
             }
+        }
+
+        // The text after the trace's last ":line"; none for an exception built but never thrown,
+        // which has no stack trace.
+        static string LineOf(Exception e)
+        {
+            return e.StackTrace == null ? "" : e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line") + 6);
         }
     }
 }

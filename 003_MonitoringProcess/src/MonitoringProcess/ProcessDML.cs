@@ -230,10 +230,10 @@ namespace MonitoringProcess
                     {
                         foreach (DataRow drExistingProcess in dtExistingProcess.Rows)
                         {
-                            // Stored times are parsed with the current culture; a culture that
-                            // can't read "dd/MMM/yyyy hh:mm tt" throws here.
-                            DateTime tStart = DateTime.Parse(drExistingProcess["StartTime"].ToString());
-                            DateTime tEnd = DateTime.Parse(drExistingProcess["EstimatedEndTime"].ToString());
+                            // Stored times are written with the invariant culture below, so they
+                            // are read back with it.
+                            DateTime tStart = DateTime.Parse(drExistingProcess["StartTime"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                            DateTime tEnd = DateTime.Parse(drExistingProcess["EstimatedEndTime"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
                             totalnooffile = totalnooffile + int.Parse(drExistingProcess["NoOfFiles"].ToString());
                             totalpredictiontimespan = totalpredictiontimespan + (tEnd.Subtract(tStart));
 
