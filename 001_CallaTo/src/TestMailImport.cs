@@ -44,20 +44,19 @@ namespace CallaTo
             Int32 EmailRefId = 1;
 
             // Two ODBC connections are opened. myConnection reads the settings and the master
-            // table. myCn is used only for the Executed/ExecutedOn updates of manual rows.
+            // table. myCn is used only for the Executed/ExecutedOn updates of manual rows. Both are
+            // closed when the run ends.
             OdbcConnection myConnection = new OdbcConnection(connectionString);
             if (myConnection.State == ConnectionState.Closed) myConnection.Open();
             OdbcConnection myCn = new OdbcConnection(connectionString);
             if (myCn.State == ConnectionState.Closed) myCn.Open();
 
-            // This runs before the try block. If the SAPLMAILERPATH setting row is missing,
-            // ExecuteScalar returns null and ToString throws straight to the caller, so no report
-            // is processed.
-            OdbcCommand MydrCmd = new OdbcCommand("select name from settings where id='SAPLMAILERPATH'", myConnection);
-            String strMailerPath = MydrCmd.ExecuteScalar().ToString();
-
             try
             {
+                // If the SAPLMAILERPATH setting row is missing, ExecuteScalar returns null and
+                // ToString throws; that is logged below, so no report is processed.
+                OdbcCommand MydrCmd = new OdbcCommand("select name from settings where id='SAPLMAILERPATH'", myConnection);
+                String strMailerPath = MydrCmd.ExecuteScalar().ToString();
 
                 //Execute prDealerwiseFavouriteReport procedure start
                 strSql = "SELECT count(*) FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[prDealerwiseFavouriteReport]') AND type in (N'P', N'PC')";
@@ -354,7 +353,7 @@ namespace CallaTo
                                 {
                                     strOutput = excelNewBrand(dsSP, rptName, Criteria, rptTitle, format);
                                 }
-                                else if (Criteria.Contains("prKPITargetVsAchivementYTD"))
+                                else if (strScript.Contains("prKPITargetVsAchivementYTD"))
                                 {
                                     strOutput = KPITargetVsAchivementYTD("", "Generated On " + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"), "CustomerWise Target Vs Achivement", "", "", dataSet, true, true);
                                     rptName = rptName + ".xls";
@@ -363,7 +362,7 @@ namespace CallaTo
                                     tw2.WriteLine(strOutput);
                                     tw2.Close();
                                 }
-                                else if (Criteria.Contains("prKPIStockNormSMS"))
+                                else if (strScript.Contains("prKPIStockNormSMS"))
                                 {
                                     strOutput = KPIStockNorms("", "Generated On " + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss"), "Stock Norms", "", "", dataSet, true, true);
                                     rptName = rptName + ".xls";
@@ -372,7 +371,7 @@ namespace CallaTo
                                     tw2.WriteLine(strOutput);
                                     tw2.Close();
                                 }
-                                else if (Criteria.Contains("SELECT * FROM SMS order by id"))
+                                else if (strScript.Contains("SELECT * FROM SMS order by id"))
                                 {
                                     // Every SMS export uses the same fixed file name, so each run
                                     // overwrites the previous file. Values are written without
@@ -554,8 +553,8 @@ namespace CallaTo
             }
             finally
             {
-                // Only myConnection is closed here.
                 myConnection.Close();
+                myCn.Close();
                 WriteToLog("processDataUsingPostTableXML", " Finished");
             }
             WriteToLog("processDataUsingPostTableXML", "End");
@@ -570,7 +569,9 @@ namespace CallaTo
         public void SaveAsExcel(string strFilePath)
         {
             String strIsErrorLoggingEnabled = "";
-            
+            Excel.Application app = null;
+            Excel.Workbook wk = null;
+
             try
             {
                 //Check Whether Excel File Setting Value is true or false and get value from odbcdatasource 
@@ -584,6 +585,7 @@ namespace CallaTo
                 // reads "true", in any letter case. If the setting is missing, ExecuteScalar
                 // returns null and the save is skipped through the general catch.
                 strIsErrorLoggingEnabled = MydrCmd.ExecuteScalar().ToString();
+                myCn.Close();
 
                 //Log excel file details
                 if (strIsErrorLoggingEnabled.ToUpper().Equals("TRUE"))
@@ -605,14 +607,14 @@ namespace CallaTo
                 //seting up enviromentalnt of excel object
 
                 Type type = Type.GetType("Mono.Runtime") == null ? Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")) : typeof(Excel.Application);
-                Excel.Application app = (Excel.Application)Activator.CreateInstance(type);
+                app = (Excel.Application)Activator.CreateInstance(type);
                 if (strIsErrorLoggingEnabled.ToUpper().Equals("TRUE"))
                 {
                     if (app != null) WriteToExcelErrorLog("SaveAsExcel()", "Excel Object created ");
                 }
 
                 app.SheetsInNewWorkbook = 1;
-                Excel.Workbook wk = (Excel.Workbook)app.Workbooks.Open(strFilePath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                wk = (Excel.Workbook)app.Workbooks.Open(strFilePath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
                 // Alerts are turned off before SaveAs, so overwriting the open file does not stop
                 // on a prompt.
                 app.DisplayAlerts = false;
@@ -679,7 +681,16 @@ namespace CallaTo
                 WriteToLog(" Test.aspx.cs :SaveAsExcel()", strFilePath + " ---- " + ex.Message.ToString());
 
             }
-
+            finally
+            {
+                // After a failure Excel is still running: quit it and release its objects.
+                if (app != null)
+                {
+                    app.Quit();
+                    if (wk != null && Marshal.IsComObject(wk)) Marshal.ReleaseComObject(wk);
+                    if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
+                }
+            }
         }
 
         /// <summary>
@@ -705,6 +716,7 @@ namespace CallaTo
 
                 MydrCmd = new OdbcCommand("select name from settings where id='IMPORTPATH'", myCn);
                 String strErrorLogPath = MydrCmd.ExecuteScalar().ToString();
+                myCn.Close();
 
                 strErrorLogPath = strErrorLogPath + "\\Log\\";
 

@@ -79,6 +79,19 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void KpiScriptIsWrittenByTheKpiExporter()
+        {
+            db.Exec("create procedure prKPITargetVsAchivementYTD as select Distributor as Customer, ERPCode as FTM_Target from PDistributor");
+            ManualRequest(1, "ABC_KPI", "xls", "exec prKPITargetVsAchivementYTD");
+
+            new TestMailImport().processDataUsingPostTableXML("", "", "", "", "", "", Favourites());
+
+            string html = File.ReadAllText(Directory.GetFiles(reports).Single());
+            Assert.Contains("CustomerWise Target Vs Achivement", html);
+            Assert.DoesNotContain("FTM_", html);
+        }
+
+        [Fact]
         public void SaveAsExcelSavesTheHtmlWorkbookThroughExcel()
         {
             string xls = Path.Combine(reports, "Report.xls");
