@@ -417,6 +417,11 @@ namespace FileInspectionLibrary
             {
                 genericLogger.GenericError("", "Error", "DaywiseTransactionCheck()", ex);
             }
+            finally
+            {
+                if (conn.State == ConnectionState.Open)
+                    conn.Close();
+            }
         }
 
         /// <summary>
