@@ -69,8 +69,8 @@ namespace FileInspectionLibrary
                     {
                         // A schema.ini describes the text files for the ODBC text driver. It is
                         // not a transaction file, so it is skipped both here and in the backup
-                        // folder.
-                        if (fi.Name.ToString().ToUpper() != "SCHEMA.INI")
+                        // folder, as is any name with fewer than four '_'-separated parts.
+                        if (fi.Name.ToString().ToUpper() != "SCHEMA.INI" && fi.Name.ToString().Split('_').Length >= 4)
                         {
                             // Every flag is reset per file, because the flags are declared outside
                             // the loop and a stale true would pick the wrong case.
@@ -85,10 +85,8 @@ namespace FileInspectionLibrary
                             dbDeleteDataFlag = false;
 
                             strFileName = fi.Name.ToString();
-                            // Names must have at least four '_'-separated parts, as
-                            // type_distributor_yyyyMMdd_hash.ext. Fewer parts throw
-                            // IndexOutOfRange, and that exception aborts the whole folder scan
-                            // through the outer catch.
+                            // Names have at least four '_'-separated parts here, as
+                            // type_distributor_yyyyMMdd_hash.ext.
                             string[] arrfilePart = strFileName.Split('_');
                             // The type is compared case-sensitively here, but upper-cased when the
                             // backup folder is scanned and when the transaction tables are chosen.
@@ -181,7 +179,7 @@ namespace FileInspectionLibrary
                                         tempSFName = fi1.Name.ToString();
                                         string[] arrtempfilePart = tempSFName.Split('_');
                                         fileName = arrtempfilePart[0].ToString().ToUpper();
-                                        if (fileName == "IN" || fileName == "DN" || fileName == "OT")
+                                        if ((fileName == "IN" || fileName == "DN" || fileName == "OT") && arrtempfilePart.Length >= 4)
                                         {
                                             tempSFName = (arrtempfilePart[3].Split('.'))[0];
                                             // The prefix "type_distId_date" marks a backup file

@@ -130,6 +130,22 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void DaywiseCheckPassesOverNamesThatAreNotDayFiles()
+        {
+            // A day file a failed split left without its hash, in the verified and the backup
+            // folder: neither stops the check of the day files.
+            File.WriteAllText(Path.Combine(run["VERIFIED"], "IN_1_20240410.txt"), "\"x\"\r\n");
+            File.WriteAllText(Path.Combine(run["BACKUP"], "IN_1_20240411.txt"), "\"x\"\r\n");
+            DayFile("2024-04-05", "h5"); SplitInfo("2024-04-05", "h5", 0, 0, 0);
+
+            string log = StartWithDaywiseCheck();
+
+            Assert.Contains("\"Case 2A\"", log);
+            Assert.Contains("\"DayWise Transaction check Ended\"", log);
+            Assert.Empty(run.Db.Query("select * from SPLITFILEINFO").Rows);
+        }
+
+        [Fact]
         public void DayFileWithoutSplitInfoArchivesAndDeletesThatDaysTransactions()
         {
             DayFile("2024-04-09", "h9");
