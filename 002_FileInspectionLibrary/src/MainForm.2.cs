@@ -172,9 +172,12 @@ namespace FileInspectionLibrary
                         OdbcDataAdapter da = new OdbcDataAdapter(query, conn1);
                         AddPeriodParameters(da.SelectCommand, dtDocFrom, dtDocTo);
                         // A timeout of 0 lets the full-year query run without a time limit.
+                        // Only a CSV row has a query, so for any other type nothing is read
+                        // and no day file is written below.
                         da.SelectCommand.CommandTimeout = 0;
                         DataTable dt = new DataTable("Customer");
-                        da.Fill(dt);
+                        if (FILETYPE == "CSV")
+                            da.Fill(dt);
 
                         // The file type is read again from the current reader row. It matches
                         // FILETYPE, which was set from the same row.
@@ -308,7 +311,8 @@ namespace FileInspectionLibrary
                         AddPeriodParameters(da.SelectCommand, dtDocFrom, dtDocTo);
                         da.SelectCommand.CommandTimeout = 0;
                         DataTable dt = new DataTable("Customer");
-                        da.Fill(dt);
+                        if (FILETYPE == "CSV")
+                            da.Fill(dt);
 
                         if (dataReader["FileType"].ToString().ToUpper() == "CSV")
                         {
@@ -407,7 +411,8 @@ namespace FileInspectionLibrary
                         AddPeriodParameters(da.SelectCommand, dtDocFrom, dtDocTo);
                         da.SelectCommand.CommandTimeout = 0;
                         DataTable dt = new DataTable("Customer");
-                        da.Fill(dt);
+                        if (FILETYPE == "CSV")
+                            da.Fill(dt);
 
                         if (dataReader["FileType"].ToString().ToUpper() == "CSV")
                         {

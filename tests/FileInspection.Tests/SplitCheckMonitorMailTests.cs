@@ -72,6 +72,20 @@ namespace FileInspection.Tests
             Assert.Equal(3, run.Files("RECEIVE", "ABC_D002_*").Length);
         }
 
+        [Fact]
+        public void FirstSplitOfANonCsvDistributorLeavesTheOthersSplit()
+        {
+            // D001's files are not CSV, so it has no query; D002, after it, is still split.
+            run.Setting("FIRSTSPLITIMP", "true");
+            File.Copy(Path.Combine(run["tool"], "ABC_Settings.xml"), Path.Combine(run["tool"], "Settings.xml"));
+            run.Db.Exec("update DistributorFileTypeSettings set FileType = 2 where DistributorId = ?", D1);
+
+            run.Start();
+
+            Assert.Empty(run.Files("VERIFIED", "IN_1_*"));
+            Assert.Equal(365, run.Files("VERIFIED", "IN_2_*").Length);
+        }
+
         /// <summary>
         /// startProcess as run with the app setting DaywiseTransactionCheck=YES. The test config
         /// says NO and a process reads its config once, so this run goes in an AppDomain of its
