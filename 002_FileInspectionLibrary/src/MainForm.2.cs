@@ -105,9 +105,9 @@ namespace FileInspectionLibrary
                     DirectoryInfo diVerifiedDir = new DirectoryInfo(VERIFIEDFOLDERPATH);
                     DIST_ID = dataReader["DistributorId"].ToString();
 
-                    // Contains also matches inside longer tokens. A sequence holding "ADJUSTMENT"
-                    // also passes the "AD" test further down, so one row can run more than one
-                    // block.
+                    // Contains also matches inside longer tokens, so one row can run more than one
+                    // block. "ADJUSTMENT" is taken out before the "AD" test further down, so it
+                    // does not run the retailer block.
                     if ((dataReader["FileSequence"].ToString().Contains("IN")) || (dataReader["FileSequence"].ToString().Contains("SALE")))
                     {
                         filePrefix = "IN";
@@ -457,7 +457,7 @@ namespace FileInspectionLibrary
                         }
                         conn1.Close();
                     }
-                    if ((dataReader["FileSequence"].ToString().Contains("AD")) || (dataReader["FileSequence"].ToString().Contains("RETAILER")))
+                    if ((dataReader["FileSequence"].ToString().Replace("ADJUSTMENT", "").Contains("AD")) || (dataReader["FileSequence"].ToString().Contains("RETAILER")))
                     {
                         txtToDt.WriteToLogFile("Files Creation Started " + dataReader["ERPCODE"].ToString(), "AD", logFilePath, logFileName);
                         // Masters are handled only for naming convention "2". Other values skip
@@ -528,13 +528,15 @@ namespace FileInspectionLibrary
             catch (Exception ex)
             {
                 // Any failure stops the remaining reader rows and is logged under "importFiles".
-                // The finally block still closes conn.
+                // The finally block still closes conn and the day file being written.
                 txtToDt.WriteToAppLogFile("importFiles ", ex.Message);
             }
             finally
             {
                 if (conn.State == ConnectionState.Open)
                     conn.Close();
+                if (streamWriter != null)
+                    streamWriter.Close();
             }
         }
 
@@ -546,8 +548,8 @@ namespace FileInspectionLibrary
                 // ODBC binds "?" markers by position and ignores these names. The order must stay
                 // from, to, distributor, once for each half of the union, giving six values in
                 // all.
-                command.Parameters.AddWithValue("@fromDate" + pass, dtDocFrom.ToString("dd/MMM/yyyy"));
-                command.Parameters.AddWithValue("@toDate" + pass, dtDocTo.ToString("dd/MMM/yyyy"));
+                command.Parameters.AddWithValue("@fromDate" + pass, dtDocFrom.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture));
+                command.Parameters.AddWithValue("@toDate" + pass, dtDocTo.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture));
                 command.Parameters.AddWithValue("@distId" + pass, DIST_ID);
             }
         }
