@@ -1038,8 +1038,8 @@ namespace FileInspectionLibrary
                 // Create an EncryptedXml object.
                 EncryptedXml exml = new EncryptedXml(doc);
 
-                // Encrypt the content of the DistSettings element.
-                byte[] rgbOutput = exml.EncryptData(doc.SelectSingleNode("/DistSettings") as XmlElement, tdes, true);
+                // Encrypt the whole DistSettings element, tags included.
+                byte[] rgbOutput = exml.EncryptData(doc.SelectSingleNode("/DistSettings") as XmlElement, tdes, false);
 
                 // Create an EncryptedData object and populate it.
                 EncryptedData edElement = new EncryptedData();

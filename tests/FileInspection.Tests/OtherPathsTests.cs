@@ -1,13 +1,16 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using FileInspectionLibrary;
 using Xunit;
 
 namespace FileInspection.Tests
 {
     /// <summary>The other paths of startProcess: J2 portal check, J3 differential pass, J4 CLIENT mode,
-    /// J10 template and inactive files with the rejected-entries procedure, a missing setting.</summary>
+    /// J10 template and inactive files with the rejected-entries procedure, a missing setting; and the
+    /// DistSettings encryption.</summary>
     public class OtherPathsTests : IDisposable
     {
         readonly InspectionRun run = new InspectionRun();
@@ -91,6 +94,31 @@ namespace FileInspection.Tests
             string xml = File.ReadAllText(dist);
             Assert.Contains("EncryptedData", xml);
             Assert.DoesNotContain("<FOLDERPATH>", xml);
+        }
+
+        [Fact]
+        public void DistSettingsEncryptedWithATripleDesKeyDecryptsToTheWholeElement()
+        {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = run["tool"];
+            try
+            {
+                File.WriteAllText("DistSettings.xml", "<DistSettings><FOLDERPATH>" + run["RECEIVE"] + "</FOLDERPATH><TOTALFILES>3</TOTALFILES></DistSettings>");
+                TextToDataTable txtToDt = new TextToDataTable();
+                TripleDES key = TripleDES.Create();
+
+                txtToDt.EncryptXML(key);
+                Assert.DoesNotContain("TOTALFILES", File.ReadAllText("encxml.xml"));
+                txtToDt.DecryptXML(key);
+
+                DataSet ds = new DataSet();
+                ds.ReadXml("decxml.xml");
+                Assert.Equal("3", ds.Tables["DistSettings"].Rows[0]["TOTALFILES"]);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
         }
 
         [Fact]
