@@ -501,6 +501,18 @@ namespace FileInspectionLibrary
                 fs.Close();
                 fs.Dispose();
             }
+            dtColumns.Columns.Clear();
+            dtColumns.Columns.Add("Vouchernumber");
+            dtColumns.Columns.Add("Voucherdate");
+            dtColumns.Columns.Add("vendorcode");
+            dtColumns.Columns.Add("productcode");
+            dtColumns.Columns.Add("salequantity");
+            dtColumns.Columns.Add("freequantity");
+            dtColumns.Columns.Add("chalannumber");
+            dtColumns.Columns.Add("chalandate");
+            dtColumns.Columns.Add("packing");
+            dtColumns.Columns.Add("prst");
+            dtColumns.Columns.Add("remarks");
         }
 
         public void iniFileCreationBILL(string dirName, string filenm)

@@ -72,5 +72,22 @@ namespace FileInspection.Tests
             Assert.Single(run.Files("REJECTED", "ABC_D001_SALE_*"));
             Assert.Empty(run.Files("VERIFIED", "IN_1_*"));
         }
+
+        [Fact]
+        public void ReturnsFileInTheSequenceIsReadWithItsOwnColumns()
+        {
+            run.Db.Exec("update DistributorFileTypeSettings set FileSequence = 'PRODUCT,RETAILER,SALE,RETURNS', NoOfFiles = 4 where DistributorId = ?", "000000000000001");
+            run.SettingsXml("<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE<", "<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE,RETURNS<");
+            // No DATERANGE lines: the set's date-range comparison does not take a RETURNS file.
+            string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
+            File.WriteAllLines(sale, File.ReadAllLines(sale).Skip(1));
+            File.WriteAllText(Path.Combine(run["RECEIVE"], "ABC_D001_RETURNS.txt"), "\"RET001\",\"01/Apr/2024\",\"R001\",\"P001\",\"2\",\"0\",\"\",\"\",\"12\",\"25.50\",\"damaged\"\r\n");
+
+            string log = run.Start();
+
+            Assert.Contains("Perfect RETURNS file", log);
+            Assert.Single(run.Files("VERIFIED", "RT_1_20240401_*"));
+            Assert.Empty(run.Files("REJECTED", "ABC_D001_*"));
+        }
     }
 }
