@@ -92,6 +92,7 @@ namespace FileInspectionLibrary
                   catch (Exception e)
                   {
                       Console.WriteLine(e.Message);
+                      throw;
                   }
                   finally
                   {

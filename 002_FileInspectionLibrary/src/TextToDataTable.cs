@@ -781,7 +781,7 @@ namespace FileInspectionLibrary
             }
             catch (Exception exp)
             {
-                WriteToLogFile("inside  iniFileCreationAD exception ", exp.Message, "", "");
+                WriteToLogFile("inside  iniFileCreationAD exception ", exp.Message, logFilePath, logFile);
             }
         }
 
@@ -822,7 +822,7 @@ namespace FileInspectionLibrary
         /// </summary>
         public void WriteToLogFile(string FunctionName, string message, string strLogPath, string strLogFileName)
         {
-            OdbcConnection dccon;
+            OdbcConnection dccon = null;
             OdbcConnection OdbcCon1;
             try
             {
@@ -896,6 +896,8 @@ namespace FileInspectionLibrary
             }
             finally
             {
+                if (dccon != null)
+                    dccon.Close();
                 // writer is static and shared by all instances, so the finally block may close a
                 // stream that another instance opened.
                 if (streamWriter != null)
@@ -912,7 +914,7 @@ namespace FileInspectionLibrary
         /// </summary>
         public void WriteToConsolidatedLogFile(string FunctionName, string message)
         {
-            OdbcConnection dccon;
+            OdbcConnection dccon = null;
             OdbcConnection OdbcCon1;
             try
             {
@@ -982,6 +984,8 @@ namespace FileInspectionLibrary
             }
             finally
             {
+                if (dccon != null)
+                    dccon.Close();
                 if (streamWriter != null)
                     streamWriter.Close();
                 if (writer != null)
