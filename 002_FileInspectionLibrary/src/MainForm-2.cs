@@ -1061,13 +1061,13 @@ namespace FileInspectionLibrary
                                                                         }
                                                                     }
                                                                 }
-                                                                // Every adjacent pair of slots is compared,
-                                                                // including null slots. One difference marks the
-                                                                // whole set as not matched.
+                                                                // Every adjacent pair of the j filled slots is
+                                                                // compared. One difference marks the whole set as
+                                                                // not matched.
                                                                 if (dates.Length > 1)
                                                                 {
                                                                     bool isMatched = true;
-                                                                    for (int i = 0; i < dates.Length - 1; i++)
+                                                                    for (int i = 0; i < j - 1; i++)
                                                                     {
                                                                         if (dates[i] != dates[i + 1])
                                                                         {
@@ -1538,7 +1538,7 @@ namespace FileInspectionLibrary
                                                                     if (dates.Length > 1)
                                                                     {
                                                                         bool isMatched = true;
-                                                                        for (int i = 0; i < dates.Length - 1; i++)
+                                                                        for (int i = 0; i < j - 1; i++)
                                                                         {
                                                                             if (dates[i] != dates[i + 1])
                                                                             {

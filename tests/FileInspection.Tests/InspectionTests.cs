@@ -61,6 +61,21 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void SetWithAnUndatedTransactionFileIsImported()
+        {
+            // D001 also sends an OUTSTANDING file, which carries no DATERANGE.
+            run.SettingsXml("<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE<", "<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE,OUTSTANDING<");
+            run.Db.Exec("update DistributorFileTypeSettings set FileSequence = 'PRODUCT,RETAILER,SALE,OUTSTANDING', NoOfFiles = 4 where DistributorId = ?", "000000000000001");
+            File.WriteAllText(Path.Combine(run["RECEIVE"], "ABC_D001_OUTSTANDING.txt"), "\"R001\",\"100.50\",\"01/Apr/2024\"\r\n");
+
+            string log = run.Start();
+
+            Assert.DoesNotContain("DATERANGE does not match", log);
+            Assert.Empty(run.Files("REJECTED", "ABC_D001_*"));
+            Assert.Equal(2, run.Files("VERIFIED", "IN_1_*").Length);
+        }
+
+        [Fact]
         public void SaleOutsideItsDateRangeIsRejected()
         {
             string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
