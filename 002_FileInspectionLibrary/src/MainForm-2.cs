@@ -1700,9 +1700,9 @@ namespace FileInspectionLibrary
 
                                     if (!IsFileCheckFromPortal)
                                     {
-                                        // Closing-stock files are only moved when the same name
-                                        // exists in ReceivePath.
-                                        foreach (FileInfo fiad in di.GetFileSystemInfos("*_CLOSINGSTOCK.txt"))
+                                        // Closing-stock files still in ReceivePath are moved; di
+                                        // may point at NONFWHCPATH by now.
+                                        foreach (FileInfo fiad in new DirectoryInfo(ReceivePath).GetFileSystemInfos("*_CLOSINGSTOCK.txt"))
                                         {
                                             if (System.IO.File.Exists(ReceivePath + "\\" + fiad.Name))
                                             {

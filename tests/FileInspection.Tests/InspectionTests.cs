@@ -50,14 +50,17 @@ namespace FileInspection.Tests
         }
 
         [Fact]
-        public void ShortSetGoesToIncompleteSets()
+        public void ShortSetGoesToIncompleteSetsAndClosingStockToItsFolder()
         {
             File.Delete(Path.Combine(run["RECEIVE"], "ABC_D001_PRODUCT.txt"));
+            File.WriteAllText(Path.Combine(run["RECEIVE"], "ABC_D001_CLOSINGSTOCK.txt"), "\"P001\",\"5\"\r\n");
 
             run.Start();
 
             Assert.Equal(new[] { "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, run.Files("INCOMPLETE", "ABC_D001_*"));
             Assert.Empty(run.Files("VERIFIED", "IN_1_*"));
+            Assert.Equal(new[] { "ABC_D001_CLOSINGSTOCK.txt" }, run.Files("CLOSINGSTOCK"));
+            Assert.Equal(new[] { "stray.txt" }, run.Files("OTHER"));
         }
 
         [Fact]
