@@ -1337,7 +1337,7 @@ namespace FileInspectionLibrary
                                             DataTable dtDistErpCode = new DataTable();
                                             dtDistErpCode.Columns.Add("ERPCODE");
 
-                                            foreach (FileInfo fiad in di.GetFileSystemInfos(COMPANYALIAS + "_*.txt"))
+                                            foreach (FileInfo fiad in di.GetFileSystemInfos(COMPANYALIAS + "_*_*.txt"))
                                             {
                                                 isFileForOld = false;
                                                 string strDistGetNameFromFile = fiad.Name;

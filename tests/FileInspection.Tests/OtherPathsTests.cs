@@ -64,13 +64,14 @@ namespace FileInspection.Tests
             DiffDistributor("D004", 4, "2024-05-01", sale);                                                 // sales before the cut-off
             foreach (string type in new[] { "PRODUCT", "RETAILER", "SALE" })                                // no PDistributor row
                 File.Copy(Path.Combine(run["RECEIVE"], "ABC_D001_" + type + ".txt"), Path.Combine(run["NONFWHC"], "ABC_X88_" + type + ".txt"));
+            File.WriteAllText(Path.Combine(run["NONFWHC"], "ABC_NOTES.txt"), "no code in its name");              // one underscore
             foreach (string f in Directory.GetFiles(run["RECEIVE"])) File.Delete(f);
 
             run.Start();
 
             Assert.Equal(2, run.Files("VERIFIED", "IN_1_*").Length);
             Assert.Equal(run.Files("VERIFIED", "IN_1_*"), run.Files("VERIFIED", "IN_*"));
-            Assert.Equal(new[] { "ABC_X88_PRODUCT.txt", "ABC_X88_RETAILER.txt", "ABC_X88_SALE.txt" }, run.Files("NONFWHC", "ABC_*"));
+            Assert.Equal(new[] { "ABC_NOTES.txt", "ABC_X88_PRODUCT.txt", "ABC_X88_RETAILER.txt", "ABC_X88_SALE.txt" }, run.Files("NONFWHC", "ABC_*"));
             Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, run.Files("WHOLEFILE", "ABC_D001_*"));
             Assert.Equal(new[] { "ABC_D002_SALE.txt" }, run.Files("PERIODREJECTEDDIFF"));
             Assert.Equal(new[] { "ABC_D004_SALE.txt" }, run.Files("PERIODREJECTEDOLD"));
