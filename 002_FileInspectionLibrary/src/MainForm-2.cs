@@ -1249,10 +1249,10 @@ namespace FileInspectionLibrary
                                                                 if (!IsFileCheckFromPortal)
                                                                 foreach (FileInfo fiad in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
                                                                 {
-                                                                    System.IO.File.Copy(ReceivePath + "\\" + fiad.Name, MovedReceiveIncompleteSets + "\\" +
+                                                                    System.IO.File.Copy(FOLDERPATH + "\\" + fiad.Name, MovedReceiveIncompleteSets + "\\" +
                                                                         fiad.Name, true);
-                                                                    System.IO.File.Delete(ReceivePath + "\\" + fiad.Name);
-                                                                    list.Remove(ReceivePath + "\\" + fiad.Name);
+                                                                    System.IO.File.Delete(FOLDERPATH + "\\" + fiad.Name);
+                                                                    list.Remove(FOLDERPATH + "\\" + fiad.Name);
                                                                 }
                                                                 txtToDt.WriteToLogFile("MainForm_Load ", " No. of Files does not match requirement of " + TOTALFILES + " files, received " + noOfFiles + " files", strLogPath, strLogFileName);
                                                                 MailErrorBody = MailErrorBody + distName + " : " + DIST_ERPCODE + ", No. of Files does not match requirement of " + TOTALFILES + " files, received " + noOfFiles + " files <br/> ";

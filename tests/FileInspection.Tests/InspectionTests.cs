@@ -64,6 +64,19 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void TooManyFilesAreMovedFromTheInspectedFolder()
+        {
+            // D001 needs two files and sends three; RECEIVEFOLDERPATH names another folder than the XML's FOLDERPATH.
+            run.Db.Exec("update DistributorFileTypeSettings set FileSequence = 'PRODUCT,SALE', NoOfFiles = 2 where DistributorId = ?", "000000000000001");
+            run.Setting("RECEIVEFOLDERPATH", run["RECEIVEFINAL"] + "/");
+
+            run.Start();
+
+            Assert.Equal(new[] { "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt", "ABC_D001_SALE.txt" }, run.Files("INCOMPLETE"));
+            Assert.Empty(run.Files("RECEIVE", "ABC_D001_*"));
+        }
+
+        [Fact]
         public void SetWithAnUndatedTransactionFileIsImported()
         {
             // D001 also sends an OUTSTANDING file, which carries no DATERANGE.
