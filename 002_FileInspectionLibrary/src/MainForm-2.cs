@@ -1612,16 +1612,16 @@ namespace FileInspectionLibrary
                                                                             }
                                                                             else
                                                                             {
-                                                                                if (System.IO.File.Exists(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                                if (System.IO.File.Exists(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                 strArrFileSequenceDist[i] + "." + FILEEXTENSION))
                                                                                 {
-                                                                                    System.IO.File.Copy(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                                    System.IO.File.Copy(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                 strArrFileSequenceDist[i] + "." + FILEEXTENSION, MovedReceiveIncompleteSets + "\\" +
                                                                                 COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                 strArrFileSequenceDist[i] + "." + FILEEXTENSION, true);
-                                                                                    System.IO.File.Delete(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                                    System.IO.File.Delete(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                 strArrFileSequenceDist[i] + "." + FILEEXTENSION);
-                                                                                    list.Remove(ReceivePath + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                                    list.Remove(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                         strArrFileSequenceDist[i] + ".txt");
                                                                                 }
                                                                             }
@@ -1654,16 +1654,16 @@ namespace FileInspectionLibrary
                                                                         }
                                                                         else
                                                                         {
-                                                                            if (System.IO.File.Exists(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                            if (System.IO.File.Exists(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                 strArrFileSequence[i] + "." + FILEEXTENSION))
                                                                             {
-                                                                                System.IO.File.Copy(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                                System.IO.File.Copy(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                  strArrFileSequence[i] + "." + FILEEXTENSION, MovedReceiveIncompleteSets + "\\" +
                                                                                  COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                  strArrFileSequence[i] + "." + FILEEXTENSION, true);
-                                                                                System.IO.File.Delete(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                                System.IO.File.Delete(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                     strArrFileSequence[i] + "." + FILEEXTENSION);
-                                                                                list.Remove(ReceivePath + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
+                                                                                list.Remove(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
                                                                                     strArrFileSequence[i] + ".txt");
                                                                             }
                                                                         }
