@@ -1105,13 +1105,13 @@ namespace FileInspectionLibrary
                                                                         if (!IsFileCheckFromPortal)
                                                                         foreach (FileInfo fiad in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
                                                                         {
-                                                                            // The timestamp uses "hh", a 12-hour hour. For
+                                                                            // The timestamp uses "HH", a 24-hour hour. For
                                                                             // example, "ABC_D001_SALE.txt" becomes
                                                                             // "ABC_D001_SALE_20240105031500.txt". The part
                                                                             // before the first '.' is kept.
                                                                             if (POSTFIXTIMESTAMP.ToUpper() == "YES")
                                                                             {
-                                                                                string fileName = fiad.Name.Substring(0, fiad.Name.IndexOf('.')) + "_" + System.DateTime.Now.ToString("yyyyMMddhhmmss") + "." + FILEEXTENSION;
+                                                                                string fileName = fiad.Name.Substring(0, fiad.Name.IndexOf('.')) + "_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + "." + FILEEXTENSION;
                                                                                 File.Copy(FOLDERPATH + "\\" + fiad.Name, RejectedFilePath + "\\" + fileName, true);
                                                                             }
                                                                             else
@@ -1568,7 +1568,7 @@ namespace FileInspectionLibrary
                                                                             {
                                                                                 if (POSTFIXTIMESTAMP.ToUpper() == "YES")
                                                                                 {
-                                                                                    string fileName = fiad.Name.Substring(0, fiad.Name.IndexOf('.')) + "_" + System.DateTime.Now.ToString("yyyyMMddhhmmss") + "." + FILEEXTENSION;
+                                                                                    string fileName = fiad.Name.Substring(0, fiad.Name.IndexOf('.')) + "_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + "." + FILEEXTENSION;
                                                                                     File.Copy(FOLDERPATH + "\\" + fiad.Name, RejectedFilePath + "\\" + fileName, true);
                                                                                 }
                                                                                 else
