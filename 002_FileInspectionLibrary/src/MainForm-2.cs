@@ -1273,6 +1273,7 @@ namespace FileInspectionLibrary
 
                                                 }
                                             }
+                                            distReader.Close();
                                         
                                             // When inactive distributors are excluded from
                                             // inspection, their files are moved to
@@ -1680,6 +1681,7 @@ namespace FileInspectionLibrary
                                                         txtToDt.WriteToLogFile("MainForm_Load ", "Stopped as Importing Running " + System.Environment.NewLine, strLogPath, strLogFileName);
                                                     }
                                                 }
+                                                quR.Close();
                                             }
 
 
