@@ -26,9 +26,9 @@ namespace FileInspectionLibrary
         /// </summary>
         private void importFiles(string FOLDERPATH)
         {
-            // Indexes strArrFileSequenceDist and moves on by one for each file the outer loop
-            // finds. Three matching files means the first three entries are looked at, whatever
-            // file types are actually present. The catch block also logs with this index.
+            // Indexes strArrFileSequenceDist and moves on by one for each entry the outer loop
+            // takes, so every entry is looked at, whatever file types are actually present. The
+            // catch block also logs with this index.
             int FileSequenceCounter = 0;
             // Counts the files that passed every check. Once the loop ends it is compared as text
             // with TOTALFILES, and whole files are moved on only when the two match exactly. With
@@ -43,13 +43,11 @@ namespace FileInspectionLibrary
                 // Naming "3" is the company purchase layout, handled in the else branch below.
                 if (FILENAMING == "2")
                 {
-                    // This loop only sets how many times the sequence index moves forward. The
-                    // file it returns is not used inside the loop.
-                    foreach (FileSystemInfo fls in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
+                    // One pass for each entry of the distributor's sequence, in its order.
+                    foreach (string fls in strArrFileSequenceDist)
                     {
-                        // Finds the files for the current sequence entry. If there are more
-                        // matching files than sequence entries, the index runs past the end of the
-                        // array and control goes to the catch block.
+                        // Finds the files for the current sequence entry. An entry with no file
+                        // is passed over.
                         foreach (FileSystemInfo fiFWHC in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[FileSequenceCounter] + "*." + FILEEXTENSION))
                         {
                             // The second Contains keeps an exact-case match. The first one only

@@ -92,6 +92,18 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void FileBeyondTheSequenceDoesNotStopThePass()
+        {
+            File.Copy(Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt"), Path.Combine(run["RECEIVE"], "ABC_D001_PURCHASE.txt"));
+
+            run.Start();
+
+            Assert.Equal(2, run.Files("VERIFIED", "IN_1_*").Length);
+            Assert.Single(run.Files("REJECTED", "ABC_D002_SALE_*"));
+            Assert.Empty(run.Files("RECEIVE", "ABC_*"));
+        }
+
+        [Fact]
         public void SaleOutsideItsDateRangeIsRejected()
         {
             string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
