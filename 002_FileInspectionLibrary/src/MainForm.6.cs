@@ -547,13 +547,13 @@ namespace FileInspectionLibrary
             bool flag = true;
             DataTable dt1 = new DataTable();
 
-            // Only CSV files are validated. For any other FILETYPE, flag stays true.
+            // Only CSV files are validated, and the CSV check sets dtBILL itself. For any other
+            // FILETYPE, flag stays true and dtBILL is an empty table.
             if (FILETYPE.ToUpper() == "CSV")
             {
                 flag = validateBILLFileCSV(folderpath, sales, filename, dtCommon, strFileType);
             }
-
-            if (flag)
+            else if (flag)
             {
                 dtBILL = dt1;
             }

@@ -104,6 +104,25 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void BillFileOfTheSetIsCheckedAndRegistered()
+        {
+            run.Db.Exec("update DistributorFileTypeSettings set FileSequence = 'PRODUCT,RETAILER,SALE,BILL', NoOfFiles = 4 where DistributorId = '000000000000001'");
+            run.SettingsXml("<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE<", "<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE,BILL<");
+            string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
+            File.WriteAllLines(sale, File.ReadAllLines(sale).Skip(1));
+            File.WriteAllText(Path.Combine(run["RECEIVE"], "ABC_D001_BILL.txt"),
+                "\"INV001\",\"01/Apr/2024\",\"255.00\",\"CASH\",\"\",\"01/Apr/2024\",\"255.00\",\"\",\"\"\r\n" +
+                "\"INV002\",\"02/Apr/2024\",\"102.00\",\"CASH\",\"\",\"02/Apr/2024\",\"102.00\",\"\",\"\"\r\n" +
+                "\"INV003\",\"02/Apr/2024\",\"160.00\",\"CASH\",\"\",\"02/Apr/2024\",\"160.00\",\"\",\"\"\r\n");
+
+            string log = run.Start();
+
+            Assert.Contains("Perfect BILL file", log);
+            Assert.True((bool)run.Db.Query("select Approved from FileWiseHashCode where FileName = 'ABC_D001_BILL.txt'").Select().Single()["Approved"]);
+            Assert.Contains("ABC_D001_BILL.txt", run.Files("WHOLEFILE"));
+        }
+
+        [Fact]
         public void SaleOutsideItsDateRangeIsRejected()
         {
             string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
