@@ -370,7 +370,7 @@ namespace FileInspectionLibrary
                 for (int j = 0; j < dtCommon.Rows.Count; j++)
                 {
                     // int.Parse throws on a non-numeric WIDTH, which sends the method to the catch
-                    // block with flag still true.
+                    // block, and the file fails.
                     totalWidth = totalWidth + int.Parse(dtCommon.Rows[j]["WIDTH"].ToString());
                     if (dtCommon.Rows[j]["DATATYPE"].ToString() == "INTEGER")
                         VERIFYINTEGER = VERIFYINTEGER + Convert.ToString(j) + ",";
@@ -545,6 +545,7 @@ namespace FileInspectionLibrary
             catch (Exception e)
             {
                 txtToDt.WriteToLogFile("validateADPRFileCSV Error ", e.Message, logFilePath, logFileName);
+                flag = false;
             }
 
             return flag;

@@ -123,6 +123,18 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void RetailerLayoutWithoutAWidthFailsTheRetailerFile()
+        {
+            run.SettingsXml("<RETAILER><NAME>code</NAME><WIDTH>10<", "<RETAILER><NAME>code</NAME><WIDTH><");
+
+            string log = run.Start();
+
+            Assert.Contains("validateADPRFileCSV Error", log);
+            Assert.Contains("Not Perfect RETAILER file", log);
+            Assert.True((bool)run.Db.Query("select Rejected from FileWiseHashCode where FileName = 'ABC_D001_RETAILER.txt'").Select().Single()["Rejected"]);
+        }
+
+        [Fact]
         public void SaleOutsideItsDateRangeIsRejected()
         {
             string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
