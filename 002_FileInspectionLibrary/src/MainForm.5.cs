@@ -587,8 +587,8 @@ namespace FileInspectionLibrary
 
         /// <summary>
         /// Checks a sales-type file and, when the cut-off check is on, fixes its date period. It
-        /// returns the CSV check result. returnPeriodFlag, isFileForDiff and isFileForOld carry the
-        /// period outcome.
+        /// returns the CSV check result, or false when a step throws. returnPeriodFlag,
+        /// isFileForDiff and isFileForOld carry the period outcome.
         /// </summary>
         public bool validateINOTDNFile(string folderpath, string sales, string filename, DataTable dtCommon, string strFileType)
         {
@@ -623,8 +623,7 @@ namespace FileInspectionLibrary
                                 {
                                     DateTime Docdt = default(DateTime);
                                     // ParseExact throws when a voucherdate does not match
-                                    // DISTDATEFORMAT. The catch below only logs it, so flag stays
-                                    // as returned by the CSV check.
+                                    // DISTDATEFORMAT. The catch below logs it and fails the file.
                                     Docdt = DateTime.ParseExact(dr["voucherdate"].ToString(), DISTDATEFORMAT, System.Globalization.CultureInfo.InvariantCulture);
                                     // The value is kept as a DateTime so the MIN and MAX lookups
                                     // below compare real dates and not strings in the
@@ -793,6 +792,7 @@ namespace FileInspectionLibrary
             catch (Exception e)
             {
                 txtToDt.WriteToLogFile("validateINDNOTFile Error ", e.Message, logFilePath, logFileName);
+                flag = false;
             }
             finally
             {

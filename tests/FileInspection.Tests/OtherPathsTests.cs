@@ -80,6 +80,22 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void DifferentialSaleWithADateOutOfTheDistributorFormatIsRejected()
+        {
+            run.Setting("ApplyCutOffDateDiffImport", "true");
+            run.Db.Exec("update DistributorFileTypeSettings set IsDifferentialImport = 1, DiffCutOffDate = '2024-04-01' where DistributorId = '000000000000001'");
+            run.SettingsXml("<SALES><NAME>Voucherdate</NAME><WIDTH>10</WIDTH><DATATYPE>DATEPERIOD<", "<SALES><NAME>Voucherdate</NAME><WIDTH>10</WIDTH><DATATYPE>TEXT<");
+            string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
+            File.WriteAllText(sale, File.ReadAllText(sale).Replace("\"INV003\",\"02/Apr/2024\"", "\"INV003\",\"2024-04-02\""));
+
+            string log = run.Start();
+
+            Assert.Contains("validateINDNOTFile Error", log);
+            Assert.True((bool)run.Db.Query("select Rejected from FileWiseHashCode where FileName = 'ABC_D001_SALE.txt'").Select().Single()["Rejected"]);
+            Assert.Empty(run.Files("VERIFIED", "IN_1_*"));
+        }
+
+        [Fact]
         public void ClientModeInspectsTheOneDistributorOfTheEncryptedDistSettings()
         {
             run.SettingsXml("<IMPORTAT>SERVER", "<IMPORTAT>CLIENT");
