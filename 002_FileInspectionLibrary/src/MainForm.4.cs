@@ -178,10 +178,10 @@ namespace FileInspectionLibrary
                                             }
                                             else if (DataFlagOT)
                                             {
-                                                // The adjustment path does not add to
-                                                // countperfectfile1 here, unlike the sale path
-                                                // above.
+                                                // The adjustment path counts the file as the sale
+                                                // path above does.
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect RETAILER file", logFilePath, logFileName);
+                                                countperfectfile1 = countperfectfile1 + 1;
 
                                                 if (!IsFileCheckFromPortal)
                                                 {

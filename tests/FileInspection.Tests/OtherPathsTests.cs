@@ -95,13 +95,20 @@ namespace FileInspection.Tests
             Assert.Empty(run.Files("VERIFIED", "IN_1_*"));
         }
 
-        [Fact]
-        public void ClientModeInspectsTheOneDistributorOfTheEncryptedDistSettings()
+        /// <summary>CLIENT mode with the sample DistSettings.xml, encrypted; returns its path.</summary>
+        string ClientMode()
         {
             run.SettingsXml("<IMPORTAT>SERVER", "<IMPORTAT>CLIENT");
             string dist = ToolFile("DistSettings.xml");
             File.WriteAllText(dist, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample", "DistSettings.xml")).Replace("@RUN@", run.Dir));
             new EncryptDecryptSettings().SetEncryptSchedular(dist);
+            return dist;
+        }
+
+        [Fact]
+        public void ClientModeInspectsTheOneDistributorOfTheEncryptedDistSettings()
+        {
+            string dist = ClientMode();
 
             string log = run.Start();
 
@@ -136,6 +143,19 @@ namespace FileInspection.Tests
             {
                 Environment.CurrentDirectory = cwd;
             }
+        }
+
+        [Fact]
+        public void ClientSetWhoseRetailerFollowsAnAdjustmentIsCountedWhole()
+        {
+            ClientMode();
+            run.SettingsXml("<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE<", "<CHECKFILESEQUENCE>PRODUCT,ADJUSTMENT,RETAILER<");
+            File.Move(Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt"), Path.Combine(run["RECEIVE"], "ABC_D001_ADJUSTMENT.txt"));
+
+            string log = run.Start();
+
+            Assert.Contains("Perfect RETAILER file", log);
+            Assert.Equal(new[] { "ABC_D001_ADJUSTMENT.txt", "ABC_D001_PRODUCT.txt", "ABC_D001_RETAILER.txt" }, run.Files("WHOLEFILE"));
         }
 
         [Fact]
