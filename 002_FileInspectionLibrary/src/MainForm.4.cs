@@ -50,10 +50,9 @@ namespace FileInspectionLibrary
                         // is passed over.
                         foreach (FileSystemInfo fiFWHC in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[FileSequenceCounter] + "*." + FILEEXTENSION))
                         {
-                            // The second Contains keeps an exact-case match. The first one only
-                            // matches when the prefix is given in upper case, because only the
-                            // file name is upper-cased.
-                            if ((fiFWHC.Name.ToUpper().Contains(COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[FileSequenceCounter])) || fiFWHC.Name.Contains(COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[FileSequenceCounter]))
+                            // The second Contains keeps an exact-case match. The first one
+                            // upper-cases both the file name and the prefix, so any case matches.
+                            if ((fiFWHC.Name.ToUpper().Contains((COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[FileSequenceCounter]).ToUpper())) || fiFWHC.Name.Contains(COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[FileSequenceCounter]))
                             {
                                 switch (strArrFileSequenceDist[FileSequenceCounter])
                                 {
@@ -534,8 +533,9 @@ namespace FileInspectionLibrary
                                                         dtOTIn = txtToDt.ReadCSVToTable(FOLDERPATH, fiFWHC.Name, "IN", DISTDATEFORMAT, logFilePath, logFileName);
                                                     }
 
-                                                    // Each row overwrites DataFlagOT, so only the
-                                                    // vendorcode of the last row decides the result.
+                                                    // The first row with a vendorcode sets
+                                                    // DataFlagOT and ends the scan; with none it ends
+                                                    // false.
                                                     for (int iOTIn = 0; iOTIn < dtOTIn.Rows.Count; iOTIn++)
                                                     {
                                                         if (dtOTIn.Rows[iOTIn]["vendorcode"].ToString() == "")
@@ -545,6 +545,7 @@ namespace FileInspectionLibrary
                                                         else
                                                         {
                                                             DataFlagOT = true;
+                                                            break;
                                                         }
                                                     }
                                                 }
@@ -850,9 +851,8 @@ namespace FileInspectionLibrary
                             }
                             else
                             {
-                                // Reached when the name does not match the prefix in the exact or
-                                // upper case that Contains needs, even though the wildcard search
-                                // matched it.
+                                // Reached when the name does not contain the prefix in any case,
+                                // even though the wildcard search matched it.
                                 txtToDt.WriteToLogFile("MainForm_Load ", "Invalid file name", logFilePath, logFileName);
                                 MailErrorBody = MailErrorBody + distName + ": Invalid file name of " + fiFWHC.Name + " <br/> ";
                             }
