@@ -371,9 +371,11 @@ namespace FileInspectionLibrary
                                             {
                                                 // A sale file that fails CSV creation or invoice
                                                 // uniqueness also clears the product and retailer
-                                                // results, so later files gated on flagPR are
-                                                // handled as if the product file was invalid.
+                                                // results and its data flag, so later files gated on
+                                                // flagPR are handled as if the product file was
+                                                // invalid, and RETAILER as if no sale data came.
                                                 flagIN = false;
+                                                DataflagIN = false;
                                                 flagPR = false;
                                                 flagAD = false;
                                                 if (!IsFileCheckFromPortal)
