@@ -46,7 +46,7 @@ namespace FileInspectionLibrary
                     if (dtCommon.Rows[ii]["DATATYPE"].ToString() == "DECIMAL") VERIFYDECIMAL = VERIFYDECIMAL + Convert.ToString(ii) + ",";
 
                     // colname collects the index of every column that has a default value. value
-                    // keeps only the last default seen.
+                    // keeps only the last default seen; it only tells whether there is any.
                     if (!string.IsNullOrEmpty(dtCommon.Rows[ii]["DEFAULTVALUE"].ToString()))
                     {
                         value = dtCommon.Rows[ii]["DEFAULTVALUE"].ToString();
@@ -313,7 +313,7 @@ namespace FileInspectionLibrary
                                         {
                                             if (strArr2[vll] == ll.ToString())
                                             {
-                                                if (Convert.ToDouble(dtINDN.Rows[k][ll].ToString()) != Convert.ToDouble(value))
+                                                if (Convert.ToDouble(dtINDN.Rows[k][ll].ToString()) != Convert.ToDouble(dtCommon.Rows[ll]["DEFAULTVALUE"].ToString()))
                                                 {
                                                     txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Value of PriceToStockiest is not equal to 0 in " + filename + " is at column=" + dtINDN.Columns[int.Parse(strArr2[vll])].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
                                                     flag = false;
