@@ -262,9 +262,8 @@ namespace FileInspectionLibrary
                                         }
                                         break;
                                     case "SALE":
-                                        // If the sale check is skipped, flagIN keeps its earlier
-                                        // value. BILL, CLOSINGSTOCK and RETURNS depend on it
-                                        // later.
+                                        // If the sale check is skipped, flagIN is false. BILL,
+                                        // CLOSINGSTOCK and RETURNS depend on it later.
                                         if (flagPR)
                                             flagIN = validateINOTDNFile(FOLDERPATH, SALES, fiFWHC.Name, dtXMLSales, "IN");
                                         else
@@ -272,6 +271,7 @@ namespace FileInspectionLibrary
                                             if (CHECKBYPRODUCT == "YES")
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "SALE file not checked because PRODUCT file not valid", logFilePath, logFileName);
+                                                flagIN = false;
                                             }
                                             else
                                             {
@@ -405,6 +405,7 @@ namespace FileInspectionLibrary
                                             if (CHECKBYPRODUCT == "YES")
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "PURCHASE file not checked because PRODUCT file not valid", logFilePath, logFileName);
+                                                flagDN = false;
                                             }
                                             else
                                             {
@@ -501,6 +502,7 @@ namespace FileInspectionLibrary
                                             if (CHECKBYPRODUCT == "YES")
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "ADJUSTMENT file not checked because PRODUCT file not valid", logFilePath, logFileName);
+                                                flagOT = false;
                                             }
                                             else
                                                 flagOT = validateINOTDNFile(FOLDERPATH, OTHERTRNS, fiFWHC.Name, dtXMLOtherTrans, "OT");
@@ -787,11 +789,13 @@ namespace FileInspectionLibrary
                                         }
                                         break;
                                     case "RETURNS":
-                                        // No else branch here: if the product file is invalid,
-                                        // flagINReturn keeps its earlier value, whatever
+                                        // If the product file is invalid, the returns file is
+                                        // not checked and does not pass, whatever
                                         // CHECKBYPRODUCT is set to.
                                         if (flagPR)
                                             flagINReturn = validateINOTDNFile(FOLDERPATH, PURCHASE, fiFWHC.Name, dtXMLReturn, "RT");
+                                        else
+                                            flagINReturn = false;
 
                                         if (flagINReturn)
                                         {

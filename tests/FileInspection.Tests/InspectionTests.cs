@@ -135,6 +135,21 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void SaleNotCheckedForAnInvalidProductFileIsRejected()
+        {
+            run.SettingsXml("<CHECKBYPRODUCT>NO<", "<CHECKBYPRODUCT>YES<");
+            File.WriteAllText(Path.Combine(run["RECEIVE"], "ABC_D002_PRODUCT.txt"), "\"P101\",\"Toothpaste 150g\",\"24\",\"1\"\r\n\"P101\",\"Toothpaste 150g\",\"24\",\"1\"\r\n");
+            string sale = Path.Combine(run["RECEIVE"], "ABC_D002_SALE.txt");
+            File.WriteAllText(sale, File.ReadAllText(sale).Replace("\"P101\",\"0\"", "\"P101\",\"3\""));
+
+            string log = run.Start();
+
+            Assert.Contains("SALE file not checked because PRODUCT file not valid", log);
+            Assert.True((bool)run.Db.Query("select Rejected from FileWiseHashCode where FileName = 'ABC_D002_SALE.txt'").Select().Single()["Rejected"]);
+            Assert.Empty(run.Files("VERIFIED", "IN_2_*"));
+        }
+
+        [Fact]
         public void SaleOutsideItsDateRangeIsRejected()
         {
             string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
