@@ -203,8 +203,8 @@ namespace FileInspectionLibrary
                                                 dtData.Columns.Add("SQty", typeof(decimal));
                                                 foreach (DataRow row1 in dtData.Rows)
                                                 {
-                                                    DateTime dt = new DateTime();
-                                                    row1["DateStr"] = row1["voucherdate"].ToString();
+                                                    DateTime dt = DateTime.ParseExact(row1["voucherdate"].ToString(), DISTDATEFORMAT, System.Globalization.CultureInfo.InvariantCulture);
+                                                    row1["DateStr"] = dt;
 
 
                                                     row1["DateStrMonth"] = dt.ToString("MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);

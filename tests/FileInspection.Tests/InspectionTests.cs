@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -147,6 +148,37 @@ namespace FileInspection.Tests
             Assert.Contains("SALE file not checked because PRODUCT file not valid", log);
             Assert.True((bool)run.Db.Query("select Rejected from FileWiseHashCode where FileName = 'ABC_D002_SALE.txt'").Select().Single()["Rejected"]);
             Assert.Empty(run.Files("VERIFIED", "IN_2_*"));
+        }
+
+        [Fact]
+        public void SalesOfLastAndThisMonthAreStoredWithTheFile()
+        {
+            // The sample's first day moved to the 1st of last month, its second day to today.
+            string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
+            string lastMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture);
+            string today = DateTime.Today.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture);
+            File.WriteAllText(sale, File.ReadAllText(sale).Replace("01/Apr/2024", lastMonth).Replace("02/Apr/2024", today));
+
+            run.Start();
+
+            DataRow row = run.Db.Query("select LM_FileSale, CM_FileSale from FileWiseHashCode where FileName = 'ABC_D001_SALE.txt'").Rows.Cast<DataRow>().Single();
+            Assert.Equal(15.0, Convert.ToDouble(row["LM_FileSale"]));
+            Assert.Equal(6.0, Convert.ToDouble(row["CM_FileSale"]));
+        }
+
+        [Fact]
+        public void DatesInTheDistributorsFormatGiveTheFilesDateRange()
+        {
+            run.Db.Exec("update DistributorFileTypeSettings set DateFormat = ? where DistributorId = ?", "dd/MM/yyyy", "000000000000001");
+            string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
+            // Without a DATERANGE line, which is optional.
+            File.WriteAllLines(sale, File.ReadAllLines(sale).Skip(1).Select(l => l.Replace("01/Apr/2024", "01/04/2024").Replace("02/Apr/2024", "13/04/2024")));
+
+            run.Start();
+
+            DataRow row = run.Db.Query("select MinDate, MaxDate from FileWiseHashCode where FileName = 'ABC_D001_SALE.txt'").Rows.Cast<DataRow>().Single();
+            Assert.Equal(new DateTime(2024, 4, 1), Convert.ToDateTime(row["MinDate"]));
+            Assert.Equal(new DateTime(2024, 4, 13), Convert.ToDateTime(row["MaxDate"]));
         }
 
         [Fact]
