@@ -140,7 +140,7 @@ namespace FileInspectionLibrary
                         // Getting Last Month year and Current Month Year for Sale files
                         DateTime lastMonthYear = new DateTime();
                         DateTime currentMonthYear = new DateTime();
-                        lastMonthYear = System.DateTime.Today;
+                        lastMonthYear = System.DateTime.Today.AddMonths(-1);
                         currentMonthYear = System.DateTime.Today;
                         OdbcCommand cmd = new OdbcCommand();
                         // A hash that differs from today's latest row means new content, so a
@@ -235,10 +235,10 @@ namespace FileInspectionLibrary
                                                 else
                                                     currentMonthTotalSale = 0;
 
-                                                // The month number is taken from today, and the
-                                                // current year is kept in the filter.
-                                                int LMonth = DateTime.Today.Month - 1;
-                                                dtClause = "DateStrMonth = '" + LMonth.ToString().PadLeft(2, '0') + "/" + DateTime.Today.Year.ToString() + "'  ";
+                                                // Last month is taken as a date, so in January it
+                                                // is December of the year before.
+                                                int LMonth = lastMonthYear.Month;
+                                                dtClause = "DateStrMonth = '" + LMonth.ToString().PadLeft(2, '0') + "/" + lastMonthYear.Year.ToString() + "'  ";
                                                 LastMonthTotalSales = dtData.Compute("sum(SQty)", dtClause).ToString();
 
                                                 if (LastMonthTotalSales != "")
