@@ -197,9 +197,10 @@ namespace FileInspectionLibrary
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged. retErrorStatus keeps whatever value it had, so a
-                // failure before any check still returns true.
+                // A file that cannot be checked, for example one with fewer columns than its
+                // layout, is invalid.
                 txtToDt.WriteToLogFile("validateCLFileCSV Exception: ", ex.Message + Environment.NewLine,logFilePath,logFileName);
+                retErrorStatus = false;
             }
             return retErrorStatus;
         }

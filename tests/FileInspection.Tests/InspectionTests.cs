@@ -182,6 +182,20 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void ClosingStockWithFewerColumnsThanItsLayoutIsRejected()
+        {
+            run.SettingsXml("<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE<", "<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE,CLOSINGSTOCK<");
+            run.Db.Exec("update DistributorFileTypeSettings set FileSequence = ?, NoOfFiles = 4 where DistributorId = ?", "PRODUCT,RETAILER,SALE,CLOSINGSTOCK", "000000000000001");
+            // Three of the layout's six columns.
+            File.WriteAllText(Path.Combine(run["RECEIVE"], "ABC_D001_CLOSINGSTOCK.txt"), "\"P001\",\"02/Apr/2024\",\"40\"\r\n");
+
+            run.Start();
+
+            Assert.Single(run.Files("REJECTED", "ABC_D001_CLOSINGSTOCK_*"));
+            Assert.True((bool)run.Db.Query("select Rejected from FileWiseHashCode where FileName = 'ABC_D001_CLOSINGSTOCK.txt'").Rows[0]["Rejected"]);
+        }
+
+        [Fact]
         public void SaleOutsideItsDateRangeIsRejected()
         {
             string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
