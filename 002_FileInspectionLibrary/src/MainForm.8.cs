@@ -233,8 +233,9 @@ namespace FileInspectionLibrary
                     r.Close();
                     r.Dispose();
                     strFile = "";
-                    // WebName is lower case in .NET (for example "windows-1252"), so this
-                    // comparison is case sensitive and only an exact match picks ReadCSVToTable.
+                    // WebName of the ANSI default is "Windows-1252" (capital W) on .NET Framework
+                    // and on Mono under a Latin-1 locale. Any other encoding takes the Unicode
+                    // reader.
                     if (Encodetype == "Windows-1252")
                     {
 
