@@ -580,7 +580,10 @@ namespace FileInspectionLibrary
             }
             finally
             {
-                // This runs whether the split succeeds or fails.
+                // This runs whether the split succeeds or fails, and closes a day file left open
+                // by a failed write.
+                if (streamWriter != null)
+                    streamWriter.Close();
                 OnApplicationExit(null, null);
             }
         }
@@ -696,8 +699,7 @@ namespace FileInspectionLibrary
                     #region new code to generate md5 again
 
                     string line1;
-                    // This reader is never closed, so the renamed file stays open. The hash
-                    // recomputed from it is not used afterwards.
+                    // The hash recomputed from the renamed file is not used afterwards.
                     System.IO.StreamReader file1 =
                         new System.IO.StreamReader(VERIFIEDFOLDERPATH + "\\" + filename + "_" +
                                                    dayupto.Date.ToString("dd-MM-yyyy") + "_" + newdata2 + ".txt");
@@ -705,6 +707,7 @@ namespace FileInspectionLibrary
                     {
                         newdata1 += line1;
                     }
+                    file1.Close();
 
                     newdata2 = getMd5Hash(newdata1);
                     newdata1 = "";
