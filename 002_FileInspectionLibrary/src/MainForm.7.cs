@@ -337,11 +337,11 @@ namespace FileInspectionLibrary
                                 {
                                     // The filter matches the approval state just written, so only
                                     // the newly inserted row gets the size and sales.
-                                    updateCmd = "update FileWiseHashCode set fileSize=?, LM_FileSale= " + lastMonthTotalSale.ToString() + ", CM_FileSale= " + currentMonthTotalSale.ToString() + " where filename=? and hashcode=? and distributorid=? and FileType=? and Approved='false' and Rejected='false' and WinAppImportTime is null";
+                                    updateCmd = "update FileWiseHashCode set fileSize=?, LM_FileSale= " + lastMonthTotalSale.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", CM_FileSale= " + currentMonthTotalSale.ToString(System.Globalization.CultureInfo.InvariantCulture) + " where filename=? and hashcode=? and distributorid=? and FileType=? and Approved='false' and Rejected='false' and WinAppImportTime is null";
                                 }
                                 else
                                 {
-                                    updateCmd = "update FileWiseHashCode set fileSize=?, LM_FileSale= " + lastMonthTotalSale.ToString() + ", CM_FileSale= " + currentMonthTotalSale.ToString() + " where filename=? and hashcode=? and distributorid=? and FileType=? and Approved='true' and Rejected='false' and WinAppImportTime is null";
+                                    updateCmd = "update FileWiseHashCode set fileSize=?, LM_FileSale= " + lastMonthTotalSale.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", CM_FileSale= " + currentMonthTotalSale.ToString(System.Globalization.CultureInfo.InvariantCulture) + " where filename=? and hashcode=? and distributorid=? and FileType=? and Approved='true' and Rejected='false' and WinAppImportTime is null";
                                 }
 
                                 cmd.Connection = conn1;
