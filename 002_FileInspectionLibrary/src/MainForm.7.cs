@@ -218,8 +218,8 @@ namespace FileInspectionLibrary
                                                 
                                                 dtMin = DateTime.ParseExact(strMinDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
                                                 dtMax = DateTime.ParseExact(strMaxDate, strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture);
-                                                strMinDate = "'" + dtMin.ToString(strCommonDateFormat) + "'";
-                                                strMaxDate = "'" + dtMax.ToString(strCommonDateFormat) + "'";
+                                                strMinDate = "'" + dtMin.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'";
+                                                strMaxDate = "'" + dtMax.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'";
 
                                                 DateTime startOfCurrentMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
                                                 DateTime endOfCurrentMonth = startOfCurrentMonth.AddMonths(1).AddDays(-1);

@@ -307,7 +307,7 @@ namespace FileInspectionLibrary
                                 if (DateTime.TryParseExact(dr["Voucherdate"].ToString(), strDistDateFormat, CultureInfo.InvariantCulture,
                                     DateTimeStyles.None, out outputDate))
                                 {
-                                    dr["Voucherdate"] = outputDate.ToString(strCommonDateFormat);
+                                    dr["Voucherdate"] = outputDate.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                                 }
 
                                 if (DateTime.TryParseExact(dr["chalandate"].ToString(), strDistDateFormat, CultureInfo.InvariantCulture,
@@ -316,7 +316,7 @@ namespace FileInspectionLibrary
                                     // Voucher dates are rewritten here as dd/MMM/yyyy text, which
                                     // is the form the per-day Select below filters on, so the two
                                     // formats must stay the same.
-                                    dr["chalandate"] = outputDate.ToString(strCommonDateFormat);
+                                    dr["chalandate"] = outputDate.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                                 }
                                 #endregion
                             }

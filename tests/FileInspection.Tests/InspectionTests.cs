@@ -3,6 +3,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace FileInspection.Tests
@@ -193,6 +194,20 @@ namespace FileInspection.Tests
 
             Assert.Single(run.Files("REJECTED", "ABC_D001_CLOSINGSTOCK_*"));
             Assert.True((bool)run.Db.Query("select Rejected from FileWiseHashCode where FileName = 'ABC_D001_CLOSINGSTOCK.txt'").Rows[0]["Rejected"]);
+        }
+
+        [Fact]
+        public void UnderAGermanCultureDayFilesKeepTheirRowsAndTheFileItsDates()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { run.Start(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+
+            Assert.Contains("\"INV002\"", File.ReadAllText(Path.Combine(run["VERIFIED"], run.Files("VERIFIED", "IN_1_20240402_*").Single())));
+            DataRow row = run.Db.Query("select MinDate, MaxDate from FileWiseHashCode where FileName = 'ABC_D001_SALE.txt'").Rows.Cast<DataRow>().Single();
+            Assert.Equal(new DateTime(2024, 4, 1), Convert.ToDateTime(row["MinDate"]));
+            Assert.Equal(new DateTime(2024, 4, 2), Convert.ToDateTime(row["MaxDate"]));
         }
 
         [Fact]
