@@ -434,8 +434,8 @@ namespace FileInspectionLibrary
                         smptpObj.Host = SMTPSERVER;
                         smptpObj.DeliveryMethod = SmtpDeliveryMethod.Network;
                         smptpObj.EnableSsl = true;
-                        // Send failures are caught here and only logged, so the method still
-                        // returns true. False comes only from errors while building the message.
+                        // A send failure is logged here and returns false, like an error while
+                        // building the message.
                         try
                         {
                             smptpObj.Send(mailObj);
@@ -444,6 +444,12 @@ namespace FileInspectionLibrary
                         catch (Exception ex)
                         {
                             txtToDt.WriteToLogFile(ex.ToString(), emailId + " at " + DateTime.Now.ToString(),logFilePath,logFileName);
+                            return false;
+                        }
+                        finally
+                        {
+                            smptpObj.Dispose();
+                            mailObj.Dispose();
                         }
                     }
                     else
