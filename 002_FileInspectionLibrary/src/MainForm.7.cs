@@ -119,9 +119,9 @@ namespace FileInspectionLibrary
                             if (POSTFIXTIMESTAMP.ToUpper() == "YES")
                             {
                                 // The timestamp replaces everything from the first dot onward and
-                                // uses a 12-hour clock. For example "a.b.txt" becomes
-                                // "a_20240101093000." plus FILEEXTENSION.
-                                string newFileName = filename.Substring(0, filename.IndexOf('.')) + "_" + System.DateTime.Now.ToString("yyyyMMddhhmmss") + "." + FILEEXTENSION;
+                                // uses a 24-hour clock. For example "a.b.txt" becomes
+                                // "a_20240101213000." plus FILEEXTENSION.
+                                string newFileName = filename.Substring(0, filename.IndexOf('.')) + "_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + "." + FILEEXTENSION;
                                 File.Copy(FOLDERPATH + "\\" + filename, RejectedFilePath + "\\" + newFileName, true);
                             }
                             else
