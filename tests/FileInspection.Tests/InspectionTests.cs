@@ -110,8 +110,6 @@ namespace FileInspection.Tests
         {
             run.Db.Exec("update DistributorFileTypeSettings set FileSequence = 'PRODUCT,RETAILER,SALE,BILL', NoOfFiles = 4 where DistributorId = '000000000000001'");
             run.SettingsXml("<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE<", "<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE,BILL<");
-            string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
-            File.WriteAllLines(sale, File.ReadAllLines(sale).Skip(1));
             File.WriteAllText(Path.Combine(run["RECEIVE"], "ABC_D001_BILL.txt"),
                 "\"INV001\",\"01/Apr/2024\",\"255.00\",\"CASH\",\"\",\"01/Apr/2024\",\"255.00\",\"\",\"\"\r\n" +
                 "\"INV002\",\"02/Apr/2024\",\"102.00\",\"CASH\",\"\",\"02/Apr/2024\",\"102.00\",\"\",\"\"\r\n" +
@@ -228,9 +226,6 @@ namespace FileInspection.Tests
         {
             run.Db.Exec("update DistributorFileTypeSettings set FileSequence = 'PRODUCT,RETAILER,SALE,RETURNS', NoOfFiles = 4 where DistributorId = ?", "000000000000001");
             run.SettingsXml("<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE<", "<CHECKFILESEQUENCE>PRODUCT,RETAILER,SALE,RETURNS<");
-            // No DATERANGE lines: the set's date-range comparison does not take a RETURNS file.
-            string sale = Path.Combine(run["RECEIVE"], "ABC_D001_SALE.txt");
-            File.WriteAllLines(sale, File.ReadAllLines(sale).Skip(1));
             File.WriteAllText(Path.Combine(run["RECEIVE"], "ABC_D001_RETURNS.txt"), "\"RET001\",\"01/Apr/2024\",\"R001\",\"P001\",\"2\",\"0\",\"\",\"\",\"12\",\"25.50\",\"damaged\"\r\n");
 
             string log = run.Start();
