@@ -24,14 +24,14 @@ sed "s|@RUN@|$run|g" "$sample/ABC_Settings.xml" > "$run/tool/ABC_Settings.xml"
 # Processes table of monitoring.db, which the example's SQLiteConnectionString names relative to RUN.
 cp "$run/tool/ABC_Settings.xml" "$run/tool/Settings.xml"
 python3 -c 'import sqlite3, sys; sqlite3.connect(sys.argv[1]).executescript(open(sys.argv[2]).read())' \
-    "$run/monitoring.db" "$root/003_MonitoringProcess/Processes.sql"
+    "$run/monitoring.db" "$root/MonitoringProcess/Processes.sql"
 sed "s|@RUN@|$run|g" "$sample/SampleData.sql" > "$run/SampleData.sql"
 cp "$sample"/receive/* "$run/RECEIVE/"
 port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
 cp -r "$(dirname "$exe")" "$run/bin"
 sed -i "s/14330/$port/g" "$run/bin/Example.exe.config"
 
-mono "$standin" --port $port --db "$run/ifi.db" --script "$root/002_FileInspectionLibrary/Database/Schema.sql" \
+mono "$standin" --port $port --db "$run/ifi.db" --script "$root/FileInspectionLibrary/Database/Schema.sql" \
     --script "$run/SampleData.sql" > "$run/standin.log" 2>&1 &
 pid=$!
 trap 'kill $pid 2>/dev/null || true' EXIT

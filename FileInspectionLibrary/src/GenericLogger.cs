@@ -103,7 +103,7 @@ namespace FileInspectionLibrary
         }
 
         // The text after the trace's last ":line"; none for an exception built but never thrown
-        // (the status exceptions of MainForm.3.cs), which has no stack trace.
+        // (the status exceptions of MainForm.DaywiseTransactionCheck.cs), which has no stack trace.
         static string LineOf(Exception e)
         {
             return e.StackTrace == null ? "" : e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line") + 6);

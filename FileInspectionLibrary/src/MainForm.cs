@@ -18,7 +18,7 @@ namespace FileInspectionLibrary
     public partial class MainForm
     {
         #region Local Variables
-        // The other fields, with their initial values, are declared in MainForm.8.cs.
+        // The other fields, with their initial values, are declared in MainForm.Split.cs.
 
         /// <summary>
         /// The event is static, so a handler stays referenced, and its object stays alive, until it

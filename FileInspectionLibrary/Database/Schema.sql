@@ -1,10 +1,10 @@
--- Schema of the main database (SQL Server), as the code of 001_CallaTo and
--- 002_FileInspectionLibrary reads and writes it. Only the columns the code uses are declared.
+-- Schema of the main database (SQL Server), as the code of CallaTo and
+-- FileInspectionLibrary reads and writes it. Only the columns the code uses are declared.
 -- Load it into the local stand-in with:
---   mono stubs/SqlServer/bin/Debug/net48/SqlServerStandIn.exe --port 14330 --db ifi.db --script 002_FileInspectionLibrary/Database/Schema.sql
+--   mono stubs/SqlServer/bin/Debug/net48/SqlServerStandIn.exe --port 14330 --db ifi.db --script FileInspectionLibrary/Database/Schema.sql
 -- Batches are separated by GO lines.
 
--- Key/value settings read by MainForm-2.cs, TextToDataTable.cs and TestMailImport.cs (select NAME ... where ID = '...').
+-- Key/value settings read by MainForm.StartProcess.cs, TextToDataTable.cs and TestMailImport.cs (select NAME ... where ID = '...').
 CREATE TABLE SETTINGS (
     ID    nvarchar(100) NOT NULL PRIMARY KEY,
     NAME  nvarchar(max) NULL
@@ -39,7 +39,7 @@ CREATE TABLE DistributorFileTypeSettings (
     IsDifferentialImport  bit           NULL
 );
 
--- One row per inspected file. The code inserts positionally (MainForm.7.cs), so the column
+-- One row per inspected file. The code inserts positionally (MainForm.FileWiseHashCode.cs), so the column
 -- order is fixed: 22 columns, no identity column.
 CREATE TABLE FileWiseHashCode (
     FileName           nvarchar(260) NULL,
@@ -66,7 +66,7 @@ CREATE TABLE FileWiseHashCode (
     IsDateRange        bit           NULL
 );
 
--- Day-wise split files known to the import (MainForm.3.cs, IFICommonClass.cs).
+-- Day-wise split files known to the import (MainForm.DaywiseTransactionCheck.cs, IFICommonClass.cs).
 CREATE TABLE SPLITFILEINFO (
     DISTRIBUTOR                nvarchar(15) NULL,
     FILETYPE                   nvarchar(10) NULL,
@@ -78,7 +78,7 @@ CREATE TABLE SPLITFILEINFO (
     DQCopyFileToBackupTxtPath  bit          NULL
 );
 
--- Products and distributor item codes (first-time split from the database, MainForm.2.cs).
+-- Products and distributor item codes (first-time split from the database, MainForm.FirstSplit.cs).
 CREATE TABLE PItem (
     ItemId  nvarchar(15)  NOT NULL PRIMARY KEY,
     BPC     int           NULL,
@@ -497,7 +497,7 @@ CREATE TABLE POSTFAVOURITEREPORTMASTER (
 );
 GO
 
--- Called after each new FileWiseHashCode row (MainForm.7.cs): newer content of a file supersedes
+-- Called after each new FileWiseHashCode row (MainForm.FileWiseHashCode.cs): newer content of a file supersedes
 -- older pending (not yet imported) rows of the same file, which lose their approval.
 CREATE PROCEDURE prUpdateFileImportApproval
     @DistributorId nvarchar(15),
@@ -513,7 +513,7 @@ BEGIN
 END
 GO
 
--- Called at the end of a SERVER run when CALLREJECTEDFILEMAILPROC is TRUE (MainForm-2.cs), for the
+-- Called at the end of a SERVER run when CALLREJECTEDFILEMAILPROC is TRUE (MainForm.StartProcess.cs), for the
 -- rejected-files mail: a file whose latest entry is a rejection from an earlier day gets a rejected
 -- entry for today, so today's rejected entries list every file still waiting for a good copy.
 CREATE PROCEDURE prInsertRejectedEntriesInFWHC
