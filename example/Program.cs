@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 
-// The start: one inspection pass over a receive folder (job J1), the favourite-report mailing, or
+// The start: one inspection pass over a receive folder, the favourite-report mailing, or
 // the encryption of a plain DistSettings.xml for CLIENT mode (IMPORTAT=CLIENT).
 //   Example.exe <receiveFolder> [inspectFlag=false] [logFolder]
 //   Example.exe favourites

@@ -1,5 +1,5 @@
 #!/usr/bin/python3
-"""SMTP server on 127.0.0.1 for the error mail (J9); local runs and tests only.
+"""SMTP server on 127.0.0.1 for the error mail; local runs and tests only.
 usage: /usr/bin/python3 tools/smtpd.py PORT DIR   (Debian's python3-aiosmtpd; runs until killed)
 Makes a self-signed certificate for 127.0.0.1 in DIR, adds it to Mono's trust store of this user
 (cert-sync --user: ~/.config/.mono/new-certs, or under $XDG_CONFIG_HOME), offers STARTTLS with it,

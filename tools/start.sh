@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# The start, after the build: one inspection pass (job J1) over the sample receive folder.
+# The start, after the build: one inspection pass over the sample receive folder.
 # Lays out a fresh run folder (default /tmp/ifi-run; it is emptied first), starts the SQL Server
 # stand-in on a free port with the schema and the sample rows, runs a copy of the example program
 # (bin/, its config pointed at that port), prints the results and stops the stand-in.
@@ -20,7 +20,7 @@ for d in tool RECEIVE NONFWHC IMPORT/Log INSPECTED PERIODREJECTEDDIFF PERIODREJE
     mkdir -p "$run/$d"
 done
 sed "s|@RUN@|$run|g" "$sample/ABC_Settings.xml" > "$run/tool/ABC_Settings.xml"
-# The first-time split (J5) reads <IFIToolEXEPath>/Settings.xml; monitoring (J8) writes to the
+# The first-time split reads <IFIToolEXEPath>/Settings.xml; monitoring writes to the
 # Processes table of monitoring.db, which the example's SQLiteConnectionString names relative to RUN.
 cp "$run/tool/ABC_Settings.xml" "$run/tool/Settings.xml"
 python3 -c 'import sqlite3, sys; sqlite3.connect(sys.argv[1]).executescript(open(sys.argv[2]).read())' \

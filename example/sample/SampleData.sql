@@ -1,4 +1,4 @@
--- Sample rows for one SERVER-mode inspection (job J1), loaded after Database/Schema.sql.
+-- Sample rows for one SERVER-mode inspection, loaded after Database/Schema.sql.
 -- @RUN@ is the run folder; tools/start.sh fills it in and lays out the folders named here.
 
 INSERT INTO SETTINGS (ID, NAME) VALUES

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace FileInspection.Tests
 {
-    /// <summary>J11 favourite-report mailing and J12 SaveAsExcel / KPITargetVsAchivementYTD.</summary>
+    /// <summary>Favourite-report mailing and SaveAsExcel / KPITargetVsAchivementYTD.</summary>
     public class FavouriteReportTests : IDisposable
     {
         readonly StandIn db = new StandIn();

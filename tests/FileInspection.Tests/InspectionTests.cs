@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FileInspection.Tests
 {
-    /// <summary>J1: one SERVER-mode pass over the receive folder, and the rules it rests on.</summary>
+    /// <summary>One SERVER-mode pass over the receive folder, and the rules it rests on.</summary>
     public class InspectionTests : IDisposable
     {
         readonly InspectionRun run = new InspectionRun();

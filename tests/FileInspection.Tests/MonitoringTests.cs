@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FileInspection.Tests
 {
-    /// <summary>J8: ProcessDML writes the Processes rows through Debian's SQLite ODBC driver.</summary>
+    /// <summary>Monitoring: ProcessDML writes the Processes rows through Debian's SQLite ODBC driver.</summary>
     public class MonitoringTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "mon" + Guid.NewGuid().ToString("N"));

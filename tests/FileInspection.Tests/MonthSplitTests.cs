@@ -7,7 +7,7 @@ using Xunit;
 
 namespace FileInspection.Tests
 {
-    /// <summary>J6: the month-wise split (settings XML SPLITFILEPERIOD=MONTH), which reads the file through returnTable.</summary>
+    /// <summary>The month-wise split (settings XML SPLITFILEPERIOD=MONTH), which reads the file through returnTable.</summary>
     public class MonthSplitTests : IDisposable
     {
         readonly InspectionRun run = new InspectionRun();

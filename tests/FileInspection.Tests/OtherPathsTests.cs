@@ -8,8 +8,8 @@ using Xunit;
 
 namespace FileInspection.Tests
 {
-    /// <summary>The other paths of startProcess: J2 portal check, J3 differential pass, J4 CLIENT mode,
-    /// J10 template and inactive files with the rejected-entries procedure, a missing setting; and the
+    /// <summary>The other paths of startProcess: portal check, differential pass, CLIENT mode,
+    /// template and inactive files with the rejected-entries procedure, a missing setting; and the
     /// DistSettings encryption.</summary>
     public class OtherPathsTests : IDisposable
     {

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace FileInspection.Tests
 {
-    /// <summary>J5 first-time split, J7 day-wise transaction check, J8 monitoring and J9 mail, on the sample run.</summary>
+    /// <summary>First-time split, day-wise transaction check, monitoring and mail, on the sample run.</summary>
     public class SplitCheckMonitorMailTests : IDisposable
     {
         const string D1 = "000000000000001";
