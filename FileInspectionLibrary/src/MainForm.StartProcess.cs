@@ -99,12 +99,12 @@ namespace FileInspectionLibrary
                     txtToDt.WriteToAppLogFile("Without OLEDB" + " startProcess latest ", " called " );
                     conn.Open();
                     OdbcCommand odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'FIRSTSPLITIMP'", this.conn);
-                    object objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    object objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
                         // bool.Parse throws on anything other than "true" or "false" (any case).
                         // The outer catch then ends the run.
-                        firstSplitImport = bool.Parse(objFirstSplitImp.ToString());
+                        firstSplitImport = bool.Parse(objSettingValue.ToString());
                     }
                     else
                     {
@@ -113,10 +113,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'ApplyCutOffDateDiffImport'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        flagApplyCutOffDateDiff = bool.Parse(objFirstSplitImp.ToString());
+                        flagApplyCutOffDateDiff = bool.Parse(objSettingValue.ToString());
                     }
                     else
                     {
@@ -129,10 +129,10 @@ namespace FileInspectionLibrary
 
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'IFIToolEXEPath'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        IFIToolEXEPath = objFirstSplitImp.ToString();
+                        IFIToolEXEPath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -140,10 +140,10 @@ namespace FileInspectionLibrary
                         strMissingSettings = strMissingSettings + "IFIToolEXEPath, ";
                     }
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'LOGFILEMAILID'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        emailIdFromSettings = objFirstSplitImp.ToString();
+                        emailIdFromSettings = objSettingValue.ToString();
                     }
                     else
                     {
@@ -152,14 +152,14 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'ADUNKLimit'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
                         // An empty value leaves intADUNKLimit unchanged. A non-numeric value
                         // throws and ends the run through the outer catch.
-                        if (objFirstSplitImp.ToString() != string.Empty)
+                        if (objSettingValue.ToString() != string.Empty)
                         {
-                            intADUNKLimit = int.Parse(objFirstSplitImp.ToString());
+                            intADUNKLimit = int.Parse(objSettingValue.ToString());
                         }
                     }
                     else
@@ -170,14 +170,14 @@ namespace FileInspectionLibrary
 
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'PRUNKLimit'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
                         // Same rule as ADUNKLimit: an empty value keeps the current limit, and a
                         // non-numeric value throws.
-                        if (objFirstSplitImp.ToString() != string.Empty)
+                        if (objSettingValue.ToString() != string.Empty)
                         {
-                            intPRUNKLimit = int.Parse(objFirstSplitImp.ToString());
+                            intPRUNKLimit = int.Parse(objSettingValue.ToString());
                         }
                     }
                     else
@@ -187,10 +187,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'IMPORTPATH'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        ImportPath = objFirstSplitImp.ToString();
+                        ImportPath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -205,10 +205,10 @@ namespace FileInspectionLibrary
                         strMissingFolders = strMissingFolders + "," + ImportPath;
                     }
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'NONFWHCPATH'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        NONFWHCPATH = objFirstSplitImp.ToString();
+                        NONFWHCPATH = objSettingValue.ToString();
                     }
                     else
                     {
@@ -222,10 +222,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'RECEIVEFOLDERPATH'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        ReceivePath = objFirstSplitImp.ToString();
+                        ReceivePath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -239,10 +239,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'InspectedFilePath'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        InspectedFilePath = objFirstSplitImp.ToString();
+                        InspectedFilePath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -257,10 +257,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'PeriodRejectedDiffPath'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        PeriodRejectedDiffPath = objFirstSplitImp.ToString();
+                        PeriodRejectedDiffPath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -276,10 +276,10 @@ namespace FileInspectionLibrary
 
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'PeriodRejectedOldPath'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        PeriodRejectedOldPath = objFirstSplitImp.ToString();
+                        PeriodRejectedOldPath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -295,10 +295,10 @@ namespace FileInspectionLibrary
 
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'RECEIVEPATH'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        ReceiveFinalPath = objFirstSplitImp.ToString();
+                        ReceiveFinalPath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -312,10 +312,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'SAPLMAILERPATH'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        SAPLMAILERPATH = objFirstSplitImp.ToString();
+                        SAPLMAILERPATH = objSettingValue.ToString();
                     }
                     else
                     {
@@ -329,10 +329,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'DateFormat'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        strServerdateFormat = objFirstSplitImp.ToString();
+                        strServerdateFormat = objSettingValue.ToString();
                     }
                     else
                     {
@@ -341,10 +341,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'ApprovalRequired'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        IsApprovalRequired = bool.Parse(objFirstSplitImp.ToString());
+                        IsApprovalRequired = bool.Parse(objSettingValue.ToString());
                     }
                     else
                     {
@@ -352,10 +352,10 @@ namespace FileInspectionLibrary
                         strMissingSettings = strMissingSettings + "ApprovalRequired, ";
                     }
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'IsDifferentialImport'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        IsDifferentialImport = bool.Parse(objFirstSplitImp.ToString());
+                        IsDifferentialImport = bool.Parse(objSettingValue.ToString());
                     }
                     else
                     {
@@ -364,10 +364,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'RejectedFilePath'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        RejectedFilePath = objFirstSplitImp.ToString();
+                        RejectedFilePath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -380,10 +380,10 @@ namespace FileInspectionLibrary
                         strMissingFolders = strMissingFolders + "," + RejectedFilePath;
                     }
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'CMP_PRIMARYFILE'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        strCMP_PRIMARYFILE = objFirstSplitImp.ToString();
+                        strCMP_PRIMARYFILE = objSettingValue.ToString();
                     }
                     else
                     {
@@ -392,10 +392,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'CALLREJECTEDFILEMAILPROC'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        CALLREJECTEDFILEMAILPROC = objFirstSplitImp.ToString();
+                        CALLREJECTEDFILEMAILPROC = objSettingValue.ToString();
                     }
                     else
                     {
@@ -408,10 +408,10 @@ namespace FileInspectionLibrary
                     odbcSearchQuery = new OdbcCommand(
                    "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE  TABLE_NAME = 'FileTypeMaster'"
                    , this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        if (int.Parse(objFirstSplitImp.ToString()) == 0)
+                        if (int.Parse(objSettingValue.ToString()) == 0)
                         {
                             flagAllSettings = false;
                             strMissingSettings = strMissingSettings + "Table:FileTypeMaster, ";
@@ -421,10 +421,10 @@ namespace FileInspectionLibrary
                     odbcSearchQuery = new OdbcCommand(
                   "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE  TABLE_NAME = 'DistributorFileTypeSettings'"
                   , this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        if (int.Parse(objFirstSplitImp.ToString()) == 0)
+                        if (int.Parse(objSettingValue.ToString()) == 0)
                         {
                             flagAllSettings = false;
                             strMissingSettings = strMissingSettings + "Table:DistributorFileTypeSettings, ";
@@ -435,10 +435,10 @@ namespace FileInspectionLibrary
                     odbcSearchQuery = new OdbcCommand(
                    "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE  TABLE_NAME = 'FileWiseHashCode'"
                    , this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        if (int.Parse(objFirstSplitImp.ToString()) == 0)
+                        if (int.Parse(objSettingValue.ToString()) == 0)
                         {
                             flagAllSettings = false;
                             strMissingSettings = strMissingSettings + "Table:FileWiseHashCode, ";
@@ -448,10 +448,10 @@ namespace FileInspectionLibrary
                     odbcSearchQuery = new OdbcCommand(
                   "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE  TABLE_NAME = 'SPLITFILEINFO'"
                   , this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        if (int.Parse(objFirstSplitImp.ToString()) == 0)
+                        if (int.Parse(objSettingValue.ToString()) == 0)
                         {
                             flagAllSettings = false;
                             strMissingSettings = strMissingSettings + "Table:SPLITFILEINFO, ";
@@ -463,10 +463,10 @@ namespace FileInspectionLibrary
                     odbcSearchQuery = new OdbcCommand(
                   "select COUNT(*) from sys.procedures where NAME='prUpdateFileImportApproval'"
                   , this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        if (int.Parse(objFirstSplitImp.ToString()) == 0)
+                        if (int.Parse(objSettingValue.ToString()) == 0)
                         {
                             flagAllSettings = false;
                             strMissingSettings = strMissingSettings + "Proceudre:prUpdateFileImportApproval, ";
@@ -478,17 +478,17 @@ namespace FileInspectionLibrary
                     // COMPANYALIAS is not a required setting. If the row is absent, the current
                     // value is kept. It prefixes every file pattern below, for example
                     // "ABC_*_*.*".
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        COMPANYALIAS = objFirstSplitImp.ToString();
+                        COMPANYALIAS = objSettingValue.ToString();
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'IsTemplateImporting'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        IsTemplateImporting = bool.Parse(objFirstSplitImp.ToString());
+                        IsTemplateImporting = bool.Parse(objSettingValue.ToString());
                     }
                     else
                     {
@@ -497,10 +497,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'InactiveDistributors'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        InactiveDistributors = bool.Parse(objFirstSplitImp.ToString());
+                        InactiveDistributors = bool.Parse(objSettingValue.ToString());
                     }
                     else
                     {
@@ -509,10 +509,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'TemplateImportPath'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        TemplateImportPath = objFirstSplitImp.ToString();
+                        TemplateImportPath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -526,10 +526,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'InactiveDistributorPath'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        InactiveDistributorPath = objFirstSplitImp.ToString();
+                        InactiveDistributorPath = objSettingValue.ToString();
                     }
                     else
                     {
@@ -543,10 +543,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'MovedReceiveIncompleteSets'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        MovedReceiveIncompleteSets = objFirstSplitImp.ToString();
+                        MovedReceiveIncompleteSets = objSettingValue.ToString();
                     }
                     else
                     {
@@ -560,10 +560,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'MovedClosingStockFiles'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        MovedClosingStockFiles = objFirstSplitImp.ToString();
+                        MovedClosingStockFiles = objSettingValue.ToString();
                     }
                     else
                     {
@@ -577,10 +577,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'MovedOtherFiles'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        MovedOtherFiles = objFirstSplitImp.ToString();
+                        MovedOtherFiles = objSettingValue.ToString();
                     }
                     else
                     {
@@ -594,10 +594,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'MovedBlankFiles'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        MovedBlankFiles = objFirstSplitImp.ToString();
+                        MovedBlankFiles = objSettingValue.ToString();
                     }
                     else
                     {
@@ -611,10 +611,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'IsCreateZipForMailData'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        IsCreateZipForMailData = bool.Parse(objFirstSplitImp.ToString());
+                        IsCreateZipForMailData = bool.Parse(objSettingValue.ToString());
                     }
                     else
                     {
@@ -623,10 +623,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'IsCustomerLinkWithoutLocation'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        IsCustomerLinkWithoutLocation = bool.Parse(objFirstSplitImp.ToString());
+                        IsCustomerLinkWithoutLocation = bool.Parse(objSettingValue.ToString());
                         txtToDt.IsCustomerLinkWithoutLocation = IsCustomerLinkWithoutLocation;
                     }
                     else
@@ -636,10 +636,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'MailUploadedData'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        MailUploadedData = objFirstSplitImp.ToString();
+                        MailUploadedData = objSettingValue.ToString();
                     }
                     else
                     {
@@ -653,10 +653,10 @@ namespace FileInspectionLibrary
                     }
 
                     odbcSearchQuery = new OdbcCommand("SELECT NAME FROM SETTINGS WHERE ID = 'IsAlertSystem'", this.conn);
-                    objFirstSplitImp = odbcSearchQuery.ExecuteScalar();
-                    if (objFirstSplitImp != null && objFirstSplitImp != DBNull.Value)
+                    objSettingValue = odbcSearchQuery.ExecuteScalar();
+                    if (objSettingValue != null && objSettingValue != DBNull.Value)
                     {
-                        IsAlertSystem = bool.Parse(objFirstSplitImp.ToString());
+                        IsAlertSystem = bool.Parse(objSettingValue.ToString());
                     }
                     else
                     {
