@@ -82,7 +82,7 @@ namespace FileInspectionLibrary
 
                 txtToDt.WriteToAppLogFile("filePath: ", workingDirectory);
  
-                String strFWHCPresentOrNot = System.Configuration.ConfigurationManager.AppSettings["DaywiseTransactionCheck"].ToString();
+                String strDaywiseTransactionCheck = System.Configuration.ConfigurationManager.AppSettings["DaywiseTransactionCheck"].ToString();
 
 
 
@@ -813,7 +813,7 @@ namespace FileInspectionLibrary
                                 {
                                     ProcessEntity pe = new ProcessEntity();
                                     ProcessDML pd = new ProcessDML();
-                                    ProcessEntity pee = new ProcessEntity();
+                                    ProcessEntity endTimeEntity = new ProcessEntity();
 
                                     txtToDt.WriteToLogFile("MainForm_Load ", "Started", strLogPath, strLogFileName);
                                     if (!IsFileCheckFromPortal)
@@ -1034,9 +1034,9 @@ namespace FileInspectionLibrary
                                                                 // "PRODUCT,RETAILER,SALE,PURCHASE,CLOSINGSTOCK"
                                                                 // becomes "SALE,PURCHASE". The Replace calls only
                                                                 // match those exact substrings.
-                                                                string uncertainFileCheck = CHECKFILESEQUENCEDIST.Replace("PRODUCT,RETAILER,", "");
-                                                                uncertainFileCheck = uncertainFileCheck.Replace(",CLOSINGSTOCK", "");
-                                                                string[] filesToDownload = uncertainFileCheck.Split(',');
+                                                                string transactionFileSequence = CHECKFILESEQUENCEDIST.Replace("PRODUCT,RETAILER,", "");
+                                                                transactionFileSequence = transactionFileSequence.Replace(",CLOSINGSTOCK", "");
+                                                                string[] filesToDownload = transactionFileSequence.Split(',');
                                                                 string[] dates = new string[filesToDownload.Length];
                                                                 int j = 0;
                                                                 for (int i = 0; i < filesToDownload.Length; i++)
@@ -1512,9 +1512,9 @@ namespace FileInspectionLibrary
                                                                     intLoopCount++;
                                                                     txtToDt.WriteToLogFile("startprocess ", "Dist loop " + intLoopCount.ToString(), strLogPath, strLogFileName);
 
-                                                                    string uncertainFileCheck = CHECKFILESEQUENCEDIST.Replace("PRODUCT,RETAILER,", "");
-                                                                    uncertainFileCheck = uncertainFileCheck.Replace(",CLOSINGSTOCK", "");
-                                                                    string[] filesToDownload = uncertainFileCheck.Split(',');
+                                                                    string transactionFileSequence = CHECKFILESEQUENCEDIST.Replace("PRODUCT,RETAILER,", "");
+                                                                    transactionFileSequence = transactionFileSequence.Replace(",CLOSINGSTOCK", "");
+                                                                    string[] filesToDownload = transactionFileSequence.Split(',');
                                                                     string[] dates = new string[filesToDownload.Length];
                                                                     int j = 0;
                                                                     for (int i = 0; i < filesToDownload.Length; i++)
@@ -1692,8 +1692,8 @@ namespace FileInspectionLibrary
                                                 // Stores the run end time in the monitoring store in
                                                 // invariant format, for example "05/Jan/2024 03:15
                                                 // PM".
-                                                pee.EndTime = System.DateTime.Now.ToString("dd/MMM/yyyy hh:mm tt", CultureInfo.InvariantCulture);
-                                                pd.executeUpdateNonQuery(strSQLiteConn, pee);
+                                                endTimeEntity.EndTime = System.DateTime.Now.ToString("dd/MMM/yyyy hh:mm tt", CultureInfo.InvariantCulture);
+                                                pd.executeUpdateNonQuery(strSQLiteConn, endTimeEntity);
                                             }
                                         }
                                     }
@@ -1866,9 +1866,9 @@ namespace FileInspectionLibrary
                                     }
                                     if (noOfFiles == System.Convert.ToInt32(TOTALFILES))
                                     {
-                                        string uncertainFileCheck = CHECKFILESEQUENCE.Replace("PRODUCT,RETAILER,", "");
-                                        uncertainFileCheck = uncertainFileCheck.Replace(",CLOSINGSTOCK", "");
-                                        string[] filesToDownload = uncertainFileCheck.Split(',');
+                                        string transactionFileSequence = CHECKFILESEQUENCE.Replace("PRODUCT,RETAILER,", "");
+                                        transactionFileSequence = transactionFileSequence.Replace(",CLOSINGSTOCK", "");
+                                        string[] filesToDownload = transactionFileSequence.Split(',');
                                         string[] dates = new string[filesToDownload.Length];
                                         int j = 0;
                                         for (int i = 0; i < filesToDownload.Length; i++)
@@ -1960,7 +1960,7 @@ namespace FileInspectionLibrary
 
                         // The day-wise transaction check runs only when the config key is "YES" in
                         // any case.
-                        if (!string.IsNullOrEmpty(strFWHCPresentOrNot) && strFWHCPresentOrNot.ToUpper() == "YES")
+                        if (!string.IsNullOrEmpty(strDaywiseTransactionCheck) && strDaywiseTransactionCheck.ToUpper() == "YES")
                         {
                             DaywiseTransactionCheck(VERIFIEDFOLDERPATH);
                         }
@@ -1994,8 +1994,8 @@ namespace FileInspectionLibrary
 
                                 String sql_pro = " SELECT count(*) FROM "
                                            + " sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[prInsertRejectedEntriesInFWHC]')  AND type in (N'P')";
-                                OdbcCommand odbcInsertCommand1 = new OdbcCommand(sql_pro, this.conn1);
-                                int resultCount = Convert.ToInt32(odbcInsertCommand1.ExecuteScalar());
+                                OdbcCommand odbcProcExistsCommand = new OdbcCommand(sql_pro, this.conn1);
+                                int resultCount = Convert.ToInt32(odbcProcExistsCommand.ExecuteScalar());
                                 if (resultCount > 0)
                                 {
                                     try
