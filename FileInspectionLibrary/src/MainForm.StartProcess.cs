@@ -30,9 +30,6 @@ namespace FileInspectionLibrary
         public void startProcess(string ReceiveFilePath , bool InspectFlag,string strLogPath, string strLogFileName)
         {
             string dist_code = "";
-            TimeSpan delay = TimeSpan.Zero;
-            double dblfisize = 0;
-            int monthIdentified = 0;
 
             // These are kept in members so that other members of the class can use the same
             // receive path and log file.
@@ -77,8 +74,6 @@ namespace FileInspectionLibrary
                 distFilePath = Path.Combine(IFIToolEXEPath, "DistSettings.xml");
 
                 txtToDt.WriteToAppLogFile("workingDirectory: ", workingDirectory);
-
-                string filePath = AppDomain.CurrentDomain.BaseDirectory;
 
                 txtToDt.WriteToAppLogFile("filePath: ", workingDirectory);
  
@@ -811,7 +806,6 @@ namespace FileInspectionLibrary
                                 // inspection to avoid working on files an import is using.
                                 if (strIMPORTINGPROCESS == "0")
                                 {
-                                    ProcessEntity pe = new ProcessEntity();
                                     ProcessDML pd = new ProcessDML();
                                     ProcessEntity endTimeEntity = new ProcessEntity();
 
@@ -1314,7 +1308,6 @@ namespace FileInspectionLibrary
                                                     // Any extension matches, as in the distList loop.
                                                     foreach (FileInfo fiad in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*.*"))
                                                     {
-                                                        string tempFp = fiad.FullName;
                                                         System.IO.File.Copy(FOLDERPATH + "/" + fiad.Name, InactiveDistributorPath + "/" + fiad.Name, true);
                                                         System.IO.File.Delete(FOLDERPATH + "/" + fiad.Name);
                                                         list.Remove(FOLDERPATH + "/" + fiad.Name);
