@@ -61,7 +61,7 @@ namespace FileInspectionLibrary
         public DataTable returnTable(string dirName, string fileName, string distid, 
                                          string Selection, string DISTDATEFORMAT, string logFilePath, string logFileName)
         {
-            DataTable namesTable = null;
+            DataTable dtResult = null;
             string sqlSelect; 
             DateTime dt = new DateTime(1900, 1, 1);
             // 1 Jan 1900 in the distributor's format; blank or placeholder challan dates are
@@ -98,15 +98,15 @@ namespace FileInspectionLibrary
                     
                     using (OleDbDataAdapter a = new OleDbDataAdapter(sqlSelect, con))
                     {
-                        namesTable = new DataTable("Customer");
-                        a.Fill(namesTable);
+                        dtResult = new DataTable("Customer");
+                        a.Fill(dtResult);
                     }
 
                     con.Close();
                     // Single quotes in key text fields become double backticks after the read.
                     // Suppliers, bills, outstanding and closing rows are left as read.
                     if (Selection.StartsWith("AD") || Selection.Contains("RETAILER"))
-                        foreach (DataRow dtr in namesTable.Rows)
+                        foreach (DataRow dtr in dtResult.Rows)
                         {
                             dtr["code"] = dtr["code"].ToString().Replace("'", "``");
                             dtr["name"] = dtr["name"].ToString().Replace("'", "``");
@@ -114,7 +114,7 @@ namespace FileInspectionLibrary
                         }
 
                     else if (Selection.StartsWith("PR") || Selection.Contains("PRODUCT"))
-                        foreach (DataRow dtr in namesTable.Rows)
+                        foreach (DataRow dtr in dtResult.Rows)
                         {
                             dtr["code"] = dtr["code"].ToString().Replace("'", "``");
                             dtr["name"] = dtr["name"].ToString().Replace("'", "``");
@@ -123,7 +123,7 @@ namespace FileInspectionLibrary
                     else if ((Selection.StartsWith("IN") || Selection.Contains("SALE") || Selection.StartsWith("DN") ||
                          Selection.Contains("PURCHASE") || Selection.StartsWith("OT") || Selection.Contains("ADJUSTMENT")))
                     {
-                        foreach (DataRow dtr in namesTable.Rows)
+                        foreach (DataRow dtr in dtResult.Rows)
                         {
                             dtr["vendorcode"] = dtr["vendorcode"].ToString().Replace("'", "``");
                             dtr["productcode"] = dtr["productcode"].ToString().Replace("'", "``");
@@ -133,7 +133,7 @@ namespace FileInspectionLibrary
                     }
                     // AcceptChanges marks the edited rows unchanged, so the caller sees a table
                     // with no pending edits.
-                    namesTable.AcceptChanges();
+                    dtResult.AcceptChanges();
                 }
                 
             }
@@ -141,7 +141,7 @@ namespace FileInspectionLibrary
             {
                 WriteToLogFile("inside  returnTable exception ", exp.Message, logFilePath, logFileName);
             }
-            return namesTable;
+            return dtResult;
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace FileInspectionLibrary
         public DataTable returnTableUnicode(string dirName, string fileName, string distid,
                                          string Selection, string DISTDATEFORMAT, string logFilePath, string logFileName)
         {
-            DataTable namesTable = null;
+            DataTable dtResult = null;
             string sqlSelect;
             DateTime dt = new DateTime(1900, 1, 1);
             string strFirstDate = dt.ToString(DISTDATEFORMAT, CultureInfo.InvariantCulture);
@@ -180,13 +180,13 @@ namespace FileInspectionLibrary
 
                     using (OleDbDataAdapter a = new OleDbDataAdapter(sqlSelect, con))
                     {
-                        namesTable = new DataTable("Customer");
-                        a.Fill(namesTable);
+                        dtResult = new DataTable("Customer");
+                        a.Fill(dtResult);
                     }
 
                     con.Close();
                     if (Selection.StartsWith("AD") || Selection.Contains("RETAILER"))
-                        foreach (DataRow dtr in namesTable.Rows)
+                        foreach (DataRow dtr in dtResult.Rows)
                         {
                             dtr["code"] = dtr["code"].ToString().Replace("'", "``");
                             dtr["name"] = dtr["name"].ToString().Replace("'", "``");
@@ -194,7 +194,7 @@ namespace FileInspectionLibrary
                         }
 
                     else if (Selection.StartsWith("PR") || Selection.Contains("PRODUCT"))
-                        foreach (DataRow dtr in namesTable.Rows)
+                        foreach (DataRow dtr in dtResult.Rows)
                         {
                             dtr["code"] = dtr["code"].ToString().Replace("'", "``");
                             dtr["name"] = dtr["name"].ToString().Replace("'", "``");
@@ -203,7 +203,7 @@ namespace FileInspectionLibrary
                     else if ((Selection.StartsWith("IN") || Selection.Contains("SALE") || Selection.StartsWith("DN") ||
                          Selection.Contains("PURCHASE") || Selection.StartsWith("OT") || Selection.Contains("ADJUSTMENT")))
                     {
-                        foreach (DataRow dtr in namesTable.Rows)
+                        foreach (DataRow dtr in dtResult.Rows)
                         {
                             dtr["vendorcode"] = dtr["vendorcode"].ToString().Replace("'", "``");
                             dtr["productcode"] = dtr["productcode"].ToString().Replace("'", "``");
@@ -211,7 +211,7 @@ namespace FileInspectionLibrary
                             dtr["chalannumber"] = dtr["chalannumber"].ToString().Replace("'", "``");
                         }
                     }
-                    namesTable.AcceptChanges();
+                    dtResult.AcceptChanges();
                 }
 
             }
@@ -219,7 +219,7 @@ namespace FileInspectionLibrary
             {
                 WriteToLogFile("inside  iniFileCreationAD exception ", exp.Message, logFilePath, logFileName);
             }
-            return namesTable;
+            return dtResult;
         }
 
         /// <summary>
@@ -1144,7 +1144,7 @@ namespace FileInspectionLibrary
                 string tempStr = null;
                 int tempColCount = 0;
                 int tempLineInsertedCount = 0;
-                int lengthCount;
+                int fieldIndex;
                 try
                 {
                     using (StreamReader sr = File.OpenText(path + "\\" + fileName))
@@ -1180,31 +1180,31 @@ namespace FileInspectionLibrary
                                         // (location after name), so fields 1 and 2 are merged into
                                         // one to bring the count back to the six customer columns.
                                         string[] arr1 = tempLine.Split(new string[] { delimiter + "," + delimiter }, StringSplitOptions.None);
-                                        lengthCount = 0;
-                                        while (lengthCount < arr1.Length)
+                                        fieldIndex = 0;
+                                        while (fieldIndex < arr1.Length)
                                         {
                                             // If the row has exactly two fields, index 2 does not
                                             // exist, and the exception sends the line to the
                                             // per-line catch.
-                                            if (lengthCount == 1)
+                                            if (fieldIndex == 1)
                                             {
                                                 // When the customer is linked without a location,
                                                 // name and location are joined with the "<!>" marker
                                                 // so the two parts can be split again later;
                                                 // otherwise they are joined with a space.
                                                 if (IsCustomerLinkWithoutLocation)
-                                                    tempStr = tempStr + arr1[lengthCount] + "<!>" + arr1[lengthCount + 1] + delimiter + "," + delimiter;
+                                                    tempStr = tempStr + arr1[fieldIndex] + "<!>" + arr1[fieldIndex + 1] + delimiter + "," + delimiter;
                                                 else
-                                                    tempStr = tempStr + arr1[lengthCount] + " " + arr1[lengthCount + 1] + delimiter + "," + delimiter;
-                                                lengthCount = lengthCount + 1;
+                                                    tempStr = tempStr + arr1[fieldIndex] + " " + arr1[fieldIndex + 1] + delimiter + "," + delimiter;
+                                                fieldIndex = fieldIndex + 1;
                                                 // Moves past both merged fields, so the location
                                                 // field is not written a second time.
-                                                lengthCount = lengthCount + 1;                                                
+                                                fieldIndex = fieldIndex + 1;                                                
                                             }
                                             else
                                             {
-                                                tempStr = tempStr + arr1[lengthCount] + delimiter + "," + delimiter;
-                                                lengthCount = lengthCount + 1;
+                                                tempStr = tempStr + arr1[fieldIndex] + delimiter + "," + delimiter;
+                                                fieldIndex = fieldIndex + 1;
                                             }
                                         }
                                         // Removes the trailing separator added after the last
