@@ -1284,7 +1284,7 @@ namespace FileInspectionLibrary
                     dtFinal = null;
                 }
 
-                int ik = 0;
+                int rowIndex = 0;
                 try
                 {
                     if ((Selection.StartsWith("IN") || Selection.Contains("SALE") || Selection.StartsWith("DN") ||
@@ -1296,7 +1296,7 @@ namespace FileInspectionLibrary
                         {
                             for (int i = 0; i < dtText.Rows.Count; i++)
                             {
-                                ik = i;
+                                rowIndex = i;
                                 if (dtText.Rows[i]["salequantity"].ToString() != "")
                                     dtText.Rows[i]["salequantity"] = string.Format("{0:0.0000}", Convert.ToDouble(dtText.Rows[i]["salequantity"].ToString()));
                                 if (dtText.Rows[i]["freequantity"].ToString() != "")
@@ -1350,7 +1350,7 @@ namespace FileInspectionLibrary
                 }
                 catch (Exception exp)
                 {
-                    WriteToLogFile("Error ReadCSVToTable : " + Selection + ", at line=" +ik.ToString(), exp.Message, logFilePath, logFileName);
+                    WriteToLogFile("Error ReadCSVToTable : " + Selection + ", at line=" +rowIndex.ToString(), exp.Message, logFilePath, logFileName);
                     dtFinal = null;
                 }
 
