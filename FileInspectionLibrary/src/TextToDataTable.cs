@@ -15,7 +15,7 @@ namespace FileInspectionLibrary
     class TextToDataTable
     {
         string logFile;
-        string logConsolidtaedFile;
+        string logConsolidatedFile;
         string strAppLogFile;
         static FileStream writer;
         StreamWriter streamWriter;
@@ -37,7 +37,7 @@ namespace FileInspectionLibrary
         public TextToDataTable()
         {
             logFile = @"\InspectionLog_" + DateTime.Now.Date.ToString("yyyyMMdd") + ".txt";
-            logConsolidtaedFile = @"\InspectionConsolidatedLog_" + DateTime.Now.Date.ToString("yyyyMMdd") + ".txt";
+            logConsolidatedFile = @"\InspectionConsolidatedLog_" + DateTime.Now.Date.ToString("yyyyMMdd") + ".txt";
             strAppLogFile = @"\AppErrorLog.txt";
             strServerdateFormat = "";
             strDistDateFormat = "";
@@ -945,13 +945,13 @@ namespace FileInspectionLibrary
                     {
                         Directory.CreateDirectory(workingDirectory + @"\Log");
                     }
-                    if (!File.Exists(workingDirectory + @"\Log" + logConsolidtaedFile))
+                    if (!File.Exists(workingDirectory + @"\Log" + logConsolidatedFile))
                     {
-                        writer = File.Create(workingDirectory + @"\Log" + logConsolidtaedFile);
+                        writer = File.Create(workingDirectory + @"\Log" + logConsolidatedFile);
                     }
                     else
                     {
-                        writer = File.Open(workingDirectory + @"\Log" + logConsolidtaedFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                        writer = File.Open(workingDirectory + @"\Log" + logConsolidatedFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                     }
 
                     streamWriter = new StreamWriter(writer);
@@ -963,13 +963,13 @@ namespace FileInspectionLibrary
                     {
                         Directory.CreateDirectory(workingDirectory + @"\Log");
                     }
-                    if (!File.Exists(workingDirectory + @"\Log" + logConsolidtaedFile))
+                    if (!File.Exists(workingDirectory + @"\Log" + logConsolidatedFile))
                     {
-                        writer = File.Create(workingDirectory + @"\Log" + logConsolidtaedFile);
+                        writer = File.Create(workingDirectory + @"\Log" + logConsolidatedFile);
                     }
                     else
                     {
-                        writer = File.Open(workingDirectory + @"\Log" + logConsolidtaedFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                        writer = File.Open(workingDirectory + @"\Log" + logConsolidatedFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                     }
 
                     streamWriter = new StreamWriter(writer);
