@@ -823,7 +823,6 @@ namespace FileInspectionLibrary
         public void WriteToLogFile(string FunctionName, string message, string strLogPath, string strLogFileName)
         {
             OdbcConnection dccon = null;
-            OdbcConnection OdbcCon1;
             try
             {
                 string strdccon = "";
@@ -843,7 +842,6 @@ namespace FileInspectionLibrary
                 }
 
                 
-                string strLogText = "";
                 // workingDirectory is never empty here because of the appended suffix, so the else
                 // branch does not run. If no path is found, the folder is relative to the current
                 // directory.
@@ -890,7 +888,6 @@ namespace FileInspectionLibrary
             }
             catch (Exception exp)
             {
-                string a = exp.Message;
                 WriteToAppLogFile("inside WriteToLogFile exception ", exp.Message);
 
             }
@@ -915,7 +912,6 @@ namespace FileInspectionLibrary
         public void WriteToConsolidatedLogFile(string FunctionName, string message)
         {
             OdbcConnection dccon = null;
-            OdbcConnection OdbcCon1;
             try
             {
                 message = message.Replace(@"<br/>  <br/>", " <br/> ");
@@ -938,7 +934,6 @@ namespace FileInspectionLibrary
                 }
 
 
-                string strLogText = "";
                 if (workingDirectory != "")
                 {
                     if (!Directory.Exists(workingDirectory + @"\Log"))
@@ -978,7 +973,6 @@ namespace FileInspectionLibrary
             }
             catch (Exception exp)
             {
-                string a = exp.Message;
                 WriteToAppLogFile("inside WriteToLogFile exception ", exp.Message);
 
             }
@@ -1003,7 +997,6 @@ namespace FileInspectionLibrary
             try
             {
                 workingDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string strLogText = "";
                 if (!Directory.Exists(workingDirectory + @"\Log"))
                 {
                     Directory.CreateDirectory(workingDirectory + @"\Log");
@@ -1023,7 +1016,6 @@ namespace FileInspectionLibrary
             }
             catch (Exception exp)
             {
-                string a = exp.Message;
 
             }
             finally
@@ -1131,7 +1123,6 @@ namespace FileInspectionLibrary
                 strFileToDate = "";
                 strDateRangeFromDate = ""; strDateRangeToDate = ""; isDateRange = false;
 
-                string Fulltext = string.Empty;
                 DateTime dt = new DateTime(1900, 1, 1);
                 string strFirstDate = dt.ToString(DISTDATEFORMAT, CultureInfo.InvariantCulture);
 
@@ -1378,7 +1369,6 @@ namespace FileInspectionLibrary
             DataTable dtFinal = null;
             try
             {
-                string Fulltext = string.Empty;
                 DateTime dt = new DateTime(1900, 1, 1);
                 string strFirstDate = dt.ToString(DISTDATEFORMAT, CultureInfo.InvariantCulture);
 
