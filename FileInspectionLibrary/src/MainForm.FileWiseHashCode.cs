@@ -63,10 +63,10 @@ namespace FileInspectionLibrary
                     // "000000000000123".
                     distId = distId.PadLeft(15, '0');
 
-                    string defaultEncoding = "";
+                    string detectedEncoding = "";
                     string fileContent = "";
                     string lastImportHashCode = "";
-                    string totalfileSize = "";
+                    string previousFileSize = "";
                     double lastMonthTotalSale = 0;
                     double currentMonthTotalSale = 0;
 
@@ -79,7 +79,7 @@ namespace FileInspectionLibrary
                     {
                         fileContent = r.ReadToEnd();
                         _Detected = r.CurrentEncoding;
-                        defaultEncoding = _Detected.WebName;
+                        detectedEncoding = _Detected.WebName;
                     }
                     r.Close();
                     r.Dispose();
@@ -153,21 +153,21 @@ namespace FileInspectionLibrary
                             result = command.ExecuteScalar();
                             if (result == null || result == DBNull.Value)
                             {
-                                totalfileSize = "";
+                                previousFileSize = "";
                             }
                             else
                             {
-                                totalfileSize = result.ToString();
+                                previousFileSize = result.ToString();
                                 // Only the last earlier size is kept as history. A stored "12KB -
                                 // 10KB" becomes " - 10KB", and a stored "12KB" becomes " - 12KB".
                                 // The new value then reads like "15KB - 12KB".
-                                if (!totalfileSize.Contains("-"))
+                                if (!previousFileSize.Contains("-"))
                                 {
-                                    totalfileSize = " - " + totalfileSize;
+                                    previousFileSize = " - " + previousFileSize;
                                 }
                                 else
                                 {
-                                    totalfileSize = " - " + totalfileSize.Substring(totalfileSize.IndexOf('-') + 1).Trim();
+                                    previousFileSize = " - " + previousFileSize.Substring(previousFileSize.IndexOf('-') + 1).Trim();
                                 }
                             }
 
@@ -273,7 +273,7 @@ namespace FileInspectionLibrary
 
 
                             //OM Save file but not aprove
-                            string FileHashCodeInsertCmd = "";
+                            string fileHashCodeCmd = "";
                             if (!IsFileCheckFromPortal)
                             {
                                 if (IsApprovalRequired)
@@ -282,38 +282,38 @@ namespace FileInspectionLibrary
                                     // Otherwise it is approved directly. The fileSize, sales
                                     // columns and remaining values are filled in by the update
                                     // further down.
-                                    FileHashCodeInsertCmd = "insert into FileWiseHashCode values(?,?,?,getdate(),?,null,null,null,null,null," + strMinDate + "," + strMaxDate + ",'false','false',null,null,'false','" + IsPostDatedData.ToString() + "',null,?,?,'" + txtToDt.isDateRange.ToString() + "')";
+                                    fileHashCodeCmd = "insert into FileWiseHashCode values(?,?,?,getdate(),?,null,null,null,null,null," + strMinDate + "," + strMaxDate + ",'false','false',null,null,'false','" + IsPostDatedData.ToString() + "',null,?,?,'" + txtToDt.isDateRange.ToString() + "')";
                                     cmd.Connection = conn1;
-                                    cmd.CommandText = FileHashCodeInsertCmd;
+                                    cmd.CommandText = fileHashCodeCmd;
                                     SetQueryParameters(cmd, filename, currentImportHashCode, distId, selection, txtToDt.strDateRangeFromDate, txtToDt.strDateRangeToDate);
                                     cmd.ExecuteNonQuery();
 
                                     //OM update matching old hashcode to approved false
-                                    FileHashCodeInsertCmd = "update FileWiseHashCode set  Approved='false' where  distributorid=? and FileType=?  and filename=? and Hashcode = ? and WinAppImportTime is null";
+                                    fileHashCodeCmd = "update FileWiseHashCode set  Approved='false' where  distributorid=? and FileType=?  and filename=? and Hashcode = ? and WinAppImportTime is null";
                                     cmd.Connection = conn1;
-                                    cmd.CommandText = FileHashCodeInsertCmd;
+                                    cmd.CommandText = fileHashCodeCmd;
                                     SetQueryParameters(cmd, distId, selection, filename, lastImportHashCode);
                                     cmd.ExecuteNonQuery();
                                 }
                                 else//direct approval TM
                                 {
-                                    FileHashCodeInsertCmd = "insert into FileWiseHashCode values(?,?,?,getdate(),?,null,null,null,null,null," + strMinDate + "," + strMaxDate + ",'true','false',null,null,'false','" + IsPostDatedData.ToString() + "',null,?,?,'" + txtToDt.isDateRange.ToString() + "')";
+                                    fileHashCodeCmd = "insert into FileWiseHashCode values(?,?,?,getdate(),?,null,null,null,null,null," + strMinDate + "," + strMaxDate + ",'true','false',null,null,'false','" + IsPostDatedData.ToString() + "',null,?,?,'" + txtToDt.isDateRange.ToString() + "')";
                                     cmd.Connection = conn1;
-                                    cmd.CommandText = FileHashCodeInsertCmd;
+                                    cmd.CommandText = fileHashCodeCmd;
                                     SetQueryParameters(cmd, filename, currentImportHashCode, distId, selection, txtToDt.strDateRangeFromDate, txtToDt.strDateRangeToDate);
                                     cmd.ExecuteNonQuery();
 
                                     //OM update matching old hashcode to approved false
-                                    FileHashCodeInsertCmd = "update FileWiseHashCode set  Approved='false' where  distributorid=? and FileType=?  and filename=? and Hashcode = ? and WinAppImportTime is null";
+                                    fileHashCodeCmd = "update FileWiseHashCode set  Approved='false' where  distributorid=? and FileType=?  and filename=? and Hashcode = ? and WinAppImportTime is null";
                                     cmd.Connection = conn1;
-                                    cmd.CommandText = FileHashCodeInsertCmd;
+                                    cmd.CommandText = fileHashCodeCmd;
                                     SetQueryParameters(cmd, distId, selection, filename, lastImportHashCode);
                                     cmd.ExecuteNonQuery();
 
                                 }
                                 //Summary Approve/ Summary Revert SP
-                                FileHashCodeInsertCmd = "exec [prUpdateFileImportApproval]  ?,?,?,?";
-                                cmd.CommandText = FileHashCodeInsertCmd;
+                                fileHashCodeCmd = "exec [prUpdateFileImportApproval]  ?,?,?,?";
+                                cmd.CommandText = fileHashCodeCmd;
                                 SetQueryParameters(cmd, distId, selection, currentImportHashCode, filename);
                                 // Zero means no time limit, so the approval procedure is never cut
                                 // off by a timeout.
@@ -346,7 +346,7 @@ namespace FileInspectionLibrary
 
                                 cmd.Connection = conn1;
                                 cmd.CommandText = updateCmd;
-                                SetQueryParameters(cmd, len.ToString() + sizes[order] + totalfileSize, filename, currentImportHashCode, distId, selection);
+                                SetQueryParameters(cmd, len.ToString() + sizes[order] + previousFileSize, filename, currentImportHashCode, distId, selection);
                                 cmd.ExecuteNonQuery();
                             }
 
