@@ -20,8 +20,8 @@ namespace FileInspectionLibrary
                 strFilenameDistId = string.Empty,
                 strFileNameDate = string.Empty,
                 strFileNameHashCode = string.Empty,
-                strFileId = string.Empty,
-                strLogFileName = string.Empty,
+                strQuery = string.Empty,
+                strFileDayPrefix = string.Empty,
                 backupTxtFilePath = string.Empty;
             bool recordFlag = true,
                 FileInSF = false,
@@ -168,18 +168,18 @@ namespace FileInspectionLibrary
                                 conn.Close();
                                 // This is the day prefix without the hash, used to find any backup
                                 // file for the same distributor, type and date.
-                                strLogFileName = strFileType + "_" + strFilenameDistId + "_" + strFileNameDate;
+                                strFileDayPrefix = strFileType + "_" + strFilenameDistId + "_" + strFileNameDate;
                                 tempSFName = string.Empty;
-                                string fileName = string.Empty;
-                                foreach (FileInfo fi1 in dirInfoBantFile)
+                                string backupFileType = string.Empty;
+                                foreach (FileInfo fiBackup in dirInfoBantFile)
                                 {
-                                    if (fi1.Name.ToString().ToUpper() != "SCHEMA.INI")
+                                    if (fiBackup.Name.ToString().ToUpper() != "SCHEMA.INI")
                                     {
                                         tempSFName = string.Empty;
-                                        tempSFName = fi1.Name.ToString();
+                                        tempSFName = fiBackup.Name.ToString();
                                         string[] arrtempfilePart = tempSFName.Split('_');
-                                        fileName = arrtempfilePart[0].ToString().ToUpper();
-                                        if ((fileName == "IN" || fileName == "DN" || fileName == "OT") && arrtempfilePart.Length >= 4)
+                                        backupFileType = arrtempfilePart[0].ToString().ToUpper();
+                                        if ((backupFileType == "IN" || backupFileType == "DN" || backupFileType == "OT") && arrtempfilePart.Length >= 4)
                                         {
                                             tempSFName = (arrtempfilePart[3].Split('.'))[0];
                                             // The prefix "type_distId_date" marks a backup file
@@ -188,7 +188,7 @@ namespace FileInspectionLibrary
                                             // Because it is a plain StartsWith, a longer
                                             // distributor id with the same leading digits also
                                             // matches.
-                                            if (fi1.Name.ToString().StartsWith(strLogFileName))
+                                            if (fiBackup.Name.ToString().StartsWith(strFileDayPrefix))
                                             {
                                                 fileInBant = true;
                                             }
@@ -208,14 +208,14 @@ namespace FileInspectionLibrary
                                 conn.Open();
                                 //Checking to see if that record already exist in transaction table in DB
 
-                                strFileId = string.Empty;
+                                strQuery = string.Empty;
                                 if (strFileType.ToString().ToUpper() == "IN")
                                 {
                                     // UNION removes duplicate rows before counting, so the count
                                     // is of distinct rows across both tables. Only a count above
                                     // zero matters here.
-                                    strFileId = " Select count(*) from (select * from Sales where DistributorId = ? and VoucherDate = ? UNION select * from CompetitionSALES where DistributorId = ? and VoucherDate = ?) as a ";
-                                    sqlselect1 = new OdbcCommand(strFileId, conn);
+                                    strQuery = " Select count(*) from (select * from Sales where DistributorId = ? and VoucherDate = ? UNION select * from CompetitionSALES where DistributorId = ? and VoucherDate = ?) as a ";
+                                    sqlselect1 = new OdbcCommand(strQuery, conn);
                                     sqlselect1.Parameters.AddWithValue("@distributor1", Distributorid);
                                     sqlselect1.Parameters.AddWithValue("@date1", fileNamedate);
                                     sqlselect1.Parameters.AddWithValue("@distributor2", Distributorid);
@@ -232,8 +232,8 @@ namespace FileInspectionLibrary
                                 }
                                 if (strFileType.ToString().ToUpper() == "DN")
                                 {
-                                    strFileId = " Select count(*) from (select * from Purchases where DistributorId = ? and VoucherDate = ? UNION select * from CompetitionPurchases where DistributorId = ? and VoucherDate = ?) as a ";
-                                    sqlselect1 = new OdbcCommand(strFileId, conn);
+                                    strQuery = " Select count(*) from (select * from Purchases where DistributorId = ? and VoucherDate = ? UNION select * from CompetitionPurchases where DistributorId = ? and VoucherDate = ?) as a ";
+                                    sqlselect1 = new OdbcCommand(strQuery, conn);
                                     sqlselect1.Parameters.AddWithValue("@distributor1", Distributorid);
                                     sqlselect1.Parameters.AddWithValue("@date1", fileNamedate);
                                     sqlselect1.Parameters.AddWithValue("@distributor2", Distributorid);
@@ -248,8 +248,8 @@ namespace FileInspectionLibrary
                                 }
                                 if (strFileType.ToString().ToUpper() == "OT")
                                 {
-                                    strFileId = " Select count(*) from (select * from OtherTransaction where DistributorId = ? and VoucherDate = ? UNION select * from competitionOtherTransaction where DistributorId = ? and VoucherDate = ?) as a ";
-                                    sqlselect1 = new OdbcCommand(strFileId, conn);
+                                    strQuery = " Select count(*) from (select * from OtherTransaction where DistributorId = ? and VoucherDate = ? UNION select * from competitionOtherTransaction where DistributorId = ? and VoucherDate = ?) as a ";
+                                    sqlselect1 = new OdbcCommand(strQuery, conn);
                                     sqlselect1.Parameters.AddWithValue("@distributor1", Distributorid);
                                     sqlselect1.Parameters.AddWithValue("@date1", fileNamedate);
                                     sqlselect1.Parameters.AddWithValue("@distributor2", Distributorid);
@@ -308,13 +308,13 @@ namespace FileInspectionLibrary
                                             conn.Open();
                                         }
                                         //Update the entry in SPLITFILEINFO
-                                        strFileId = string.Empty;
+                                        strQuery = string.Empty;
                                         // The reset is scoped to this file's hash, so only the
                                         // matched split row loses its copy flag.
-                                        strFileId = "update SPLITFILEINFO set  DQCopyFileToBackupTxtPath = 'False' where " +
+                                        strQuery = "update SPLITFILEINFO set  DQCopyFileToBackupTxtPath = 'False' where " +
                                                             " distributor=? and FileType=? " +
                                                             " and Date=? and Hashcode = ?";
-                                        sqlselect1 = new OdbcCommand(strFileId, conn);
+                                        sqlselect1 = new OdbcCommand(strQuery, conn);
                                         sqlselect1.Parameters.AddWithValue("@distributor", Distributorid);
                                         sqlselect1.Parameters.AddWithValue("@filetype", strFileType);
                                         sqlselect1.Parameters.AddWithValue("@date", fileNamedate);
@@ -475,13 +475,13 @@ namespace FileInspectionLibrary
         /// Logs a backup-folder delete. An empty hash in the entry means the delete was keyed on
         /// the day, not on one file.
         /// </summary>
-        private void LogOfDelFileFromFolder(string logStatus, string strFileDistId, string strFileType, string strFileDate, string strFileHashCode, string strfullFilePath)
+        private void LogOfDelFileFromFolder(string logStatus, string strFileDistId, string strFileType, string strFileDate, string strFileHashCode, string backupTxtFilePath)
         {
             try
             {
                 if (string.IsNullOrEmpty(logStatus))
                 {
-                    genericLogger.GenericError("Delete file from path " + strfullFilePath + ". DistributorId = '" + strFileDistId + "' AND FileType = '" + strFileType + "' AND Date = '" + strFileDate + "' AND HashCode = '" + strFileHashCode + "'", "Info", "DelFileFromFolder()");
+                    genericLogger.GenericError("Delete file from path " + backupTxtFilePath + ". DistributorId = '" + strFileDistId + "' AND FileType = '" + strFileType + "' AND Date = '" + strFileDate + "' AND HashCode = '" + strFileHashCode + "'", "Info", "DelFileFromFolder()");
                 }
                 else
                 {
