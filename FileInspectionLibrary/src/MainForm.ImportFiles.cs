@@ -44,7 +44,7 @@ namespace FileInspectionLibrary
                 if (FILENAMING == "2")
                 {
                     // One pass for each entry of the distributor's sequence, in its order.
-                    foreach (string fls in strArrFileSequenceDist)
+                    foreach (string sequenceEntry in strArrFileSequenceDist)
                     {
                         // Finds the files for the current sequence entry. An entry with no file
                         // is passed over.
@@ -294,10 +294,10 @@ namespace FileInspectionLibrary
                                             // counts as perfect.
                                             checkCSVCreationIN = validateAndCreateCSV("SALE");
 
-                                            bool flagIN1 = false;
-                                            flagIN1 = validateForUniqueInvoice(fiFWHC.Name.ToString(), "IN");
+                                            bool flagUniqueInvoice = false;
+                                            flagUniqueInvoice = validateForUniqueInvoice(fiFWHC.Name.ToString(), "IN");
 
-                                            if (checkCSVCreationIN && flagIN1)
+                                            if (checkCSVCreationIN && flagUniqueInvoice)
                                             {
                                                 countperfectfile1 = countperfectfile1 + 1;
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect SALE file", logFilePath, logFileName);
@@ -417,10 +417,10 @@ namespace FileInspectionLibrary
                                             bool checkCSVCreationPUR = false;
                                             checkCSVCreationPUR = validateAndCreateCSV("PURCHASE");
 
-                                            bool flagIN1 = false;
-                                            flagIN1 = validateForUniqueInvoice(fiFWHC.Name.ToString(), "DN");
+                                            bool flagUniqueInvoice = false;
+                                            flagUniqueInvoice = validateForUniqueInvoice(fiFWHC.Name.ToString(), "DN");
 
-                                            if (checkCSVCreationPUR && flagIN1)
+                                            if (checkCSVCreationPUR && flagUniqueInvoice)
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect PURCHASE file", logFilePath, logFileName);
                                                 countperfectfile1 = countperfectfile1 + 1;
@@ -513,9 +513,9 @@ namespace FileInspectionLibrary
                                             bool checkCSVCreationOT = false;
                                             checkCSVCreationOT = validateAndCreateCSV("ADJUSTMENT");
 
-                                            bool flagIN1 = false;
-                                            flagIN1 = validateForUniqueInvoice(fiFWHC.Name.ToString(), "OT");
-                                            if (checkCSVCreationOT && flagIN1)
+                                            bool flagUniqueInvoice = false;
+                                            flagUniqueInvoice = validateForUniqueInvoice(fiFWHC.Name.ToString(), "OT");
+                                            if (checkCSVCreationOT && flagUniqueInvoice)
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect ADJUSTMENT file", logFilePath, logFileName);
                                                 countperfectfile1 = countperfectfile1 + 1;
@@ -872,16 +872,16 @@ namespace FileInspectionLibrary
                     // place for the next run.
                     if (!IsFileCheckFromPortal)
                     {
-                        foreach (FileSystemInfo flss in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
+                        foreach (FileSystemInfo fiDistFile in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
                         {
                             if (countperfectfile1.ToString() == TOTALFILES)
                             {
                                 // The file is copied before it is deleted, so a failed copy leaves
                                 // the original where it was. It is also removed from list so later
                                 // steps skip it.
-                                File.Copy(FOLDERPATH + "/" + flss.Name, WHOLEFILEFOLDERPATH + "/" + flss.Name, true);
-                                File.Delete(FOLDERPATH + "/" + flss.Name);
-                                list.Remove(FOLDERPATH + "/" + flss.Name);
+                                File.Copy(FOLDERPATH + "/" + fiDistFile.Name, WHOLEFILEFOLDERPATH + "/" + fiDistFile.Name, true);
+                                File.Delete(FOLDERPATH + "/" + fiDistFile.Name);
+                                list.Remove(FOLDERPATH + "/" + fiDistFile.Name);
                             }
                         }
                     }
@@ -926,11 +926,11 @@ namespace FileInspectionLibrary
                   if (IsAlertSystem)
                   {
                       ProcessDML pobjprocessdml = new ProcessDML();
-                      DirectoryInfo dii = new DirectoryInfo(ReceivePath);
-                      int countRecive = dii.GetFiles("*.txt").Length;
+                      DirectoryInfo diReceive = new DirectoryInfo(ReceivePath);
+                      int countReceive = diReceive.GetFiles("*.txt").Length;
                       // ProjectForAlert is read from appSettings through the obsolete
                       // ConfigurationSettings API.
-                      pobjprocessdml.AddEntryInMonitoringDatabase(strSQLiteConn, COMPANYALIAS, 0, IFIToolEXEPath + "\\Log\\", logFile, "Info", "No. of files in Receive " + countRecive.ToString(), "0", 0, "FileInspection_IFI", "", "",System.Configuration.ConfigurationSettings.AppSettings["ProjectForAlert"].ToString());
+                      pobjprocessdml.AddEntryInMonitoringDatabase(strSQLiteConn, COMPANYALIAS, 0, IFIToolEXEPath + "\\Log\\", logFile, "Info", "No. of files in Receive " + countReceive.ToString(), "0", 0, "FileInspection_IFI", "", "",System.Configuration.ConfigurationSettings.AppSettings["ProjectForAlert"].ToString());
                   }
                 }
             }
