@@ -23,7 +23,7 @@ namespace FileInspectionLibrary
         public bool validateAndCreateCSV(string selection)
         {
             string DupStr = "";
-            int InvUNKCount = 0, InvRetUNKCount = 0, PrUNKCount = 0, RetUNKCount = 0, dtInvCount = 0;
+            int InvUNKCount = 0, InvRetUNKCount = 0, PrUNKCount = 0, RetUNKCount = 0, DupInvCount = 0;
             // When the check comes from the portal, no directory or CSV files are touched. Only
             // the counts, the log and the mail text are produced.
             if (!IsFileCheckFromPortal)
@@ -184,13 +184,13 @@ namespace FileInspectionLibrary
                             // listed.
                             if (found.Length > 1)
                             {
-                                dtInvCount++;
+                                DupInvCount++;
                                 DupStr = DupStr + "vouchernumber = '" + dtInternal.Rows[i][0]?.ToString() + "' and MonthYear = '" + dtInternal.Rows[i][1]?.ToString() + "' and vendorcode = '" + dtInternal.Rows[i][2]?.ToString() + "'" + Environment.NewLine;
                             }
                         }
                     }
                     #endregion
-                    if (dtInvCount == 0)
+                    if (DupInvCount == 0)
                     {
                         if (PrUNKCount > 0)
                         {
@@ -243,21 +243,21 @@ namespace FileInspectionLibrary
             {
                 for (int i = 0; i < dtSALES.Rows.Count; i++)
                 {
-                    string Invoice_Num = "\"" + dtSALES.Rows[i][0]?.ToString() + "\",\"" + dtSALES.Rows[i][1]?.ToString() + "\",\"" + dtSALES.Rows[i][2]?.ToString() + "\",\"" + dtSALES.Rows[i][3]?.ToString() + "\",\"" + dtSALES.Rows[i][4]?.ToString() + "\",\"" + dtSALES.Rows[i][5]?.ToString() + "\",\"" + dtSALES.Rows[i][6]?.ToString() + "\",\"" + dtSALES.Rows[i][7]?.ToString() + "\",\"" + dtSALES.Rows[i][8]?.ToString() + "\",\"" + dtSALES.Rows[i][9]?.ToString() + "\"";
-                    if (hashInvoice.Contains(Invoice_Num))
+                    string invoiceKey = "\"" + dtSALES.Rows[i][0]?.ToString() + "\",\"" + dtSALES.Rows[i][1]?.ToString() + "\",\"" + dtSALES.Rows[i][2]?.ToString() + "\",\"" + dtSALES.Rows[i][3]?.ToString() + "\",\"" + dtSALES.Rows[i][4]?.ToString() + "\",\"" + dtSALES.Rows[i][5]?.ToString() + "\",\"" + dtSALES.Rows[i][6]?.ToString() + "\",\"" + dtSALES.Rows[i][7]?.ToString() + "\",\"" + dtSALES.Rows[i][8]?.ToString() + "\",\"" + dtSALES.Rows[i][9]?.ToString() + "\"";
+                    if (hashInvoice.Contains(invoiceKey))
                     {
-                        string sss = "Invoice = '" + Invoice_Num.Replace("'", "''") + "'";
-                        DataRow[] drs = dtCount.Select(sss);
+                        string searchStr = "Invoice = '" + invoiceKey.Replace("'", "''") + "'";
+                        DataRow[] drs = dtCount.Select(searchStr);
                         // The second sighting starts the count at 2, because the first copy is
                         // already in the hashtable.
                         if (drs.Length == 0)
-                            dtCount.Rows.Add(Invoice_Num, 2);
+                            dtCount.Rows.Add(invoiceKey, 2);
                         else
                             drs[0]["Count"] = Convert.ToInt32(drs[0]["Count"]) + 1;
                     }
                     else
                     {
-                        hashInvoice.Add(Invoice_Num, string.Empty);
+                        hashInvoice.Add(invoiceKey, string.Empty);
                     }
                 }
 
@@ -284,7 +284,7 @@ namespace FileInspectionLibrary
         /// </summary>
         public bool validateForUniqueBILL(string filename)
         {
-            DataTable sortedDT = dtBILL.DefaultView.ToTable(true,
+            DataTable dtDistinct = dtBILL.DefaultView.ToTable(true,
         new string[] { "vouchernumber", "voucherdate" });
 
             Hashtable hashInvoice = new Hashtable();
@@ -295,23 +295,23 @@ namespace FileInspectionLibrary
 
             // When the distinct count equals the row count, there are no duplicates and the scan
             // is skipped.
-            if (sortedDT.Rows.Count != dtBILL.Rows.Count)
+            if (dtDistinct.Rows.Count != dtBILL.Rows.Count)
             {
                 for (int i = 0; i < dtBILL.Rows.Count; i++)
                 {
-                    string Invoice_Num = "\"" + dtBILL.Rows[i][0]?.ToString() + "\",\"" + dtBILL.Rows[i][1]?.ToString() + "\"";
-                    if (hashInvoice.Contains(Invoice_Num))
+                    string invoiceKey = "\"" + dtBILL.Rows[i][0]?.ToString() + "\",\"" + dtBILL.Rows[i][1]?.ToString() + "\"";
+                    if (hashInvoice.Contains(invoiceKey))
                     {
-                        string sss = "Invoice = '" + Invoice_Num.Replace("'", "''") + "'";
-                        DataRow[] drs = dtCount.Select(sss);
+                        string searchStr = "Invoice = '" + invoiceKey.Replace("'", "''") + "'";
+                        DataRow[] drs = dtCount.Select(searchStr);
                         if (drs.Length == 0)
-                            dtCount.Rows.Add(Invoice_Num, 2);
+                            dtCount.Rows.Add(invoiceKey, 2);
                         else
                             drs[0]["Count"] = Convert.ToInt32(drs[0]["Count"]) + 1;
                     }
                     else
                     {
-                        hashInvoice.Add(Invoice_Num, string.Empty);
+                        hashInvoice.Add(invoiceKey, string.Empty);
                     }
                 }
             }
@@ -567,8 +567,8 @@ namespace FileInspectionLibrary
                 {
                     if (hTable.Contains(dtRow[colName].ToString().ToUpper()))
                     {
-                        string sss = "code = '" + dtRow[colName].ToString().ToUpper().Replace("'", "''") + "'";
-                        DataRow[] drs = dtDuplicate.Select(sss);
+                        string searchStr = "code = '" + dtRow[colName].ToString().ToUpper().Replace("'", "''") + "'";
+                        DataRow[] drs = dtDuplicate.Select(searchStr);
                         if (drs.Length == 0)
                             dtDuplicate.Rows.Add(dtRow[colName].ToString().ToUpper(), 2);
                         else
@@ -633,9 +633,7 @@ namespace FileInspectionLibrary
                                     // backtick before import.
                                     if (dr["vendorcode"].ToString().Contains("'"))
                                     {
-                                        String strInvBf = dr["vendorcode"].ToString();
                                         dr["vendorcode"] = dr["vendorcode"].ToString().Replace("'", "``");
-                                        strInvBf = dr["vendorcode"].ToString();
                                     }
                                     DateTime voucherDate;
                                     // This parse uses strDistDateFormat, which is a different
