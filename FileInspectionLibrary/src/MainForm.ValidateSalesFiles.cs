@@ -18,13 +18,13 @@ namespace FileInspectionLibrary
         public Boolean validateINOTDNFileCSV(string FOLDERPATH, string sales, string filename, DataTable dtCommon, string strFileType)
         {
             Boolean flag = true;
-            string test_txt = "";
+            string strEncoding = "";
             string header = "";
-            string colname = string.Empty;
-            string value = string.Empty;
+            string strDefaultCols = string.Empty;
+            string strDefaultValue = string.Empty;
             try
             {
-                int columncount = 0;
+                int totalWidth = 0;
                 // These lists are instance fields shared with validateBILLFileCSV. Every call
                 // resets and rebuilds them, so two validations must not run at the same time on
                 // one instance.
@@ -35,7 +35,7 @@ namespace FileInspectionLibrary
                 VERIFYDECIMAL = "";
                 for (int ii = 0; ii < dtCommon.Rows.Count; ii++)
                 {
-                    columncount = columncount + (int.Parse(dtCommon.Rows[ii]["WIDTH"].ToString()));
+                    totalWidth = totalWidth + (int.Parse(dtCommon.Rows[ii]["WIDTH"].ToString()));
                     // Each type list is a comma-terminated string of column indexes. For example,
                     // columns 2 and 5 marked NUMERIC give "2,5,". Split then yields "2", "5" and
                     // an empty last entry, which is why the loops below stop at Length - 1.
@@ -45,12 +45,12 @@ namespace FileInspectionLibrary
                     if (dtCommon.Rows[ii]["DATATYPE"].ToString() == "INTEGER") VERIFYINTEGER = VERIFYINTEGER + Convert.ToString(ii) + ",";
                     if (dtCommon.Rows[ii]["DATATYPE"].ToString() == "DECIMAL") VERIFYDECIMAL = VERIFYDECIMAL + Convert.ToString(ii) + ",";
 
-                    // colname collects the index of every column that has a default value. value
+                    // strDefaultCols collects the index of every column that has a default value. strDefaultValue
                     // keeps only the last default seen; it only tells whether there is any.
                     if (!string.IsNullOrEmpty(dtCommon.Rows[ii]["DEFAULTVALUE"].ToString()))
                     {
-                        value = dtCommon.Rows[ii]["DEFAULTVALUE"].ToString();
-                        colname = colname + Convert.ToString(ii) + ",";
+                        strDefaultValue = dtCommon.Rows[ii]["DEFAULTVALUE"].ToString();
+                        strDefaultCols = strDefaultCols + Convert.ToString(ii) + ",";
                     }
                 }
                 strArrVERIFYINTEGER = VERIFYINTEGER.Split(',');
@@ -84,7 +84,7 @@ namespace FileInspectionLibrary
                         // It is used only to search for DATERANGE.
                         header = firstLine + r.ReadToEnd();
                         _Detected = r.CurrentEncoding;
-                        test_txt = _Detected.WebName;
+                        strEncoding = _Detected.WebName;
                     }
                     r.Close();
                     r.Dispose();
@@ -101,7 +101,7 @@ namespace FileInspectionLibrary
                             // Reading uses COLUMNSEPARATOR, while the ini file above was written
                             // with FIELDSEPARATOR.
                             txtToDt.delimiter = COLUMNSEPARATOR;
-                            if (test_txt == "Windows-1252")
+                            if (strEncoding == "Windows-1252")
                             {
                                 dtINDN = txtToDt.ReadCSVToTable(@FOLDERPATH, filename, strFileType, DISTDATEFORMAT, logFilePath, logFileName);
                             }
@@ -125,7 +125,7 @@ namespace FileInspectionLibrary
                     {
                         header = "";
                         txtToDt.delimiter = COLUMNSEPARATOR;
-                        if (test_txt == "Windows-1252")
+                        if (strEncoding == "Windows-1252")
                         {
                             dtINDN = txtToDt.ReadCSVToTable(@FOLDERPATH, filename, strFileType, DISTDATEFORMAT, logFilePath, logFileName);
                         }
@@ -206,17 +206,17 @@ namespace FileInspectionLibrary
 
                                     if (dtINDN.Columns[ll].ColumnName == "salequantity")
                                     {
-                                        double abc = 0;
+                                        double parsedQty = 0;
                                         // Both quantities must parse. An empty freequantity fails
                                         // TryParse and takes the else branch. That branch logs and
                                         // mails the problem but leaves flag unchanged, so the file
                                         // can still pass.
-                                        if (double.TryParse(dtINDN.Rows[k]["salequantity"].ToString(), out abc) && double.TryParse(dtINDN.Rows[k]["freequantity"].ToString(), out abc))
+                                        if (double.TryParse(dtINDN.Rows[k]["salequantity"].ToString(), out parsedQty) && double.TryParse(dtINDN.Rows[k]["freequantity"].ToString(), out parsedQty))
                                         {
                                             // Example: a sale of 5 with a free quantity of -5 sums
                                             // to 0, and the row is rejected.
-                                            double value2 = double.Parse(dtINDN.Rows[k]["salequantity"].ToString()) + (string.IsNullOrEmpty(dtINDN.Rows[k]["freequantity"].ToString()) ? 0 : double.Parse(dtINDN.Rows[k]["freequantity"].ToString()));
-                                            if (value2 == 0)
+                                            double totalQty = double.Parse(dtINDN.Rows[k]["salequantity"].ToString()) + (string.IsNullOrEmpty(dtINDN.Rows[k]["freequantity"].ToString()) ? 0 : double.Parse(dtINDN.Rows[k]["freequantity"].ToString()));
+                                            if (totalQty == 0)
                                             {
                                                 txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Sale & Free is 0 at row= " + Convert.ToString(k + 1), logFilePath, logFileName);
                                                 MailErrorBody = MailErrorBody + distName + " (" + strFileType + "): Sale & Free is 0 at row= " + Convert.ToString(k + 1) + " <br/> ";
@@ -229,9 +229,9 @@ namespace FileInspectionLibrary
                                             txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Sale or Free is not Numeric at row= " + Convert.ToString(k + 1), logFilePath, logFileName);
                                             MailErrorBody = MailErrorBody + distName + " (" + strFileType + "): Sale or Free is not Numeric at row= " + Convert.ToString(k + 1) +" <br/> ";
                                         }
-                                        if (double.TryParse(dtINDN.Rows[k]["salequantity"].ToString(), out abc))
+                                        if (double.TryParse(dtINDN.Rows[k]["salequantity"].ToString(), out parsedQty))
                                         {
-                                            double value1 = double.Parse(dtINDN.Rows[k]["salequantity"].ToString());
+                                            double saleQty = double.Parse(dtINDN.Rows[k]["salequantity"].ToString());
                                             if(!string.IsNullOrEmpty(dtINDN.Rows[k]["prst"].ToString()))
                                             {
                                                 // double.Parse throws on a non-numeric prst. The
@@ -240,7 +240,7 @@ namespace FileInspectionLibrary
                                                 double prst = double.Parse(dtINDN.Rows[k]["prst"].ToString());
                                                 // A negative quantity with a positive prst is
                                                 // rejected. A prst of exactly 0 is allowed.
-                                                if (value1 < 0 && prst > 0)
+                                                if (saleQty < 0 && prst > 0)
                                                 {
                                                     txtToDt.WriteToLogFile("validate" + strFileType + "File ", "When Qty < 0, Amount must be < 0 at row= " + Convert.ToString(k + 1), logFilePath, logFileName);
                                                     MailErrorBody = MailErrorBody + distName + " (" + strFileType + "): When Qty < 0, Amount must be < 0 at row= " + Convert.ToString(k + 1) + " <br/> ";
@@ -305,17 +305,17 @@ namespace FileInspectionLibrary
                                     }
                                     // This check is skipped when no layout row has a default
                                     // value.
-                                    if (!string.IsNullOrEmpty(value))
+                                    if (!string.IsNullOrEmpty(strDefaultValue))
                                     {
                                         
-                                        string[] strArr2 = colname.Split(',');
-                                        for (int vll = 0; vll < strArr2.Length - 1; vll++)
+                                        string[] strArrDefaultCols = strDefaultCols.Split(',');
+                                        for (int vll = 0; vll < strArrDefaultCols.Length - 1; vll++)
                                         {
-                                            if (strArr2[vll] == ll.ToString())
+                                            if (strArrDefaultCols[vll] == ll.ToString())
                                             {
                                                 if (Convert.ToDouble(dtINDN.Rows[k][ll].ToString()) != Convert.ToDouble(dtCommon.Rows[ll]["DEFAULTVALUE"].ToString()))
                                                 {
-                                                    txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Value of PriceToStockiest is not equal to 0 in " + filename + " is at column=" + dtINDN.Columns[int.Parse(strArr2[vll])].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
+                                                    txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Value of PriceToStockiest is not equal to 0 in " + filename + " is at column=" + dtINDN.Columns[int.Parse(strArrDefaultCols[vll])].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
                                                     flag = false;
                                                     break;
                                                 }
@@ -334,7 +334,7 @@ namespace FileInspectionLibrary
                                             // strArrValidDates, parsed with the current culture.
                                             // If that entry does not parse, the exception goes to
                                             // the catch below and the file is rejected.
-                                            DateTime dtarr2 = DateTime.Parse(strArrValidDates[0]);
+                                            DateTime dtValidFrom = DateTime.Parse(strArrValidDates[0]);
 
                                             // The length must equal the length of DISTDATEFORMAT
                                             // before the exact parse. For example, with
@@ -342,7 +342,7 @@ namespace FileInspectionLibrary
                                             // Invalid Date 3, even though it would parse.
                                             if (dtINDN.Rows[k][ll].ToString().Length == DISTDATEFORMAT.Length)
                                             {
-                                                string test = dtINDN.Rows[k][ll].ToString();
+                                                string strCellDate = dtINDN.Rows[k][ll].ToString();
                                                 if (!DateTime.TryParseExact(dtINDN.Rows[k][ll].ToString(), DISTDATEFORMAT, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dtll))
                                                 {
                                                     txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 1 in " + filename + " is at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
@@ -378,18 +378,18 @@ namespace FileInspectionLibrary
                                                 DateTime minDate = new DateTime(1900, 01, 01);
                                                 if (dtll.Date >= minDate)
                                                 {
-                                                    if (dtll.Date < dtarr2.Date)
+                                                    if (dtll.Date < dtValidFrom.Date)
                                                     {
-                                                        txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 4, Not allowed date " + dtll.ToString("dd/MMM/yyyy") + " Less than " + dtarr2.ToString("dd/MMM/yyyy") + " in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
-                                                        MailErrorBody = MailErrorBody + distName + ": Invalid Date 4, Not allowed date " + dtll.ToString("dd/MMM/yyyy") + " Less than " + dtarr2.ToString("dd/MMM/yyyy") + " in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1) + " <br/> ";
+                                                        txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 4, Not allowed date " + dtll.ToString("dd/MMM/yyyy") + " Less than " + dtValidFrom.ToString("dd/MMM/yyyy") + " in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
+                                                        MailErrorBody = MailErrorBody + distName + ": Invalid Date 4, Not allowed date " + dtll.ToString("dd/MMM/yyyy") + " Less than " + dtValidFrom.ToString("dd/MMM/yyyy") + " in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1) + " <br/> ";
                                                         flag = false;
                                                         break;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 5, " + test + " less than 01/Jan/1900 in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
-                                                    MailErrorBody = MailErrorBody + distName + ": Invalid Date 5," + test + " less than 01/Jan/1900 in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1) + " <br/> ";
+                                                    txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 5, " + strCellDate + " less than 01/Jan/1900 in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
+                                                    MailErrorBody = MailErrorBody + distName + ": Invalid Date 5," + strCellDate + " less than 01/Jan/1900 in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1) + " <br/> ";
                                                     flag = false;
                                                     break;
                                                 }
@@ -440,7 +440,7 @@ namespace FileInspectionLibrary
                                             if (dtINDN.Rows[k][ll].ToString().Trim() != "")
                                             {
                                                 DateTime dtll;
-                                                var test = dtINDN.Rows[k][ll].ToString();
+                                                var strCellDate = dtINDN.Rows[k][ll].ToString();
                                                 // The literal "01/01/1900" is accepted as it stands,
                                                 // without any format check. Any other non-blank
                                                 // value in a DATE column must match DISTDATEFORMAT
@@ -459,8 +459,8 @@ namespace FileInspectionLibrary
                                                         DateTime minDate = new DateTime(1900, 1, 1);
                                                         if (dtll.Date < minDate)
                                                         {
-                                                            txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 5, " + test + " less than 01/Jan/1900 in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
-                                                            MailErrorBody = MailErrorBody + distName + ": Invalid Date 5," + test + " less than 01/Jan/1900 in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1) + " <br/> ";
+                                                            txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 5, " + strCellDate + " less than 01/Jan/1900 in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1), logFilePath, logFileName);
+                                                            MailErrorBody = MailErrorBody + distName + ": Invalid Date 5," + strCellDate + " less than 01/Jan/1900 in " + filename + "  at column=" + dtINDN.Columns[ll].ColumnName + " : row= " + Convert.ToString(k + 1) + " <br/> ";
                                                             flag = false;
                                                             break;
                                                         }
@@ -506,7 +506,7 @@ namespace FileInspectionLibrary
                 {
                     // A null table with Windows-1252 encoding fails only for a missing DATERANGE.
                     // Otherwise the method returns true with dtSALES set to null.
-                    if (test_txt == "Windows-1252")
+                    if (strEncoding == "Windows-1252")
                     {
                         if (header == "INVALID_DATERANGE")
                         {
@@ -522,7 +522,7 @@ namespace FileInspectionLibrary
                     }
                     else
                     {
-                        txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid file " + filename + ", with Unicode characters and encoding = " + test_txt, logFilePath, logFileName);
+                        txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid file " + filename + ", with Unicode characters and encoding = " + strEncoding, logFilePath, logFileName);
                         flag = false;
                     }
                 }
@@ -545,7 +545,7 @@ namespace FileInspectionLibrary
         public bool validateBILLFile(string folderpath, string sales, string filename, System.Data.DataTable dtCommon, string strFileType)
         {
             bool flag = true;
-            DataTable dt1 = new DataTable();
+            DataTable dtEmpty = new DataTable();
 
             // Only CSV files are validated, and the CSV check sets dtBILL itself. For any other
             // FILETYPE, flag stays true and dtBILL is an empty table.
@@ -555,7 +555,7 @@ namespace FileInspectionLibrary
             }
             else if (flag)
             {
-                dtBILL = dt1;
+                dtBILL = dtEmpty;
             }
 
             return flag;
@@ -565,8 +565,8 @@ namespace FileInspectionLibrary
         public bool validateBILLFileCSV(string FOLDERPATH, string sales, string filename, DataTable dtCommon, string strFileType)
         {
             bool flag = true;
-            string test_txt = "";
-            int minLength = 0;
+            string strEncoding = "";
+            int totalWidth = 0;
             VERIFYNUMERIC = "";
             DATEFORMATVERIFY = "";
             VERIFYINTEGER = "";
@@ -574,7 +574,7 @@ namespace FileInspectionLibrary
 
             for (int ll = 0; ll < dtCommon.Rows.Count; ll++)
             {
-                minLength = minLength + (int.Parse(dtCommon.Rows[ll]["WIDTH"].ToString()));
+                totalWidth = totalWidth + (int.Parse(dtCommon.Rows[ll]["WIDTH"].ToString()));
                 if (dtCommon.Rows[ll]["DATATYPE"].ToString() == "NUMERIC") VERIFYNUMERIC = VERIFYNUMERIC + Convert.ToString(ll) + ",";
                 if (dtCommon.Rows[ll]["DATATYPE"].ToString() == "DATE") DATEVERIFY = DATEVERIFY + Convert.ToString(ll) + ",";
                 if (dtCommon.Rows[ll]["DATATYPE"].ToString() == "DATEPERIOD") DATEFORMATVERIFY = DATEFORMATVERIFY + Convert.ToString(ll) + ",";
@@ -591,19 +591,19 @@ namespace FileInspectionLibrary
             if (flag)
             {
                 txtToDt.iniFileCreationBILLCSV(FOLDERPATH, filename, FIELDSEPARATOR);
-                string firstLine = "";
+                string fileContent = "";
                 using (r = new StreamReader((@FOLDERPATH + "/" + filename), System.Text.Encoding.Default))
                 {
                     // The whole file is read here only so that the detected encoding can be
                     // checked.
-                    firstLine = r.ReadToEnd();
+                    fileContent = r.ReadToEnd();
                     _Detected = r.CurrentEncoding;
-                    test_txt = _Detected.WebName;
+                    strEncoding = _Detected.WebName;
                 }
 
                 r.Close();
                 r.Dispose();
-                if (test_txt == "Windows-1252")
+                if (strEncoding == "Windows-1252")
                 {
                     dtDIST = txtToDt.ReadCSVToTable(@FOLDERPATH, filename, strFileType, DISTDATEFORMAT,logFilePath,logFileName );
                 }
@@ -662,7 +662,7 @@ namespace FileInspectionLibrary
             {
                 // A null table from the reader with Windows-1252 encoding is reported as an
                 // invalid file. Any other encoding is reported together with its name.
-                if (test_txt == "Windows-1252")
+                if (strEncoding == "Windows-1252")
                 {
                     txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid file " + filename + " ", logFilePath, logFileName);
                     flag = false;
@@ -670,7 +670,7 @@ namespace FileInspectionLibrary
                 }
                 else
                 {
-                    txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid file " + filename + ", with Unicode characters and encoding = " + test_txt, logFilePath, logFileName);
+                    txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid file " + filename + ", with Unicode characters and encoding = " + strEncoding, logFilePath, logFileName);
                     flag = false;
 
                 }
