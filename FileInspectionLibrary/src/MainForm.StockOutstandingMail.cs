@@ -114,11 +114,11 @@ namespace FileInspectionLibrary
                                     if (strArrVERIFYDECIMAL[k] == colCount.ToString())
                                     {
 
-                                        float integerVal = 0;
+                                        float decimalVal = 0;
                                         // The check uses float with the current culture. A decimal
                                         // comma passes or fails depending on the machine's
                                         // regional settings.
-                                        if (!float.TryParse(dtAfterFileReadProper.Rows[rowCount][colCount].ToString(), out integerVal))
+                                        if (!float.TryParse(dtAfterFileReadProper.Rows[rowCount][colCount].ToString(), out decimalVal))
                                         {
                                             txtToDt.WriteToLogFile("validate File ", "Invalid Decimal Number is at column=" + dtAfterFileReadProper.Columns[int.Parse(strArrVERIFYDECIMAL[k])].ColumnName + " : row= " + Convert.ToString(rowCount + 1),logFilePath,logFileName);
                                             retErrorStatus = false;
@@ -426,19 +426,19 @@ namespace FileInspectionLibrary
                         mailObj.Body = body;
                         mailObj.IsBodyHtml = true;
 
-                        SmtpClient smptpObj = new SmtpClient();
-                        smptpObj.UseDefaultCredentials = false;
-                        smptpObj.Credentials = new System.Net.NetworkCredential(fromEmailId, pwd);
+                        SmtpClient smtpObj = new SmtpClient();
+                        smtpObj.UseDefaultCredentials = false;
+                        smtpObj.Credentials = new System.Net.NetworkCredential(fromEmailId, pwd);
 
-                        smptpObj.Port = int.Parse(SMTPSERVERPORT);
-                        smptpObj.Host = SMTPSERVER;
-                        smptpObj.DeliveryMethod = SmtpDeliveryMethod.Network;
-                        smptpObj.EnableSsl = true;
+                        smtpObj.Port = int.Parse(SMTPSERVERPORT);
+                        smtpObj.Host = SMTPSERVER;
+                        smtpObj.DeliveryMethod = SmtpDeliveryMethod.Network;
+                        smtpObj.EnableSsl = true;
                         // A send failure is logged here and returns false, like an error while
                         // building the message.
                         try
                         {
-                            smptpObj.Send(mailObj);
+                            smtpObj.Send(mailObj);
                             txtToDt.WriteToLogFile("LOG File Mail Sent Succesufully to ", emailId + " at " + DateTime.Now.ToString(),logFilePath,logFileName);
                         }
                         catch (Exception ex)
@@ -448,7 +448,7 @@ namespace FileInspectionLibrary
                         }
                         finally
                         {
-                            smptpObj.Dispose();
+                            smtpObj.Dispose();
                             mailObj.Dispose();
                         }
                     }
@@ -480,7 +480,7 @@ namespace FileInspectionLibrary
 
                     TestMailImport obj = new TestMailImport();
                     ImportXmlData.PenddingXml obxPenddingXml = new ImportXmlData.PenddingXml();
-                    ImportXmlData obj1 = new ImportXmlData();
+                    ImportXmlData objImportXml = new ImportXmlData();
 
                     // Both the ID and the schedule come from the local time text. Two entries made
                     // within the same second get the same ID.
@@ -505,7 +505,7 @@ namespace FileInspectionLibrary
                     txtToDt.WriteToLogFile("Befor write mail details in Pending.xml file - ", "",logFilePath,logFileName);
                     // Nothing is sent here. The entry is only queued in the pending file under
                     // SAPLMAILERPATH for another mailer.
-                    obj1.insertXmlNodePendingMail(SAPLMAILERPATH, obxPenddingXml);
+                    objImportXml.insertXmlNodePendingMail(SAPLMAILERPATH, obxPenddingXml);
                     txtToDt.WriteToLogFile("After write mail details in Pending.xml file - ", "",logFilePath,logFileName);
                 }
                 return true;
@@ -533,7 +533,7 @@ namespace FileInspectionLibrary
             if (FILETYPE.ToUpper() == "CSV")
             {
                 FileStream fileHandle1;
-                string lijne = "";
+                string line = "";
                 string hashCode = "";
                 string tmpdata = "";
                 txtToDt.WriteToLogFile("splitFileDaywiseNewNamingBILL "," called ",logFilePath,logFileName);
@@ -699,14 +699,14 @@ namespace FileInspectionLibrary
                                             // a fixed-width line. A value longer than WIDTH is not
                                             // cut, so that line becomes longer and shifts the
                                             // fields after it.
-                                            lijne += row[i].ToString().PadRight(int.Parse(dtCommon.Rows[i]["WIDTH"].ToString()));
+                                            line += row[i].ToString().PadRight(int.Parse(dtCommon.Rows[i]["WIDTH"].ToString()));
                                         }
-                                        streamWriter.WriteLine(lijne);
+                                        streamWriter.WriteLine(line);
                                         // The hash is built from the concatenated lines without
                                         // line breaks, so it differs from a hash of the file
                                         // bytes. A day with no rows hashes an empty string.
-                                        tmpdata += lijne;
-                                        lijne = "";
+                                        tmpdata += line;
+                                        line = "";
                                     }
                                     streamWriter.Close();
                                     fileHandle1.Close();
@@ -769,10 +769,10 @@ namespace FileInspectionLibrary
                             {
                                 using (StreamReader inp = File.OpenText(FOLDERPATH + "\\" + filename + ".txt"))
                                 {
-                                    lijne = inp.ReadToEnd();
+                                    line = inp.ReadToEnd();
                                     inp.Close();
                                 }
-                                hashCode = getMd5Hash(lijne);
+                                hashCode = getMd5Hash(line);
                                 // For non-BL files there is one file per run, dated today rather
                                 // than by the data. The third argument, true, lets a rerun with
                                 // identical content overwrite that file.
