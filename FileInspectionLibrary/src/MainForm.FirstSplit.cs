@@ -75,8 +75,8 @@ namespace FileInspectionLibrary
                 string query = "";
                 string md5Hash = "";
                 string dataToWrite = "";
-                string formattedRow = "";
-                string formattedRow_QUERYComp = "";
+                string joinedLines = "";
+                string competitionQuery = "";
                 string filePrefix = "";
 
                 if (conn.State == System.Data.ConnectionState.Closed)
@@ -161,12 +161,12 @@ namespace FileInspectionLibrary
                             // The select is lowercased before the table names are swapped, so the
                             // replacements only match lowercase text. The second half of the union
                             // reads the competition tables with the same columns and filters.
-                            formattedRow_QUERYComp = query.ToLower().Replace("sales", "CompetitionSales").Replace("pitem", "PItemCompetition");
+                            competitionQuery = query.ToLower().Replace("sales", "CompetitionSales").Replace("pitem", "PItemCompetition");
 
                             // Both halves share one ORDER BY, placed after the union because a
                             // union takes only a single trailing ORDER BY. DISTINCT and UNION both
                             // drop repeated rows.
-                            query = query + " union " + formattedRow_QUERYComp + " order by voucherdate, vouchernumber, vendorcode, productcode, SaleQuantity ";
+                            query = query + " union " + competitionQuery + " order by voucherdate, vouchernumber, vendorcode, productcode, SaleQuantity ";
                         }
 
                         OdbcDataAdapter da = new OdbcDataAdapter(query, conn1);
@@ -224,14 +224,14 @@ namespace FileInspectionLibrary
                                     // The hash covers the lines joined without line breaks, not
                                     // the bytes on disk. Two days whose lines join to the same
                                     // text get the same name suffix.
-                                    formattedRow += dataToWrite;
+                                    joinedLines += dataToWrite;
                                     dataToWrite = "";
                                 }
                                 streamWriter.Close();
                                 fileStream.Close();
                                 // A day with no rows still gets a file. It is empty, and its name
                                 // carries the hash of the empty string.
-                                md5Hash = getMd5Hash(formattedRow);
+                                md5Hash = getMd5Hash(joinedLines);
                                 // The writer and stream are closed before this rename, because
                                 // File.Move cannot move a file that is still open. The final name
                                 // is prefix_distributor_yyyyMMdd_hash.extension.
@@ -240,7 +240,7 @@ namespace FileInspectionLibrary
 
                                 // This is reset so the next day's hash covers only that day's
                                 // lines.
-                                formattedRow = "";
+                                joinedLines = "";
                             }
                         }
 
@@ -302,9 +302,9 @@ namespace FileInspectionLibrary
                              " and PURCHASES.ItemId= pitem.ItemId and PURCHASES.ItemCode=itemlink.Code and PDistributor.DistributorId=PURCHASES.DistributorId and itemlink.DistributorId=PDistributor.DistributorId " +
                              " and itemlink.Status = '1' ";
 
-                            formattedRow_QUERYComp = query.ToLower().Replace("purchases", "CompetitionPURCHASES").Replace("pitem", "PItemCompetition");
+                            competitionQuery = query.ToLower().Replace("purchases", "CompetitionPURCHASES").Replace("pitem", "PItemCompetition");
 
-                            query = query + " union " + formattedRow_QUERYComp + " order by voucherdate, vouchernumber, vendorcode, productcode, SaleQuantity ";
+                            query = query + " union " + competitionQuery + " order by voucherdate, vouchernumber, vendorcode, productcode, SaleQuantity ";
                         }
 
                         OdbcDataAdapter da = new OdbcDataAdapter(query, conn1);
@@ -337,16 +337,16 @@ namespace FileInspectionLibrary
                                     }
                                     dataToWrite = dataToWrite.Substring(0, dataToWrite.Length - 1);
                                     streamWriter.WriteLine(dataToWrite);
-                                    formattedRow += dataToWrite;
+                                    joinedLines += dataToWrite;
                                     dataToWrite = "";
                                 }
                                 streamWriter.Close();
                                 fileStream.Close();
-                                md5Hash = getMd5Hash(formattedRow);
+                                md5Hash = getMd5Hash(joinedLines);
                                 File.Move(VERIFIEDFOLDERPATH + "\\" + filePrefix + "_" + Int32.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION,
                                     VERIFIEDFOLDERPATH + "\\" + filePrefix + "_" + Int32.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_" + md5Hash + "." + FILEEXTENSION);
 
-                                formattedRow = "";
+                                joinedLines = "";
                             }
                         }
 
@@ -401,9 +401,9 @@ namespace FileInspectionLibrary
                              " and OTHERTRANSACTION.ItemId= pitem.ItemId and OTHERTRANSACTION.ItemCode=itemlink.Code and PDistributor.DistributorId=OTHERTRANSACTION.DistributorId and itemlink.DistributorId=PDistributor.DistributorId " +
                              " and itemlink.Status = '1' ";
 
-                            formattedRow_QUERYComp = query.ToLower().Replace("othertransaction", "CompetitionOTHERTRANSACTION").Replace("pitem", "PItemCompetition");
+                            competitionQuery = query.ToLower().Replace("othertransaction", "CompetitionOTHERTRANSACTION").Replace("pitem", "PItemCompetition");
 
-                            query = query + " union " + formattedRow_QUERYComp + " order by voucherdate, vouchernumber, vendorcode, productcode, SaleQuantity ";
+                            query = query + " union " + competitionQuery + " order by voucherdate, vouchernumber, vendorcode, productcode, SaleQuantity ";
                         }
 
 
@@ -437,16 +437,16 @@ namespace FileInspectionLibrary
                                     }
                                     dataToWrite = dataToWrite.Substring(0, dataToWrite.Length - 1);
                                     streamWriter.WriteLine(dataToWrite);
-                                    formattedRow += dataToWrite;
+                                    joinedLines += dataToWrite;
                                     dataToWrite = "";
                                 }
                                 streamWriter.Close();
                                 fileStream.Close();
-                                md5Hash = getMd5Hash(formattedRow);
+                                md5Hash = getMd5Hash(joinedLines);
                                 File.Move(VERIFIEDFOLDERPATH + "\\" + filePrefix + "_" + Int32.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION,
                                     VERIFIEDFOLDERPATH + "\\" + filePrefix + "_" + Int32.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_" + md5Hash + "." + FILEEXTENSION);
 
-                                formattedRow = "";
+                                joinedLines = "";
                             }
                         }
 
@@ -565,7 +565,7 @@ namespace FileInspectionLibrary
             {
                 Process currentProcess = Process.GetCurrentProcess();
                 Process[] allProcesses = Process.GetProcessesByName(currentProcess.ProcessName);
-                string strRunningClientFolder = string.Empty;
+                string strRunningProcess = string.Empty;
                 string strCurrentProcess = ProgramFile(currentProcess);
                 // The root, such as "C:\" or "/", is removed, so the text up to the next separator
                 // is the client folder. "C:\ClientA\bin\x.exe" gives "ClientA". An executable
@@ -579,17 +579,17 @@ namespace FileInspectionLibrary
                     if (process.Id != currentProcess.Id)
                     {
                         // MainModule can throw for processes the caller is not allowed to inspect.
-                        strRunningClientFolder = ProgramFile(process);
-                        string strRunningFolderMain = strRunningClientFolder.Substring(Path.GetPathRoot(strRunningClientFolder).Length);
-                        string strRunningProcess = strRunningFolderMain.Substring(0, strRunningFolderMain.IndexOf(Path.DirectorySeparatorChar));
-                        txtToDt.WriteToLogFile("strRunningClientFolder ", strRunningProcess, logFilePath, logFileName);
+                        strRunningProcess = ProgramFile(process);
+                        string strRunningFolderMain = strRunningProcess.Substring(Path.GetPathRoot(strRunningProcess).Length);
+                        string strRunningClientFolder = strRunningFolderMain.Substring(0, strRunningFolderMain.IndexOf(Path.DirectorySeparatorChar));
+                        txtToDt.WriteToLogFile("strRunningClientFolder ", strRunningClientFolder, logFilePath, logFileName);
                         txtToDt.WriteToLogFile("strCurrentClientFolder ", strCurrentClientFolder, logFilePath, logFileName);
                         // The comparison ignores case, as Windows paths do. The same executable
                         // path counts as a running copy outright. A different path counts only
                         // when its top folder matches.
-                        if (strCurrentProcess.ToLower() != strRunningClientFolder.ToLower())
+                        if (strCurrentProcess.ToLower() != strRunningProcess.ToLower())
                         {
-                            if (strRunningProcess == strCurrentClientFolder)
+                            if (strRunningClientFolder == strCurrentClientFolder)
                             {
                                 txtToDt.WriteToLogFile("Inside process ", "process client same ", logFilePath, logFileName);
                                 return process;

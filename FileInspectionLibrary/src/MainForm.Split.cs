@@ -251,8 +251,8 @@ namespace FileInspectionLibrary
                     var datestrend = "";
                     DateTime dateinsert;
                     DateTime dateinsertend;
-                    string strLowestMonthYear;
-                    string strHighestMonthYear;
+                    string strFileRangeMonthYear;
+                    string strFileDataMonthYear;
 
                     if (selection == "IN" || selection == "DN" || selection == "OT" || selection == "RT" ||
                         selection == "CP")
@@ -374,8 +374,8 @@ namespace FileInspectionLibrary
                             else
                                 FileToDate = new DateTime();
 
-                            strLowestMonthYear = FileStartDate.Month.ToString() + "-" + FileStartDate.Year.ToString();
-                            strHighestMonthYear = dateinsert.Month.ToString() + "-" + dateinsert.Year.ToString();
+                            strFileRangeMonthYear = FileStartDate.Month.ToString() + "-" + FileStartDate.Year.ToString();
+                            strFileDataMonthYear = dateinsert.Month.ToString() + "-" + dateinsert.Year.ToString();
 
                             // The range given in the file header widens the data range only when
                             // the header start and the lowest data date fall in the same month and
@@ -386,7 +386,7 @@ namespace FileInspectionLibrary
                             {
                                 // The month-year text is built without padding, for example
                                 // "3-2024", and it is only compared for equality.
-                                if (strLowestMonthYear == strHighestMonthYear)
+                                if (strFileRangeMonthYear == strFileDataMonthYear)
                                 {
                                     if (FileStartDate < dateinsert)
                                         dateinsert = FileStartDate;
@@ -395,9 +395,9 @@ namespace FileInspectionLibrary
                                 }
                                 else
                                 {
-                                    txtToDt.WriteToLogFile("splitFileDaywiseNewNaming ", "FileRangeMonthYear = '" + strLowestMonthYear + "' and FileDataMonthYear= '" + strHighestMonthYear + "' of MinDate mismatched", logFilePath, logFileName);
+                                    txtToDt.WriteToLogFile("splitFileDaywiseNewNaming ", "FileRangeMonthYear = '" + strFileRangeMonthYear + "' and FileDataMonthYear= '" + strFileDataMonthYear + "' of MinDate mismatched", logFilePath, logFileName);
 
-                                    MailErrorBody += distName + " : " + DIST_ERPCODE + " FileRangeMonthYear = '" + strLowestMonthYear + "' and FileDataMonthYear= '" + strHighestMonthYear
+                                    MailErrorBody += distName + " : " + DIST_ERPCODE + " FileRangeMonthYear = '" + strFileRangeMonthYear + "' and FileDataMonthYear= '" + strFileDataMonthYear
                                         + "' of MinDate mismatched <br/> ";
                                 }
                             }
