@@ -87,7 +87,7 @@ namespace FileInspectionLibrary
                 object objCompanyName = cmdGetCompanyName.ExecuteScalar();
                 // ExecuteScalar returns null when no row matches and DBNull when NAME is NULL. In
                 // both cases COMPANYALIAS keeps its earlier value.
-                if (objCompanyName != null && objCompanyName != (object)DBNull.Value)
+                if (objCompanyName != null && objCompanyName != DBNull.Value)
                 {
                     COMPANYALIAS = objCompanyName.ToString();
                 }

@@ -288,11 +288,9 @@ namespace FileInspectionLibrary
 
                                 if (dr["vendorcode"].ToString().Contains("'"))
                                 {
-                                    string testdata = dr["vendorcode"].ToString();
                                     // A single quote would end the string literal in the dt.Select
                                     // filter, so it is replaced with two backticks.
                                     dr["vendorcode"] = dr["vendorcode"].ToString().Replace("'", "``");
-                                    testdata = dr["vendorcode"].ToString();
 
                                 }
 
@@ -728,8 +726,6 @@ namespace FileInspectionLibrary
         /// </summary>
         public void Zip(string sourcePath, string zipPath, string strPrefix)
         {
-            string strSecondPrefix = strPrefix;
-
             try
             {
                 DirectoryInfo d = new DirectoryInfo(sourcePath);
@@ -743,7 +739,7 @@ namespace FileInspectionLibrary
                         {
                             zip.AddFile(f.FullName, "");
                         }
-                        zip.Save(zipPath + "\\" + strSecondPrefix + ".zip");
+                        zip.Save(zipPath + "\\" + strPrefix + ".zip");
                     }
 
                 }
