@@ -570,7 +570,7 @@ namespace CallaTo
         {
             String strIsErrorLoggingEnabled = "";
             Excel.Application app = null;
-            Excel.Workbook wk = null;
+            Excel.Workbook workbook = null;
 
             try
             {
@@ -594,15 +594,15 @@ namespace CallaTo
 
                     if (File.Exists(strFilePath))
                     {
-                        FileInfo onj1 = new FileInfo(strFilePath);
-                        WriteToExcelErrorLog(strFilePath, "HTML File Size : ---- " + onj1.Length.ToString());
+                        FileInfo fileInfo = new FileInfo(strFilePath);
+                        WriteToExcelErrorLog(strFilePath, "HTML File Size : ---- " + fileInfo.Length.ToString());
                     }
 
                     Process objProcessBefore = Process.GetCurrentProcess();
 
                     Process[] processesBefore = Process.GetProcessesByName("Excel");
-                    int ihtmlProcesses = processesBefore.Length;
-                    WriteToExcelErrorLog(" No. of Excel Processes already exist : ---- ", ihtmlProcesses.ToString());
+                    int ExcelProcessCntBefore = processesBefore.Length;
+                    WriteToExcelErrorLog(" No. of Excel Processes already exist : ---- ", ExcelProcessCntBefore.ToString());
                 }
                 //seting up enviromentalnt of excel object
 
@@ -614,7 +614,7 @@ namespace CallaTo
                 }
 
                 app.SheetsInNewWorkbook = 1;
-                wk = (Excel.Workbook)app.Workbooks.Open(strFilePath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                workbook = app.Workbooks.Open(strFilePath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
                 // Alerts are turned off before SaveAs, so overwriting the open file does not stop
                 // on a prompt.
                 app.DisplayAlerts = false;
@@ -623,7 +623,7 @@ namespace CallaTo
 
                 // xlWorkbookNormal makes Excel write a real binary workbook instead of keeping the
                 // HTML content.
-                wk.SaveAs(strFilePath, Excel.XlFileFormat.xlWorkbookNormal, Type.Missing, Type.Missing, false, false, Excel.XlSaveAsAccessMode.xlNoChange, Excel.XlSaveConflictResolution.xlLocalSessionChanges, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                workbook.SaveAs(strFilePath, Excel.XlFileFormat.xlWorkbookNormal, Type.Missing, Type.Missing, false, false, Excel.XlSaveAsAccessMode.xlNoChange, Excel.XlSaveConflictResolution.xlLocalSessionChanges, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
                 
                 if (strIsErrorLoggingEnabled.ToUpper().Equals("TRUE"))
                 {
@@ -631,20 +631,20 @@ namespace CallaTo
                     {
                         WriteToExcelErrorLog(strFilePath, "File saved with Excel Object ");
 
-                        FileInfo onj1 = new FileInfo(strFilePath);
-                        WriteToExcelErrorLog("Excel File Size : ---- ", onj1.Length.ToString());
+                        FileInfo fileInfo = new FileInfo(strFilePath);
+                        WriteToExcelErrorLog("Excel File Size : ---- ", fileInfo.Length.ToString());
                     }
                 }
                 
                 WriteToLog(" Test.aspx.cs :SaveAsExcel()", " After Excel Saving");
                 
                 app.DisplayAlerts = true;
-                wk.Close(true, strFilePath, Type.Missing);
+                workbook.Close(true, strFilePath, Type.Missing);
                 app.Workbooks.Close();
                 app.Quit();
 
                 //release com objects to fully kill excel process from running in the background
-                if (Marshal.IsComObject(wk)) Marshal.ReleaseComObject(wk);
+                if (Marshal.IsComObject(workbook)) Marshal.ReleaseComObject(workbook);
                 if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
 
                 //null our com objects
@@ -687,7 +687,7 @@ namespace CallaTo
                 if (app != null)
                 {
                     app.Quit();
-                    if (wk != null && Marshal.IsComObject(wk)) Marshal.ReleaseComObject(wk);
+                    if (workbook != null && Marshal.IsComObject(workbook)) Marshal.ReleaseComObject(workbook);
                     if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
                 }
             }
