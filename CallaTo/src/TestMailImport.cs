@@ -31,7 +31,7 @@ namespace CallaTo
             ImportXmlData impXML = new ImportXmlData();
             DataTable dt;
             String ControlIdString = "";
-            String strTempExecutedOnFromDb = "";
+            String strUpdateExecutedSql = "";
             String Criteria = "";
             pubReportId = ReportId;
             String strScript = string.Empty;
@@ -87,13 +87,13 @@ namespace CallaTo
                 // A CommandTimeout of 0 means no time limit, so a slow query blocks the job rather
                 // than failing.
                 myDataAdapter.SelectCommand.CommandTimeout = 0;
-                DataSet excelDataset = new DataSet();
-                myDataAdapter.Fill(excelDataset);
+                DataSet manualRequestDataset = new DataSet();
+                myDataAdapter.Fill(manualRequestDataset);
 
                 DataTable dtFinalFavT = dtFinalFav.Clone();
                 dtFinalFavT.Columns.Remove("FavouriteId");
                 dtFinalFavT.AcceptChanges();
-                if (excelDataset.Tables[0].Rows.Count > 0)
+                if (manualRequestDataset.Tables[0].Rows.Count > 0)
                 {
                     
                     // Rows are read by position, not by name. Columns 0 to 9 of
@@ -101,7 +101,7 @@ namespace CallaTo
                     // leaving out FavouriteId. The explicit casts on 3 to 9 need those exact
                     // types. A DBNull in any of them throws InvalidCastException, and that skips
                     // every remaining row, because it is caught only by the outer handler.
-                    dtFinalFavT = excelDataset.Tables[0];
+                    dtFinalFavT = manualRequestDataset.Tables[0];
                     for (int i = 0; i < dtFinalFavT.Rows.Count; i++)
                     {
                         // Manual requests get the FavouriteId "000000000000000". The check further
@@ -113,14 +113,14 @@ namespace CallaTo
                 }
 
                 WriteToLog("Post Favourite ", "After Select Query");
-                bool istControlIdExist = false;
+                bool isControlIdExist = false;
 
                 //Check ControlId exist in table or not
                 for (var i = 0; i < dtFinalFav.Columns.Count; i++)
                 {
                     if (dtFinalFav.Columns[i].ColumnName.ToString() == "CONTROLID")
                     {
-                        istControlIdExist = true;
+                        isControlIdExist = true;
                         break;
                     }
                 }
@@ -130,20 +130,20 @@ namespace CallaTo
                     try
                     {
 
-                        List<ImportXmlData.PenddingXml> myPcollection = new List<ImportXmlData.PenddingXml>();
+                        List<ImportXmlData.PenddingXml> queuedMails = new List<ImportXmlData.PenddingXml>();
                         // The queue is re-read for every row because the previous row just
                         // appended to it. Example: existing IDs 3 and 7 give EmailRefId 8; an
                         // empty queue gives 1. A non-numeric ID throws, and that row is skipped.
-                        myPcollection = impXML.ReadToPendingMailXml();
-                        Int32 countMaxId = 0;
-                        foreach (ImportXmlData.PenddingXml temp in myPcollection)
+                        queuedMails = impXML.ReadToPendingMailXml();
+                        Int32 maxId = 0;
+                        foreach (ImportXmlData.PenddingXml queuedMail in queuedMails)
                         {
-                            if (countMaxId < Convert.ToInt32(temp.ID))
+                            if (maxId < Convert.ToInt32(queuedMail.ID))
                             {
-                                countMaxId = Convert.ToInt32(temp.ID);
+                                maxId = Convert.ToInt32(queuedMail.ID);
                             }
                         }
-                        EmailRefId = countMaxId + 1;
+                        EmailRefId = maxId + 1;
 
                         Int32 RowId = Convert.ToInt32(dr["Id"].ToString());
                         string FavouriteId = dr["FavouriteId"].ToString();
@@ -151,7 +151,7 @@ namespace CallaTo
                         rptName = dr["outputfilename"].ToString();
                         string ControlIdString1 = string.Empty;
 
-                        if (istControlIdExist)
+                        if (isControlIdExist)
                         {
                             ControlIdString1 = dr["ControlId"].ToString();
                         }
@@ -511,13 +511,13 @@ namespace CallaTo
                         if (FavouriteId == "000000000000000")
                         {
                             //Update ExecutedOn value with Current Date
-                            strTempExecutedOnFromDb = "Update POSTFAVOURITEREPORTMASTER Set ExecutedOn = '" + DateTime.Today.ToString("yyyy-MMM-dd") + "', Executed = 'true' ";
+                            strUpdateExecutedSql = "Update POSTFAVOURITEREPORTMASTER Set ExecutedOn = '" + DateTime.Today.ToString("yyyy-MMM-dd") + "', Executed = 'true' ";
                             // ExecutedOn is written as yyyy-MMM-dd with Executed set to true, so
                             // the next run's Executed='False' select no longer picks this row up.
-                            strTempExecutedOnFromDb = strTempExecutedOnFromDb + " Where Id = " + RowId.ToString();
+                            strUpdateExecutedSql = strUpdateExecutedSql + " Where Id = " + RowId.ToString();
 
-                            OdbcCommand cmdExecutedOnFromDb = new OdbcCommand(strTempExecutedOnFromDb, myCn);
-                            cmdExecutedOnFromDb.ExecuteNonQuery();
+                            OdbcCommand cmdUpdateExecuted = new OdbcCommand(strUpdateExecutedSql, myCn);
+                            cmdUpdateExecuted.ExecuteNonQuery();
                         }
 
                         //UPdate FavouriteReport.Xml File  
