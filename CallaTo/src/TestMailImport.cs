@@ -447,8 +447,7 @@ namespace CallaTo
                         pendingMail.ID = EmailRefId.ToString();
                         pendingMail.ScheduledDateTime = DateTime.Now.ToString();
                         pendingMail.MailFrom = getSettings("MAILFROM");
-                        String strEmailTo = MailTo;
-                        pendingMail.MailTo = strEmailTo;
+                        pendingMail.MailTo = MailTo;
                         pendingMail.MailCC = "";
                         pendingMail.MailBCC = "";
                         pendingMail.MailImportance = "Normal";
