@@ -185,7 +185,7 @@ namespace CallaTo
                             {
                                 // Format "10" marks the combined dump output.
                                 format = "10";
-                                DataSet tempDataSet = new DataSet();
+                                DataSet dumpDataSet = new DataSet();
                                 SqlConnection SqlConnectionObj = new SqlConnection(SqlConnectionString);
 
                                 SqlCommand selectCommand = new SqlCommand();
@@ -210,7 +210,7 @@ namespace CallaTo
                                 SqlAdapterObj.Fill(dataSet);
                                 DataTable SalesDT = dataSet.Tables[0].Copy();
                                 SalesDT.TableName = "SalesDump";
-                                tempDataSet.Tables.Add(SalesDT);
+                                dumpDataSet.Tables.Add(SalesDT);
 
                                 dataSet = new DataSet();
                                 strScriptArr[1] = "'3'";
@@ -237,14 +237,14 @@ namespace CallaTo
                                 SqlAdapterObj.Fill(dataSet);
                                 DataTable purchaseDT = dataSet.Tables[0].Copy();
                                 purchaseDT.TableName = "PurchaseDump";
-                                tempDataSet.Tables.Add(purchaseDT);
+                                dumpDataSet.Tables.Add(purchaseDT);
 
                                 dataSet = new DataSet();
-                                tempDataSet.Tables.Add(AdjustmentDT);
+                                dumpDataSet.Tables.Add(AdjustmentDT);
 
                                 // From here on, dataSet holds the three named tables instead of a
                                 // single query result.
-                                dataSet = tempDataSet;
+                                dataSet = dumpDataSet;
 
                             }
                             else
