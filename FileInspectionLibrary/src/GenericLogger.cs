@@ -33,13 +33,13 @@ namespace FileInspectionLibrary
         /// Only this constructor sets strworkingDirectory; with the parameterless one the path
         /// stays empty and the Log folder is resolved against the current directory.
         /// </summary>
-        public GenericLogger(string companyName, string AppName,int seperator)
+        public GenericLogger(string companyName, string AppName,int separator)
         {
             strworkingDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
                 distributorname = companyName;
               strAppName = AppName;
-              charecter = seperator;
+              charecter = separator;
         }
         #endregion
         #region ERROR LOG
@@ -53,7 +53,7 @@ namespace FileInspectionLibrary
         /// Appends one row to AppName_yyyyMMdd.txt; a file is chosen by the local date at call
         /// time, so a run crossing midnight writes to two files.
         /// </summary>
-        public void GenericError(string strdatastatus,string strstate,string Futionname, Exception exceptiondata = null)
+        public void GenericError(string strdatastatus,string strstate,string FunctionName, Exception exceptiondata = null)
         {
             string LoggerStreamFilename = "";
             try
@@ -74,9 +74,9 @@ namespace FileInspectionLibrary
                     // With no exception the remark is strdatastatus alone; with one, the line
                     // number from the stack trace is joined to the function name with a comma.
                     if (exceptiondata == null)
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
                     else
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + LineOf(exceptiondata) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "," + LineOf(exceptiondata) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
                     intcounter++;
                     intcount++;
                 }
@@ -84,16 +84,16 @@ namespace FileInspectionLibrary
                 {
                     intcount++;
                     if (exceptiondata == null)
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
                     else
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + LineOf(exceptiondata) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "," + LineOf(exceptiondata) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
                 }
             }
             catch (FileNotFoundException exce)
             {
                 // Writes a row describing the failure to the same file, then rethrows; that
                 // rethrow resets the stack trace seen by the caller.
-                File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + exce.StackTrace.Substring(exce.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exce.Message + "\"" + Environment.NewLine);
+                File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "," + exce.StackTrace.Substring(exce.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exce.Message + "\"" + Environment.NewLine);
                 throw exce;
             }
             catch (FileLoadException)
@@ -115,7 +115,7 @@ namespace FileInspectionLibrary
         /// Same row format as GenericError, but to AppName_DebugModeyyyyMMdd.txt, with no
         /// underscore before the date.
         /// </summary>
-        public void DebugError(string strdatastatus, string strstate, string Futionname, Exception exceptiondata)
+        public void DebugError(string strdatastatus, string strstate, string FunctionName, Exception exceptiondata)
         {
 
             string LoggerStreamFilename = "";
@@ -133,9 +133,9 @@ namespace FileInspectionLibrary
 
                     File.AppendAllText(LoggerStreamFilename, "\"DATE TIME\"" + Convert.ToChar(charecter) + "\"PROJECT NAME\"" + Convert.ToChar(charecter) + "\"Company Name\"" + Convert.ToChar(charecter) + "\"ERROR/INFO\"" + Convert.ToChar(charecter) + "\"FunctionName\"" + Convert.ToChar(charecter) + "\"REMARK\"" + Environment.NewLine);
                     if (exceptiondata == null)
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
                     else
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + exceptiondata.StackTrace.Substring(exceptiondata.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "," + exceptiondata.StackTrace.Substring(exceptiondata.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
                     intcounter++;
                     intcount++;
                 }
@@ -143,15 +143,15 @@ namespace FileInspectionLibrary
                 {
                     intcount++;
                     if (exceptiondata == null)
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + "\" " + Environment.NewLine);
                     else
-                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + exceptiondata.StackTrace.Substring(exceptiondata.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
+                        File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "," + exceptiondata.StackTrace.Substring(exceptiondata.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
 
                 }
             }
             catch (FileNotFoundException exce)
             {
-                File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + Futionname + "," + exce.StackTrace.Substring(exce.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exce.Message + "\"" + Environment.NewLine);
+                File.AppendAllText(LoggerStreamFilename, "\"" + DateTime.Now + "\"" + Convert.ToChar(charecter) + "\"" + strAppName + "\"" + Convert.ToChar(charecter) + "\"" + distributorname + "\"" + Convert.ToChar(charecter) + "\"" + strstate + "\"" + Convert.ToChar(charecter) + "\"" + FunctionName + "," + exce.StackTrace.Substring(exce.StackTrace.LastIndexOf(":line") + 6) + "\"" + Convert.ToChar(charecter) + "\"" + strdatastatus + exce.Message + "\"" + Environment.NewLine);
                 throw exce;
             }
             catch (FileLoadException)

@@ -28,7 +28,7 @@ namespace GenericLogger
         /// <summary>
         /// GenericError("Missing Mapping Method", "error", STRDATSTATUS, "CheckIntermmappingmethod(DataTable oldDataTable, ERROR)");
         /// </summary>
-        public void GenericError(string strdatastatus, string strstate, string Futionname, Exception exceptiondata)
+        public void GenericError(string strdatastatus, string strstate, string FunctionName, Exception exceptiondata)
         {
             String strFilename = "";
             try
@@ -59,13 +59,13 @@ namespace GenericLogger
                     if (exceptiondata == null)
                     {
                         System.IO.File.AppendAllText(strFilename, "\"" + DateTime.Now + "\"" + (char)strcharacter + "\"" + strProjectName + "\""
-                              + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + Futionname
+                              + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + FunctionName
                              + "\"" + (char)strcharacter + "\"" + strdatastatus + "\" " + Environment.NewLine);
                     }
                     else
                     {
                         System.IO.File.AppendAllText(strFilename, "\"" + DateTime.Now + "\"" + (char)strcharacter + "\"" + strProjectName + "\""
-                             + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + Futionname
+                             + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + FunctionName
                             + "," + LineOf(exceptiondata)
                             + "\"" + (char)strcharacter + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
                     }
@@ -78,13 +78,13 @@ namespace GenericLogger
                     if (exceptiondata == null)
                     {
                         System.IO.File.AppendAllText(strFilename, "\"" + DateTime.Now + "\"" + (char)strcharacter + "\"" + strProjectName + "\""
-                            + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + Futionname
+                            + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + FunctionName
                            + "\"" + (char)strcharacter + "\"" + strdatastatus + "\"" + Environment.NewLine);
                     }
                     else
                     {
                         System.IO.File.AppendAllText(strFilename, "\"" + DateTime.Now + "\"" + (char)strcharacter + "\"" + strProjectName + "\""
-                           + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + Futionname
+                           + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + FunctionName
                           + "," + LineOf(exceptiondata)
                           + "\"" + (char)strcharacter + "\"" + strdatastatus + exceptiondata.Message + "\"" + Environment.NewLine);
                     }
@@ -95,7 +95,7 @@ namespace GenericLogger
                 // This handler writes to the same file path whose absence raised the exception, so
                 // the append can throw in turn; any other exception type is not caught here.
                 System.IO.File.AppendAllText(strFilename, "\"" + DateTime.Now + "\"" + (char)strcharacter + "\"" + strProjectName + "\""
-                           + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + Futionname
+                           + (char)strcharacter + "\"" + strclientname + "\"" + (char)strcharacter + "\"" + strstate + "\"" + (char)strcharacter + "\"" + FunctionName
                           + "," + ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6)
                           + "\"" + (char)strcharacter + "\"" + strdatastatus + ex.Message + "\"" + Environment.NewLine);
                 intcount++;
