@@ -14,7 +14,7 @@ namespace FileInspectionLibrary
    /// </summary>
    public class IFICommonClass
     {
-       private String genericLogger;
+       private String strError;
        private String strQuery;
        private string workingDirectory;
        private static System.IO.FileStream writer;
@@ -37,7 +37,7 @@ namespace FileInspectionLibrary
            int recordsAffected = 0;
            int id = 0;
            strQuery = String.Empty;
-           genericLogger = String.Empty;
+           strError = String.Empty;
            using (SqlConnection SqlConnection = new SqlConnection(ConString))
            {
                SqlConnection.Open();
@@ -199,11 +199,11 @@ namespace FileInspectionLibrary
 
                    // Reached only when every statement succeeded; the error text stays empty.
                    transaction.Commit();
-                   return genericLogger;
+                   return strError;
                }
                catch (Exception e)
                {
-                   genericLogger = "Exception Query - " + strQuery + "." + e.ToString();
+                   strError = "Exception Query - " + strQuery + "." + e.ToString();
                    try
                    {
 
@@ -214,7 +214,7 @@ namespace FileInspectionLibrary
                    catch (Exception)
                    {
                    }
-                   return genericLogger;
+                   return strError;
                }
 
            }
@@ -236,7 +236,7 @@ namespace FileInspectionLibrary
        public String DelFileFromFolder(String strdistId, String strFileType, String fileNamedate, String strFileHashCode, String backupTxtFilePath)
        {
            String strfileName = string.Empty;
-           genericLogger = String.Empty;
+           strError = String.Empty;
            try
            {
 
@@ -272,14 +272,14 @@ namespace FileInspectionLibrary
 
                    }
                }
-               return genericLogger;
+               return strError;
 
            }
            catch (Exception e)
            {
                // Stops at the first failed delete, so files after it in the listing stay in place.
-               genericLogger = "Exception in file of path " + backupTxtFilePath + "\\" + strfileName + "." + e.ToString();
-               return genericLogger;
+               strError = "Exception in file of path " + backupTxtFilePath + "\\" + strfileName + "." + e.ToString();
+               return strError;
            }
 
        }
@@ -300,7 +300,7 @@ namespace FileInspectionLibrary
        {
 
            strQuery = String.Empty;
-           genericLogger = String.Empty;
+           strError = String.Empty;
            try
            {
 
@@ -332,12 +332,12 @@ namespace FileInspectionLibrary
                command.CommandText = strQuery;
                command.ExecuteNonQuery();
 
-               return genericLogger;
+               return strError;
            }
            catch (Exception e)
            {
-               genericLogger = "Exception Query - " + strQuery + "." + e.ToString();
-               return genericLogger;
+               strError = "Exception Query - " + strQuery + "." + e.ToString();
+               return strError;
            }
 
            finally
@@ -360,17 +360,17 @@ namespace FileInspectionLibrary
        /// </summary>
        public String CopyFileFromFolder(String strFileDistId, String strFileType, String strFileDate, String strHashcode, String backupTxtFilePath, String strReceiveFinalPath, string strfileName)
        {
-           genericLogger = String.Empty;
+           strError = String.Empty;
            try
            {
                File.Copy(strReceiveFinalPath + "\\" + strfileName, backupTxtFilePath + "\\" + strfileName,true);
-               return genericLogger;
+               return strError;
 
            }
            catch (Exception e)
            {
-               genericLogger = "source file path " + strReceiveFinalPath + "\\" + strfileName + "  Backup FilePath - " + backupTxtFilePath + "\\" + strfileName + "." + e.ToString();
-               return genericLogger;
+               strError = "source file path " + strReceiveFinalPath + "\\" + strfileName + "  Backup FilePath - " + backupTxtFilePath + "\\" + strfileName + "." + e.ToString();
+               return strError;
            }
 
 
@@ -382,7 +382,7 @@ namespace FileInspectionLibrary
 
        public IFICommonClass()
        {
-           genericLogger = String.Empty;
+           strError = String.Empty;
            strQuery = string.Empty;
            workingDirectory = String.Empty;
            // Builds a daily log file name from today's local date at construction; it is not
