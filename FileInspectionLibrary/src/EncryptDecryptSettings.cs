@@ -171,15 +171,15 @@ namespace FileInspectionLibrary
                 edElement.EncryptionMethod = new EncryptionMethod(EncryptedXml.XmlEncAES256Url);
 
                 // Encrypt the session key and add it to an EncryptedKey element.
-                EncryptedKey ek = new EncryptedKey();
+                EncryptedKey encryptedKeyElement = new EncryptedKey();
 
                 // false selects PKCS#1 v1.5 padding, which is why the RSA 1.5 method URI is
                 // recorded for this key.
                 byte[] encryptedKey = EncryptedXml.EncryptKey(sessionKey.Key, Alg, false);
 
-                ek.CipherData = new CipherData(encryptedKey);
+                encryptedKeyElement.CipherData = new CipherData(encryptedKey);
 
-                ek.EncryptionMethod = new EncryptionMethod(EncryptedXml.XmlEncRSA15Url);
+                encryptedKeyElement.EncryptionMethod = new EncryptionMethod(EncryptedXml.XmlEncRSA15Url);
 
                 // Create a new DataReference element
                 // for the KeyInfo element.  This optional
@@ -193,23 +193,23 @@ namespace FileInspectionLibrary
                 dRef.Uri = "#" + EncryptionElementID;
 
                 // Add the DataReference to the EncryptedKey.
-                ek.AddReference(dRef);
+                encryptedKeyElement.AddReference(dRef);
 
 
                 // Add the encrypted key to the 
                 // EncryptedData object.
 
-                edElement.KeyInfo.AddClause(new KeyInfoEncryptedKey(ek));
+                edElement.KeyInfo.AddClause(new KeyInfoEncryptedKey(encryptedKeyElement));
 
                 //Create an element to store the key name in. To comply with
                 //the XML Encryption specification, this must be in the "http://www.w3.org/2000/09/xmldsig#" namespace.
-                KeyInfoName kin = new KeyInfoName();
+                KeyInfoName keyInfoName = new KeyInfoName();
                 // Decrypt finds the RSA key by this name, so it must match the name given to
                 // AddKeyNameMapping.
-                kin.Value = KeyName;
+                keyInfoName.Value = KeyName;
 
                 //Add the KeyName to the EncryptedKey.
-                ek.KeyInfo.AddClause(kin);
+                encryptedKeyElement.KeyInfo.AddClause(keyInfoName);
 
                 // Add the encrypted element data to the 
                 // EncryptedData object.
