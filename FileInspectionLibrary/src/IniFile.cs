@@ -30,7 +30,7 @@ public class IniFile
         StringBuilder temp = new StringBuilder(255);
         // The 255-character buffer caps the value; a longer value comes back cut short, and a
         // missing key returns the empty default.
-        int length = GetPrivateProfileString(Section, Key, "", temp, 255, path);
+        GetPrivateProfileString(Section, Key, "", temp, 255, path);
         return temp.ToString();
     }
 }
