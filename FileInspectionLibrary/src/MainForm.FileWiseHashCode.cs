@@ -394,7 +394,7 @@ namespace FileInspectionLibrary
                                             if (selection == "RT")
                                                 splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLReturn, selection);
                                             if (selection == "CP")
-                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLCompanyPurcahse, selection);
+                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLCompanyPurchase, selection);
                                         }
                                     }
                                 }

@@ -45,7 +45,7 @@ namespace FileInspectionLibrary
                 dtXMLBill = dsXML.Tables["BILL"];
                 dtXMLClosingStock = dsXML.Tables["CLOSINGSTOCK"];
                 dtXMLReturn = dsXML.Tables["RETURNS"];
-                dtXMLCompanyPurcahse = dsXML.Tables["COMPANYPURCHASE"];
+                dtXMLCompanyPurchase = dsXML.Tables["COMPANYPURCHASE"];
                 // All global settings come from the first row of the Settings table. An empty
                 // table throws here, and the catch only logs the message.
                 IMPORTAT = dtXML.Rows[0]["IMPORTAT"].ToString();

@@ -896,14 +896,14 @@ namespace FileInspectionLibrary
                         foreach (FileSystemInfo fiFWHC in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "*." + FILEEXTENSION))
                         {
                             // All company purchase files are checked against the same
-                            // dtXMLCompanyPurcahse layout under type "CP".
-                            flagCOMDN = validateINOTDNFile(FOLDERPATH, PURCHASE, fiFWHC.Name, dtXMLCompanyPurcahse, "CP");
+                            // dtXMLCompanyPurchase layout under type "CP".
+                            flagCOMDN = validateINOTDNFile(FOLDERPATH, PURCHASE, fiFWHC.Name, dtXMLCompanyPurchase, "CP");
                             if (flagCOMDN)
                             {
                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect COMPANY PURCHASE file", logFilePath, logFileName);
                                 countperfectfile1++;
                                 if (SPLITFILEPERIOD == "DAY")
-                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLCompanyPurcahse, "CP");
+                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLCompanyPurchase, "CP");
                             }
                             File.Copy(FOLDERPATH + "/" + fiFWHC.Name, WHOLEFILEFOLDERPATH + "/" + fiFWHC.Name, true);
                             File.Delete(FOLDERPATH + "/" + fiFWHC.Name);

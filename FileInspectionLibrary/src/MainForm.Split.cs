@@ -31,7 +31,7 @@ namespace FileInspectionLibrary
         Encoding _Detected;
 
         private TripleDES tdes = new TripleDESCryptoServiceProvider();
-        private EncryptDecryptSettings enden = new EncryptDecryptSettings();
+        private EncryptDecryptSettings encryptDecryptSettings = new EncryptDecryptSettings();
         string IMPORTAT = "";
         string COMPANYALIAS = "";
         string DIST_ERPCODE = "";
@@ -469,8 +469,8 @@ namespace FileInspectionLibrary
                             // moved.
                             if (DIST_ERPCODE != strCMP_PRIMARYFILE)
                             {
-                                string fileFromDate = txtToDt.GetBlnakFileFromDate();
-                                string fileToDate = txtToDt.GetBlnakFileToDate();
+                                string fileFromDate = txtToDt.GetBlankFileFromDate();
+                                string fileToDate = txtToDt.GetBlankFileToDate();
 
                                 if (fileFromDate != "" && fileToDate != "")
                                 {

@@ -692,7 +692,7 @@ namespace FileInspectionLibrary
                             dtXMLBill = dsXML.Tables["BILL"];
                             dtXMLClosingStock = dsXML.Tables["CLOSINGSTOCK"];
                             dtXMLReturn = dsXML.Tables["RETURNS"];
-                            dtXMLCompanyPurcahse = dsXML.Tables["COMPANYPURCHASE"];
+                            dtXMLCompanyPurchase = dsXML.Tables["COMPANYPURCHASE"];
 
                             // Row 0 of the Settings table holds every global setting. A file
                             // without that row throws here.
@@ -1774,10 +1774,10 @@ namespace FileInspectionLibrary
                                 // The settings file is decrypted only long enough to read it, then
                                 // encrypted again. Keep this order so the file does not stay
                                 // decrypted on disk.
-                                enden.SetDecryptSchedular(distFilePath);
+                                encryptDecryptSettings.SetDecryptSchedular(distFilePath);
                                 dsDistXML.ReadXml(distFilePath);
                                 dtDistXML = dsDistXML.Tables["DistSettings"];
-                                enden.SetEncryptSchedular(distFilePath);
+                                encryptDecryptSettings.SetEncryptSchedular(distFilePath);
                                 // In CLIENT mode, company, code and id come from Settings row 0,
                                 // while folders, file counts and mail flags come from DistSettings
                                 // row 0.

@@ -50,7 +50,7 @@ namespace FileInspectionLibrary
         DirectoryInfo di;
 
         DataTable dtXMLRetailer, dtXMLProduct, dtXMLSales, dtXMLPurchase, dtXMLOtherTrans,
-                dtXMLOutstanding, dtXMLBill, dtXMLClosingStock, dtXMLReturn, dtXMLCompanyPurcahse;
+                dtXMLOutstanding, dtXMLBill, dtXMLClosingStock, dtXMLReturn, dtXMLCompanyPurchase;
 
         /// <summary>
         /// Each connection is disposable, and an open one keeps a pooled ODBC connection busy until

@@ -1260,7 +1260,7 @@ namespace FileInspectionLibrary
                         }
                         // If the file has no data rows, the result is an empty table with the
                         // dtColumns layout, and the date range is kept in static fields for
-                        // GetBlnakFileFromDate and GetBlnakFileToDate.
+                        // GetBlankFileFromDate and GetBlankFileToDate.
                         if (tempLineInsertedCount == 0)
                         {
                             dtText = dtColumns.Clone();
@@ -1480,12 +1480,12 @@ namespace FileInspectionLibrary
         /// Returns the date range stored when the last file read had no data rows. The value is
         /// static, so it is shared across all instances.
         /// </summary>
-        public string GetBlnakFileFromDate()
+        public string GetBlankFileFromDate()
         {
             return _strFileFromDate;
         }
 
-        public string GetBlnakFileToDate()
+        public string GetBlankFileToDate()
         {
             return _strFileToDate;
         }
