@@ -379,22 +379,22 @@ namespace FileInspectionLibrary
                                         if (SPLITFILEPERIOD == "DAY")
                                         {
                                             if (selection == "AD")
-                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLRetailer, selection);
+                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, strDistId, dtXMLRetailer, selection);
                                             if (selection == "PR")
-                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLProduct, selection);
+                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, strDistId, dtXMLProduct, selection);
 
                                             if (selection == "IN" || selection == "OT")
-                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLSales, selection);
+                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, strDistId, dtXMLSales, selection);
                                             if (selection == "DN")
-                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLPurchase, selection);
+                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, strDistId, dtXMLPurchase, selection);
                                             if (selection == "OS")
-                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLOutstanding, selection);
+                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, strDistId, dtXMLOutstanding, selection);
                                             if (selection == "CL")
-                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLClosingStock, selection);
+                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, strDistId, dtXMLClosingStock, selection);
                                             if (selection == "RT")
-                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLReturn, selection);
+                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, strDistId, dtXMLReturn, selection);
                                             if (selection == "CP")
-                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLCompanyPurchase, selection);
+                                                splitFileDaywiseNewNaming(FOLDERPATH, filename, strDistId, dtXMLCompanyPurchase, selection);
                                         }
                                     }
                                 }

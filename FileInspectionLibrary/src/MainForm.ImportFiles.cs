@@ -102,21 +102,21 @@ namespace FileInspectionLibrary
                                                                     // written either way.
                                                                     if (isNonFWHCImportStart == true)
                                                                     {
-                                                                        splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLRetailer, "AD");
+                                                                        splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLRetailer, "AD");
                                                                     }
                                                                     // Hash entries are written only when the import runs
                                                                     // on the server.
-                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
 
                                                         }
                                                     }
@@ -127,7 +127,7 @@ namespace FileInspectionLibrary
                                                     // false, so the import side can see the rejection.
                                                     if (!IsFileCheckFromPortal)
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
                                                     }
                                                     txtToDt.WriteToLogFile("MainForm_Load ", "Not Perfect RETAILER file", logFilePath, logFileName);
                                                 }
@@ -157,20 +157,20 @@ namespace FileInspectionLibrary
                                                             {
                                                                 if (isNonFWHCImportStart == true)
                                                                 {
-                                                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLRetailer, "AD");
+                                                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLRetailer, "AD");
                                                                 }
-                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
                                                             }
 
                                                         }
                                                         else
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
 
                                                     }
                                                 }
@@ -192,19 +192,19 @@ namespace FileInspectionLibrary
                                                             {
                                                                 if (isNonFWHCImportStart == true)
                                                                 {
-                                                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLRetailer, "AD");
+                                                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLRetailer, "AD");
                                                                 }
-                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "AD", dtRETAILER, flagAD);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "AD", dtRETAILER, flagAD);
                                                     }
                                                 }
                                             }
@@ -234,19 +234,19 @@ namespace FileInspectionLibrary
                                                         {
                                                             if (isNonFWHCImportStart == true)
                                                             {
-                                                                splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLProduct, "PR");
+                                                                splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLProduct, "PR");
                                                             }
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "PR", dtPRODUCT, flagPR);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "PR", dtPRODUCT, flagPR);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "PR", dtPRODUCT, flagPR);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "PR", dtPRODUCT, flagPR);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "PR", dtPRODUCT, flagPR);
+                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "PR", dtPRODUCT, flagPR);
 
                                                 }
                                             }
@@ -257,7 +257,7 @@ namespace FileInspectionLibrary
                                             // Unlike the other file types, a failed product file
                                             // is recorded even when the check was started from the
                                             // portal.
-                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "PR", dtPRODUCT, flagPR);
+                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "PR", dtPRODUCT, flagPR);
                                             txtToDt.WriteToLogFile("MainForm_Load ", "PRODUCT file not present or invalid", logFilePath, logFileName);
                                         }
                                         break;
@@ -316,9 +316,9 @@ namespace FileInspectionLibrary
                                                                 {
                                                                     if (isNonFWHCImportStart == true)
                                                                     {
-                                                                        splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLSales, "IN");
+                                                                        splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLSales, "IN");
                                                                     }
-                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "IN", dtSALES, flagIN);
+                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "IN", dtSALES, flagIN);
                                                                 }
                                                                 else
                                                                 {
@@ -327,7 +327,7 @@ namespace FileInspectionLibrary
                                                                         // Rejected files get "_PeriodRejected" added to the
                                                                         // name in their hash entry, so they can be told
                                                                         // apart from accepted ones.
-                                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName + "_PeriodRejected", fiFWHC.Name, "IN", dtSALES, flagIN);
+                                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId + "_PeriodRejected", fiFWHC.Name, "IN", dtSALES, flagIN);
                                                                         // The file is copied before the source is deleted,
                                                                         // so a failed copy leaves the file where it was. The
                                                                         // file is also removed from list so later steps in
@@ -353,17 +353,17 @@ namespace FileInspectionLibrary
                                                             if (SPLITFILEPERIOD == "MONTH")
                                                             {
                                                                 if (returnPeriodFlag == true)
-                                                                    splitFileMonthwise(FOLDERPATH, fiFWHC.Name, validName, dtXMLSales, "IN");
+                                                                    splitFileMonthwise(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLSales, "IN");
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "IN", dtSALES, flagIN);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "IN", dtSALES, flagIN);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "IN", dtSALES, flagIN);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "IN", dtSALES, flagIN);
                                                     }
                                                 }
                                             }
@@ -380,7 +380,7 @@ namespace FileInspectionLibrary
                                                 flagAD = false;
                                                 if (!IsFileCheckFromPortal)
                                                 {
-                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "IN", dtSALES, flagIN);
+                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "IN", dtSALES, flagIN);
                                                 }
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Not Perfect SALE file", logFilePath, logFileName);
                                             }
@@ -391,7 +391,7 @@ namespace FileInspectionLibrary
                                             {
                                                 // A file that fails validation is recorded with
                                                 // flagIN false.
-                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "IN", dtSALES, flagIN);
+                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "IN", dtSALES, flagIN);
                                             }
                                         }
                                         break;
@@ -436,15 +436,15 @@ namespace FileInspectionLibrary
                                                                 {
                                                                     if (isNonFWHCImportStart == true)
                                                                     {
-                                                                        splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLPurchase, "DN");
+                                                                        splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLPurchase, "DN");
                                                                     }
-                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "DN", dtSALES, flagDN);
+                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "DN", dtSALES, flagDN);
                                                                 }
                                                                 else
                                                                 {
                                                                     if (isFileForDiff)
                                                                     {
-                                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName + "_PeriodRejected", fiFWHC.Name, "DN", dtSALES, flagDN);
+                                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId + "_PeriodRejected", fiFWHC.Name, "DN", dtSALES, flagDN);
                                                                         File.Copy(FOLDERPATH + "\\" + fiFWHC.Name.ToString(), PeriodRejectedDiffPath + "\\" + fiFWHC.Name.ToString(), true);
                                                                         File.Delete(FOLDERPATH + "\\" + fiFWHC.Name.ToString());
                                                                         list.Remove(FOLDERPATH + "\\" + fiFWHC.Name.ToString());
@@ -462,16 +462,16 @@ namespace FileInspectionLibrary
                                                             // Monthly splitting for purchases does not check
                                                             // returnPeriodFlag, unlike SALE.
                                                             if (SPLITFILEPERIOD == "MONTH")
-                                                                splitFileMonthwise(FOLDERPATH, fiFWHC.Name, validName, dtXMLPurchase, "DN");
+                                                                splitFileMonthwise(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLPurchase, "DN");
                                                         }
                                                         else
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "DN", dtSALES, flagDN);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "DN", dtSALES, flagDN);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "DN", dtSALES, flagDN);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "DN", dtSALES, flagDN);
                                                     }
                                                 }
                                             }
@@ -482,7 +482,7 @@ namespace FileInspectionLibrary
                                                 flagDN = false;
                                                 if (!IsFileCheckFromPortal)
                                                 {
-                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "DN", dtSALES, flagDN);
+                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "DN", dtSALES, flagDN);
                                                 }
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Not Perfect PURCHASE file", logFilePath, logFileName);
                                             }
@@ -491,7 +491,7 @@ namespace FileInspectionLibrary
                                         {
                                             if (!IsFileCheckFromPortal)
                                             {
-                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "DN", dtSALES, flagDN);
+                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "DN", dtSALES, flagDN);
                                             }
                                         }
                                         break;
@@ -565,15 +565,15 @@ namespace FileInspectionLibrary
                                                                 {
                                                                     if (isNonFWHCImportStart == true)
                                                                     {
-                                                                        splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLOtherTrans, "OT");
+                                                                        splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLOtherTrans, "OT");
                                                                     }
-                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "OT", dtSALES, flagOT);
+                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "OT", dtSALES, flagOT);
                                                                 }
                                                                 else
                                                                 {
                                                                     if (isFileForDiff)
                                                                     {
-                                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName + "_PeriodRejected", fiFWHC.Name, "OT", dtSALES, flagOT);
+                                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId + "_PeriodRejected", fiFWHC.Name, "OT", dtSALES, flagOT);
                                                                         File.Copy(FOLDERPATH + "\\" + fiFWHC.Name.ToString(), PeriodRejectedDiffPath + "\\" + fiFWHC.Name.ToString(), true);
                                                                         File.Delete(FOLDERPATH + "\\" + fiFWHC.Name.ToString());
                                                                         list.Remove(FOLDERPATH + "\\" + fiFWHC.Name.ToString());
@@ -589,16 +589,16 @@ namespace FileInspectionLibrary
                                                                 }
                                                             }
                                                             if (SPLITFILEPERIOD == "MONTH")
-                                                                splitFileMonthwise(FOLDERPATH, fiFWHC.Name, validName, dtXMLOtherTrans, "OT");
+                                                                splitFileMonthwise(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLOtherTrans, "OT");
                                                         }
                                                         else
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "OT", dtSALES, flagOT);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "OT", dtSALES, flagOT);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "OT", dtSALES, flagOT);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "OT", dtSALES, flagOT);
                                                     }
                                                 }
                                             }
@@ -607,7 +607,7 @@ namespace FileInspectionLibrary
                                                 flagOT = false;
                                                 if (!IsFileCheckFromPortal)
                                                 {
-                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "OT", dtSALES, flagOT);
+                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "OT", dtSALES, flagOT);
                                                 }
                                             }
                                         }
@@ -615,7 +615,7 @@ namespace FileInspectionLibrary
                                         {
                                             if (!IsFileCheckFromPortal)
                                             {
-                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "OT", dtSALES, flagOT);
+                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "OT", dtSALES, flagOT);
 
                                             }
                                         }
@@ -639,17 +639,17 @@ namespace FileInspectionLibrary
                                                         // entry is written.
                                                         if (SPLITFILEPERIOD == "DAY")
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "OS", dtOUTSTANDING, flagOS);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "OS", dtOUTSTANDING, flagOS);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "OS", dtOUTSTANDING, flagOS);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "OS", dtOUTSTANDING, flagOS);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "OS", dtOUTSTANDING, flagOS);
+                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "OS", dtOUTSTANDING, flagOS);
 
                                                 }
                                             }
@@ -658,7 +658,7 @@ namespace FileInspectionLibrary
                                         {
                                             if (!IsFileCheckFromPortal)
                                             {
-                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "OS", dtOUTSTANDING, flagOS);
+                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "OS", dtOUTSTANDING, flagOS);
                                             }
                                             txtToDt.WriteToLogFile("MainForm_Load ", "OS file not present or invalid", logFilePath, logFileName);
                                         }
@@ -694,20 +694,20 @@ namespace FileInspectionLibrary
                                                             {
                                                                 if (SPLITFILEPERIOD == "DAY")
                                                                 {
-                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "BL", dtBILL, flagBL);
+                                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "BL", dtBILL, flagBL);
 
                                                                 }
                                                                 if (SPLITFILEPERIOD == "MONTH")
-                                                                    splitFileMonthwise(FOLDERPATH, fiFWHC.Name, validName, dtXMLBill, "BL");
+                                                                    splitFileMonthwise(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLBill, "BL");
                                                             }
                                                             else
                                                             {
-                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "BL", dtBILL, flagBL);
+                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "BL", dtBILL, flagBL);
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "BL", dtBILL, flagBL);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "BL", dtBILL, flagBL);
                                                         }
                                                     }
                                                 }
@@ -715,7 +715,7 @@ namespace FileInspectionLibrary
                                                 {
                                                     if (!IsFileCheckFromPortal)
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "BL", dtBILL, flagBL);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "BL", dtBILL, flagBL);
                                                     }
                                                 }
                                             }
@@ -723,7 +723,7 @@ namespace FileInspectionLibrary
                                             {
                                                 if (!IsFileCheckFromPortal)
                                                 {
-                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "BL", dtBILL, flagBL);
+                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "BL", dtBILL, flagBL);
                                                 }
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect BILL file, but SALE file invalid ", logFilePath, logFileName);
                                             }
@@ -732,7 +732,7 @@ namespace FileInspectionLibrary
                                         {
                                             if (!IsFileCheckFromPortal)
                                             {
-                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "BL", dtBILL, flagBL);
+                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "BL", dtBILL, flagBL);
                                             }
                                         }
                                         break;
@@ -756,17 +756,17 @@ namespace FileInspectionLibrary
                                                         {
                                                             if (SPLITFILEPERIOD == "DAY")
                                                             {
-                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
+                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
                                                     }
                                                 }
                                             }
@@ -774,7 +774,7 @@ namespace FileInspectionLibrary
                                             {
                                                 if (!IsFileCheckFromPortal)
                                                 {
-                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
+                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
                                                 }
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect CLOSINGSTOCK file, but SALE file invalid ", logFilePath, logFileName);
                                             }
@@ -783,7 +783,7 @@ namespace FileInspectionLibrary
                                         {
                                             if (!IsFileCheckFromPortal)
                                             {
-                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
+                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "CL", dtCLOSINGS, flagCL);
                                             }
                                             txtToDt.WriteToLogFile("MainForm_Load ", "CL file not present or invalid", logFilePath, logFileName);
                                         }
@@ -813,21 +813,21 @@ namespace FileInspectionLibrary
                                                             {
                                                                 if (isNonFWHCImportStart == true)
                                                                 {
-                                                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLReturn, "RT");
+                                                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLReturn, "RT");
                                                                 }
-                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
+                                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
                                                             }
                                                             if (SPLITFILEPERIOD == "MONTH")
-                                                                splitFileMonthwise(FOLDERPATH, fiFWHC.Name, validName, dtXMLReturn, "RT");
+                                                                splitFileMonthwise(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLReturn, "RT");
                                                         }
                                                         else
                                                         {
-                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
+                                                            if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
+                                                        if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
                                                     }
                                                 }
                                             }
@@ -835,7 +835,7 @@ namespace FileInspectionLibrary
                                             {
                                                 if (!IsFileCheckFromPortal)
                                                 {
-                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
+                                                    if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
                                                 }
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect RETURNS file, but SALE file invalid ", logFilePath, logFileName);
                                             }
@@ -844,7 +844,7 @@ namespace FileInspectionLibrary
                                         {
                                             if (!IsFileCheckFromPortal)
                                             {
-                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(validName, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
+                                                if (IMPORTAT == "SERVER") EntryInFileWiseHashCode(strDistId, fiFWHC.Name, "RT", dtRETURN, flagINReturn);
                                             }
                                         }
                                         break;
@@ -903,7 +903,7 @@ namespace FileInspectionLibrary
                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect COMPANY PURCHASE file", logFilePath, logFileName);
                                 countperfectfile1++;
                                 if (SPLITFILEPERIOD == "DAY")
-                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, validName, dtXMLCompanyPurchase, "CP");
+                                    splitFileDaywiseNewNaming(FOLDERPATH, fiFWHC.Name, strDistId, dtXMLCompanyPurchase, "CP");
                             }
                             File.Copy(FOLDERPATH + "/" + fiFWHC.Name, WHOLEFILEFOLDERPATH + "/" + fiFWHC.Name, true);
                             File.Delete(FOLDERPATH + "/" + fiFWHC.Name);

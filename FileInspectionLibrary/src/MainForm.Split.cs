@@ -22,7 +22,7 @@ namespace FileInspectionLibrary
     public partial class MainForm
     {
 
-        string validName = "";
+        string strDistId = "";
         string strMissingFolders = "";
         string strMissingSettings = "";
 

@@ -972,7 +972,7 @@ namespace FileInspectionLibrary
                                                         strArrFileSequenceDist = CHECKFILESEQUENCEDIST.Split(',');
                                                         // A single-digit id is padded to two characters: "5"
                                                         // becomes "05". Longer ids are unchanged.
-                                                        validName = DIST_ID.PadLeft(2, '0');
+                                                        strDistId = DIST_ID.PadLeft(2, '0');
                                                         txtToDt.WriteToLogFile(" ", " ", strLogPath, strLogFileName);
                                                         txtToDt.WriteToLogFile("MainForm_Load ", distName + " : " +
                                                         DIST_ERPCODE + " Inspection Started", strLogPath, strLogFileName);
@@ -1142,9 +1142,9 @@ namespace FileInspectionLibrary
                                                                 {
                                                                     if (FILENAMING == "1")
                                                                     {
-                                                                        if (di.GetFileSystemInfos(strArrFileSequenceDist[i] + validName + YEAREXTENSION + "*." + FILEEXTENSION).Length != 1)
+                                                                        if (di.GetFileSystemInfos(strArrFileSequenceDist[i] + strDistId + YEAREXTENSION + "*." + FILEEXTENSION).Length != 1)
                                                                         {
-                                                                            txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequenceDist[i] + validName + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
+                                                                            txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequenceDist[i] + strDistId + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
                                                                             flagAD = false;
                                                                         }
                                                                     }
@@ -1197,9 +1197,9 @@ namespace FileInspectionLibrary
                                                                 {
                                                                     if (FILENAMING == "1")
                                                                     {
-                                                                        if (di.GetFileSystemInfos(strArrFileSequence[i] + validName + YEAREXTENSION + "*." + FILEEXTENSION).Length != 1)
+                                                                        if (di.GetFileSystemInfos(strArrFileSequence[i] + strDistId + YEAREXTENSION + "*." + FILEEXTENSION).Length != 1)
                                                                         {
-                                                                            txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequence[i] + validName + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
+                                                                            txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequence[i] + strDistId + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
                                                                             flagAD = false;
                                                                         }
                                                                     }
@@ -1462,7 +1462,7 @@ namespace FileInspectionLibrary
                                                             strArrValidDates = DATEPERIOD.Split('-');
                                                             strArrFileSequence = CHECKFILESEQUENCE.Split(',');
                                                             strArrFileSequenceDist = CHECKFILESEQUENCEDIST.Split(',');
-                                                            validName = DIST_ID.PadLeft(2, '0');
+                                                            strDistId = DIST_ID.PadLeft(2, '0');
                                                             txtToDt.WriteToLogFile("MainForm_Load ", distName + " : " +
                                                             DIST_ERPCODE + " Inspection Started", strLogPath, strLogFileName);
                                                             if (!Directory.Exists(VERIFIEDFOLDERPATH))
@@ -1588,9 +1588,9 @@ namespace FileInspectionLibrary
                                                                     {
                                                                         if (FILENAMING == "1")
                                                                         {
-                                                                            if (di.GetFileSystemInfos(strArrFileSequenceDist[i] + validName + YEAREXTENSION + "*." + FILEEXTENSION).Length != 1)
+                                                                            if (di.GetFileSystemInfos(strArrFileSequenceDist[i] + strDistId + YEAREXTENSION + "*." + FILEEXTENSION).Length != 1)
                                                                             {
-                                                                                txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequenceDist[i] + validName + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
+                                                                                txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequenceDist[i] + strDistId + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
                                                                                 flagAD = false;
                                                                             }
                                                                         }
@@ -1631,9 +1631,9 @@ namespace FileInspectionLibrary
                                                                 {
                                                                     if (FILENAMING == "1")
                                                                     {
-                                                                        if (di.GetFileSystemInfos(strArrFileSequence[i] + validName + YEAREXTENSION + "*." + FILEEXTENSION).Length != 1)
+                                                                        if (di.GetFileSystemInfos(strArrFileSequence[i] + strDistId + YEAREXTENSION + "*." + FILEEXTENSION).Length != 1)
                                                                         {
-                                                                            txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequence[i] + validName + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
+                                                                            txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequence[i] + strDistId + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
                                                                             flagAD = false;
                                                                         }
                                                                     }
@@ -1833,7 +1833,7 @@ namespace FileInspectionLibrary
                                 strArrFileSequenceDist = CHECKFILESEQUENCE.Split(',');
                                 if (FOLDERPATH != "")
                                     di = new DirectoryInfo(FOLDERPATH);
-                                validName = DIST_ID.PadLeft(2, '0');
+                                strDistId = DIST_ID.PadLeft(2, '0');
                                 txtToDt.WriteToLogFile("MainForm_Load ", DIST_ERPCODE + " Inspection Started", strLogPath, strLogFileName);
                                 if (VERIFIEDFOLDERPATH != "")
                                 {
@@ -1848,7 +1848,7 @@ namespace FileInspectionLibrary
                                     {
                                         // Client naming "1" matches any name that contains the
                                         // padded id.
-                                        noOfFiles = di.GetFiles("*" + validName + "*." + FILEEXTENSION).Length;
+                                        noOfFiles = di.GetFiles("*" + strDistId + "*." + FILEEXTENSION).Length;
                                     }
                                     else if (FILENAMING == "2")
                                     {
@@ -1924,9 +1924,9 @@ namespace FileInspectionLibrary
                                         {
                                             if (FILENAMING == "1")
                                             {
-                                                if (di.GetFileSystemInfos(strArrFileSequenceDist[i] + validName + "*." + FILEEXTENSION).Length != 1)
+                                                if (di.GetFileSystemInfos(strArrFileSequenceDist[i] + strDistId + "*." + FILEEXTENSION).Length != 1)
                                                 {
-                                                    txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequenceDist[i] + validName + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
+                                                    txtToDt.WriteToLogFile("MainForm_Load ", strArrFileSequenceDist[i] + strDistId + "*." + FILEEXTENSION + " file not present", strLogPath, strLogFileName);
                                                 }
                                             }
                                             else if (FILENAMING == "2")
