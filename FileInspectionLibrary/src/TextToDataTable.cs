@@ -1014,7 +1014,7 @@ namespace FileInspectionLibrary
                 streamWriter = new StreamWriter(writer);
                 streamWriter.WriteLine(DateTime.Now.ToString() + " : " + FunctionName + " ### " + message);
             }
-            catch (Exception exp)
+            catch (Exception)
             {
 
             }
